@@ -1,0 +1,7 @@
+namespace PoloniexServer.Interfaces
+{
+    public interface IRequestsMonitoring
+    {
+        bool GetIsRequestCancel();
+    }
+}

@@ -1,0 +1,11 @@
+namespace WPFControls
+{
+    public enum CustomMessageBoxCustomViewPosition
+    {
+        None,
+        Top,
+        TopInScroll,
+        BottomInScroll,
+        Bottom
+    }
+}

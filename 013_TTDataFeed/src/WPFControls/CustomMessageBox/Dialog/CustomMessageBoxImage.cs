@@ -1,0 +1,11 @@
+namespace WPFControls
+{
+    public enum CustomMessageBoxImage
+    {
+        None,
+        Information,
+        Warning,
+        Error,
+        Question
+    }
+}

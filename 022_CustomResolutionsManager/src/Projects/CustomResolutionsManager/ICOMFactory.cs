@@ -1,0 +1,9 @@
+using System;
+
+namespace CustomResolutionsManager
+{
+    public interface ICOMFactory
+    {
+        Object CreateInstance();
+    }
+}

@@ -1,0 +1,8 @@
+namespace CustomResolutionsManager.View
+{
+    public enum TextEditResult
+    {
+        OK,
+        Cancel
+    }
+}

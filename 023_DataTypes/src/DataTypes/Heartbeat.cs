@@ -1,0 +1,37 @@
+using System;
+
+namespace RestApi20.DataTypes
+{
+	[Serializable]
+	public delegate void HeartbeatCallback(Heartbeat hbit);
+
+	public class HeartbeatData
+	{
+		public HeartbeatData()
+		{
+            last_trans_id = -1;
+            account = "";
+            time = DateTime.MinValue;
+		}
+		public DateTime time;
+		public string account;
+		public Int64 last_trans_id;
+
+        public bool IsTimeInited()
+        {
+            return DateTime.MinValue != time;
+        }
+	}
+
+	public class Heartbeat
+	{
+		public Heartbeat()
+		{
+			need_reconnect = false;
+			heartbeat = new HeartbeatData();
+		}
+
+		public HeartbeatData heartbeat;
+		public bool need_reconnect;
+	}
+}

@@ -1,0 +1,10 @@
+namespace CustomResolutionsTestingTools.Enums
+{
+    public enum PriceStyleType
+    {
+        Sinus,
+        PriceUp,
+        Saw,
+        Random
+    }
+}

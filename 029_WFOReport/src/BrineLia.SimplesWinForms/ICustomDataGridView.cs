@@ -1,0 +1,9 @@
+using System.Drawing;
+
+namespace BrineLia.SimplesWinForms
+{
+    public interface ICustomDataGridView
+    {
+        Color GetBackColor(string columnName);
+    }
+}

@@ -1,0 +1,13 @@
+namespace WFOReport.Enums
+{
+    public enum TypeSummaryInfoItems
+    {
+        None,
+
+        BaseFunction,
+
+        RobustnessCriterion,
+
+        OverallRobustness
+    }
+}

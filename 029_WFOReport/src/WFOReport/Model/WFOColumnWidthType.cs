@@ -1,0 +1,9 @@
+namespace WFOReport.Model
+{
+    public enum WFOColumnWidthType
+    {
+        Auto,
+
+        Manually
+    }
+}

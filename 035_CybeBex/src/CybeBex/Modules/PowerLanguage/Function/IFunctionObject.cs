@@ -1,0 +1,5 @@
+namespace PowerLanguage {
+	public interface IFunctionObject<T>: ISeries<T>, IFunctionAbstract {
+		T Value { get; }
+	}
+}

@@ -1,0 +1,3 @@
+namespace PowerLanguage {
+	public delegate T GetLambda<T>(int barsBack);
+}

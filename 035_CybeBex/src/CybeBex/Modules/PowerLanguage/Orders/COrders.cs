@@ -1,0 +1,7 @@
+namespace PowerLanguage
+{
+	public enum IOGMode {
+		Disabled = 0,
+		Enabled  = 1,
+	}
+}

@@ -1,0 +1,5 @@
+namespace PowerLanguage {
+	public interface IBoolValueAttribute {
+		bool Value { get; }
+	}
+}

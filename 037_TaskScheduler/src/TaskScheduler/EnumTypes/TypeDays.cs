@@ -1,0 +1,13 @@
+namespace TaskSchedulerLib.EnumTypes
+{
+    public enum TypeDays: short
+    {
+        Sunday = 0x0001,
+        Monday = 0x0002,
+        Tuesday = 0x0004,
+        Wednesday = 0x0008,
+        Thursday = 0x0010,
+        Friday = 0x0020,
+        Saturday = 0x0040
+    }  
+}

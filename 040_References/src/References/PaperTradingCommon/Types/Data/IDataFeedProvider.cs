@@ -1,0 +1,7 @@
+namespace PaperTrading
+{
+    public interface IDataFeedProvider
+    {
+        string DataFeed { get; }
+    }
+}

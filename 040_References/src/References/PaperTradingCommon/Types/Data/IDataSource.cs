@@ -1,0 +1,7 @@
+namespace PaperTrading
+{
+    public interface IDataSource
+    {
+        string[] DataFeedsList { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PaperTrading
+{
+    public interface IQueryProcessor
+    {
+        void RequestUpdates();
+    }
+}

@@ -1,0 +1,14 @@
+namespace WebAPI_1
+{
+	using System;
+	using ProtoBuf;
+	
+	[global::System.Serializable, ProtoContract(Name=@"CurrencyRatesRequest")]
+	public class CurrencyRatesRequest : IExtensible
+	{
+		private IExtension extensionObject;
+		IExtension IExtensible.GetExtensionObject(bool createIfMissing)
+		{ return Extensible.GetExtensionObject(ref extensionObject, createIfMissing); }
+	}
+	
+}

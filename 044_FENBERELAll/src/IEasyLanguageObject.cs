@@ -1,0 +1,6 @@
+namespace FENBEREL
+{
+    public class IEasyLanguageObject
+    {
+    }
+}

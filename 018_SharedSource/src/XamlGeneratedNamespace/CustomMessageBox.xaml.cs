@@ -41,6 +41,9 @@ namespace WPFControls
         ApplyCancel,
         ApplyCancelNotAsk,
         RetryAbortIgnore,
+        RetryCancel,
+        YesNoYesToAllNoToAll = All,
+        YesNoCheck = YesNoNotAsk,
     }
 
     public enum CustomMessageBoxImage
@@ -49,7 +52,8 @@ namespace WPFControls
         Information,
         Warning,
         Error,
-        Question
+        Question,
+        Asterisk = Information,
     }
 
     public enum CustomMessageBoxResult
@@ -71,6 +75,10 @@ namespace WPFControls
         Apply,
         ApplyNotAsk,
         Ignore,
+        YesToall = YesAll,
+        NoToall = NoType,
+        NoToAll2 = NoAll,
+        Check = YesNotAsk,
     }
 
     public enum CustomMessageBoxCustomViewPosition

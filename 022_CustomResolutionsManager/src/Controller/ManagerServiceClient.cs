@@ -11,15 +11,15 @@ namespace CustomResolutionsManager.Model
         #region Members
         private IManagerService Proxy;
         public bool IsInit { get; set; }
-        public static EndpointAddress Address = new EndpointAddress(String.Format("net.pipe://localhost/{0}", "dc10dcff-bab7-4ac9-ae8c-a2a8faabbe05"));
-        public static NetNamedPipeBinding Binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
+        public static EndpointAddress Address = new EndpointAddress(ServiceAddress.Get("dc10dcff-bab7-4ac9-ae8c-a2a8faabbe05"));
+        public static System.ServiceModel.Channels.Binding Binding = ServiceAddress.For(Address.Uri, new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
         {
             CloseTimeout = TimeSpan.MaxValue,
             OpenTimeout = TimeSpan.MaxValue,
             ReceiveTimeout = TimeSpan.MaxValue,
             SendTimeout = TimeSpan.MaxValue,
             MaxConnections = 999
-           };
+           });
         #endregion
 
         public ManagerServiceClient()

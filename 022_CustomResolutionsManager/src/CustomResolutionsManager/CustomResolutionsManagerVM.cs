@@ -200,7 +200,7 @@ namespace CustomResolutionsManager.ViewModel
         {
             get
             {
-                return PluginSelected != null && !PluginSelected.BuiltIn && PluginSelected.PluginStatus != StatusPlugin.Failed && PluginSelected.PluginStatus != StatusPlugin.Uncompiled;
+                return PluginSelected != null && !PluginSelected.BuiltIn && PluginSelected.PluginStatus != StatusPlugin.None && PluginSelected.PluginStatus != StatusPlugin.Uncompiled;
             }
         }
         public bool IsPluginSelectedAndNotBuildIn
@@ -326,7 +326,7 @@ namespace CustomResolutionsManager.ViewModel
                             {
                                 Plugins.Add(new NotifyPluginInfoHolder(info));
 
-                                MessageCenterClient.SendMessage(MessageType.M_Info, Properties.Resources.CRManagerTitle, string.Format(Properties.Resources.MsgChangesApplied, info.PluginName), null, null, true);
+                                MessageCenterClient.SendMessage(MessageType.Info, Properties.Resources.CRManagerTitle, string.Format(Properties.Resources.MsgChangesApplied, info.PluginName), null, null, true);
                                 MessageBox.Show(string.Format(Properties.Resources.MsgPluginAdded, name), Properties.Resources.CRManagerTitle, MessageBoxButton.OK, MessageBoxImage.Information);
                             }
                         }
@@ -396,7 +396,7 @@ namespace CustomResolutionsManager.ViewModel
                                     }
                                 }
 
-                                MessageCenterClient.SendMessage(MessageType.M_Info, Properties.Resources.CRManagerTitle, string.Format(Properties.Resources.MsgChangesApplied, this.PluginSelected.PluginName), null, null, true);
+                                MessageCenterClient.SendMessage(MessageType.Info, Properties.Resources.CRManagerTitle, string.Format(Properties.Resources.MsgChangesApplied, this.PluginSelected.PluginName), null, null, true);
 
                                 this.CRManager.Unregister(this.PluginSelected.PluginGuid);
                                 int prevIndex = this.Plugins.IndexOf(this.PluginSelected);
@@ -421,7 +421,7 @@ namespace CustomResolutionsManager.ViewModel
                     {
                         if (this.PluginSelected != null)
                         {
-                            MessageCenterClient.SendMessage(MessageType.M_Info, Properties.Resources.CRManagerTitle, string.Format(Properties.Resources.MsgChangesApplied, this.PluginSelected.PluginName), null, null, true);
+                            MessageCenterClient.SendMessage(MessageType.Info, Properties.Resources.CRManagerTitle, string.Format(Properties.Resources.MsgChangesApplied, this.PluginSelected.PluginName), null, null, true);
                             this.PluginSelected.PluginActivity = (!this.PluginSelected.PluginActivity);
                         }
                     },
@@ -641,7 +641,7 @@ namespace CustomResolutionsManager.ViewModel
                 if (plugin != null)
                 {
                     plugin.PluginActivity = true;
-                    MessageCenterClient.SendMessage(MessageType.M_Info, Properties.Resources.CRManagerTitle, string.Format(Properties.Resources.MsgChangesApplied, plugin.PluginName), null, null, true);
+                    MessageCenterClient.SendMessage(MessageType.Info, Properties.Resources.CRManagerTitle, string.Format(Properties.Resources.MsgChangesApplied, plugin.PluginName), null, null, true);
                     plugin.OnNotifyChangedAll();
                     OnPropertyChanged(() => PluginSelected);
                     OnPropertyChanged(() => IsPluginSelected);

@@ -37,7 +37,7 @@ namespace CustomResolutionsRegistrator {
 
             Console.Out.WriteLine("Register module {0}, result = {1}", FileName, resultCode);
 
-            if (resultCode == RegistrationResult.Success) {
+            if (resultCode == RegistrationResult.Reg_OK) {
                 mgr.SaveAll();
             }
         }

@@ -149,11 +149,11 @@ namespace MessageCenterNet
         {
             try
             {
-                Uri baseAddress = new Uri(string.Format("net.pipe://localhost/{0}{1}", GUID_MessageCenter,
-                                                    Regex.Replace(WindowsIdentity.GetCurrent().Name, @"[^\p{L}0-9]", "")));
+                // net.pipe://localhost/<GUID><user> (или net.tcp://127.0.0.1:<порт>/..., см. MessageCenterClient.TcpPortVariable)
+                Uri baseAddress = MessageCenterClient.GetServiceAddress();
 
                 ServiceHost host = new ServiceHost(typeof(Model.MessageCenterService), baseAddress);
-                host.AddServiceEndpoint(typeof(IMessageService), new NetNamedPipeBinding(NetNamedPipeSecurityMode.None), baseAddress);
+                host.AddServiceEndpoint(typeof(IMessageService), MessageCenterClient.GetServiceBinding(baseAddress), baseAddress);
 
                 host.Open();
             }

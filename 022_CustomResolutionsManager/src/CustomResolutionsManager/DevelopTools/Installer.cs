@@ -66,8 +66,7 @@ namespace CustomResolutionsManager
                         Directory.CreateDirectory(tempDir);
                     }
 
-                    Type ShellType = Type.GetTypeFromCLSID(new Guid("13709620-C279-11CE-A49E-444553540000"));
-                    Shell shell = (Shell)Activator.CreateInstance(ShellType);
+                    Shell shell = new Shell();
 
                     Folder S_to = (shell).NameSpace(tempDir);
                     Folder S_from = (shell).NameSpace(FilePath);

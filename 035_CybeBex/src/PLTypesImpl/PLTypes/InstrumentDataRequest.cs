@@ -182,7 +182,7 @@ namespace PowerLanguage
 
         public InstrumentDataRequest(string dataFeed, ATCenterProxy.interop.MTPA_MCSymbolInfo2 symbol,
             Resolution resolution, DateTime from, DateTime to)
-            : this(symbol.SymbolName, dataFeed, symbol.SymbolExchange, symbol.SymbolCategory, resolution, from, to)
+            : this(symbol.SymbolName, dataFeed, symbol.SymbolExchange, (ESymbolCategory)symbol.SymbolCategory, resolution, from, to)
         {
         }
 

@@ -7,6 +7,7 @@ namespace MessageCenterNet.Enum
     {
         Info = 1,
         Warning = 2,
-        Error = 3
+        Error = 3,
+        Popup = 4
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using MDS;
 using PowerLanguage;
 using ATCenterProxy.interop;
 
@@ -307,7 +306,7 @@ namespace PowerLanguage
                     BigPointValue = BigPointValue,
                     MinMove = (int)MinMove,
                     PriceScale = (double)1 / PriceScale,
-                    SymbolCategory = Category,
+                    SymbolCategory = (MTPA_MCSymbolCategories)Category,
                     SymbolDescription = Description,
                     SymbolExchange = Exchange,
                     SymbolName = Name,

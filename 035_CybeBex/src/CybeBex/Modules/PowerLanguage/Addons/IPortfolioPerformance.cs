@@ -14,7 +14,7 @@ namespace PowerLanguage {
 		double OpenPositionProfit { get; }
 		int ProfitTradesNumber { get; }
 		double PercentProfit { get; }
-		Lambda<double> PortfolioEntriesPriority { set; }
+		GetLambda<double> PortfolioEntriesPriority { set; }
 		double StrategyDrawdown { get; }
 		double TotalMaxRiskEquityPercent { get; }
 		int TotalTrades { get; }

@@ -322,7 +322,7 @@ namespace WFOReport.ViewModel
                     for (uint j = 0; j < _iMOResults.NumOOSStepsCount; j++) {
                         uint sizeOOS;
                         uint start_OOS_Steps = 0;
-                        IWFOResultsHelper iWfo = _iMOResults.GetFWOReport((uint)i, (uint)j, out sizeOOS, out start_OOS_Steps);
+                        IWFOResultsHelper iWfo = (IWFOResultsHelper)_iMOResults.GetFWOReport((uint)i, (uint)j, out sizeOOS, out start_OOS_Steps);
 
                         WFOReportVM report = new WFOReportVM(iWfo, this, _isFileMode, RBManager, SummaryInfo, sizeOOS, (uint)start_OOS_Steps, (uint)j, (uint)i, Title, strInfo);
                         Reports.Add(report);

@@ -39,6 +39,12 @@ namespace BrineLia
             }
         }
 
+        /// <summary>Path.Combine as the backup's scheduler-file handling calls it.</summary>
+        public static string Combine(params string[] paths)
+        {
+            return Path.Combine(paths);
+        }
+
         public static string[] GetFilesRecurcive(string directory)
         {
             return Directory.Exists(directory) ? Directory.GetFiles(directory, "*", SearchOption.AllDirectories) : new string[0];

@@ -532,12 +532,12 @@ namespace ORWizard.Model
 			{
 				try
 				{
-					_objSignal.IsInputOptimizable[_indexSignal] = (IsRange) ? 1 : 0;
+					_objSignal.set_IsInputOptimizable(_indexSignal, (IsRange) ? 1 : 0);
 
 					if (!IsRange)
 					{
 						var curValue = (IsFloating) ? CurrentValue.ToString() : GetDoubleToLongCorrect(CurrentValue, 0).ToString();
-						_objSignal.LocalCurrentValue[_indexSignal] = curValue;
+						_objSignal.set_LocalCurrentValue(_indexSignal, curValue);
 					}
 					else
 					{

@@ -196,7 +196,7 @@ namespace WFOReport.Controls
                     var wfoColumn = column.Tag as WFOReport.Model.WFOColumn;
                     if (wfoColumn != null)
                     {
-                        if (wfoColumn.WidthType == WFOReport.Enums.WidthType.Auto)
+                        if (wfoColumn.WidthType == WFOReport.Model.WFOColumnWidthType.Auto)
                         {
                             if (wfoColumn.MeasureWidth < 0)
                             {

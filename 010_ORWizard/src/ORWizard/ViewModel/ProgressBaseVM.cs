@@ -501,11 +501,11 @@ namespace ORWizard.ViewModel
                                                  criterionType == ECriterionFunctorType.eCFT_Greater
                                                         ? ORWizard.Properties.Resources.Maximal
                                                         : ORWizard.Properties.Resources.Minimal,
-                                                 IOptCrit.CriteriaCategory == ECriteriaCategory.CC_Standard
+                                                 IOptCrit.CriteriaCategory == ECriterionCategory.eCC_Standard
                                                         ? IOptCrit.GetCriterionName((uint)selOptCriterionID) 
                                                         : ORWizard.Properties.Resources.CustomCriteria);
 
-                    IOptimizableSignalContainer signalContainer = IOptManager.SignalContainerOpt;
+                    IOptimizableSignalContainer signalContainer = (IOptimizableSignalContainer)IOptManager.SignalContainerOpt;
                     IOptimazableInputContainer inputJobject = null;
                     Inputs.Clear();
                     if (signalContainer != null)

@@ -28,7 +28,7 @@ namespace OptimizationAlgoritms.interop
     [TypeIdentifier]
     public interface IGeneticAlgorithmProperties
     {
-        void SetPopulationSize([In] uint _Size, [In] int _lock_recalc);
+        void SetPopulationSize([In] uint _Size, [In] uint _lock_recalc);
         void SetCrossOverProbability([In] double _Val);
         void SetMutationProbability([In] double _Val);
         void SetConvergenceType([In] EGeneticAlgorithmConvergenceType _Val);
@@ -58,7 +58,8 @@ namespace OptimizationAlgoritms.interop
     public enum EGeneticAlgorithmConvergenceType
     {
         EGenerationLimit,
-        EProximalConvergence
+        EProximalConvergence,
+        EGenerationRate = EProximalConvergence
     }
 
     [TypeIdentifier("DF81B932-C367-41F7-AE3D-13DA7AAE9C66", "OptimizationAlgoritms.interop.EReplacementScheme")]

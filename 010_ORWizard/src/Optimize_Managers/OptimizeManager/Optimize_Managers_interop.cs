@@ -206,6 +206,7 @@ namespace OptimizeManager.interop
     public enum EAlgorithmGroup
     {
         AG_Brutforce,
+        AG_Exhaustive = AG_Brutforce,
         AG_Genetic
     }
 
@@ -213,6 +214,7 @@ namespace OptimizeManager.interop
     public enum ECriterionCategory
     {
         eCC_Standard,
+        eCC_Object = eCC_Standard,
         eCC_Custom
     }
 
@@ -243,13 +245,16 @@ namespace OptimizeManager.interop
     public enum EWFIntervalType
     {
         eWFIT_BarsBack,
-        eWFIT_DaysBack
+        eWFIT_DaysBack,
+        eWFIT_Bars = eWFIT_BarsBack,
+        eWFIT_Days = eWFIT_DaysBack
     }
 
     [TypeIdentifier("3CBD37ED-3598-4053-A590-6DB9DE707B42", "OptimizeManager.interop.EWFOOSSizelType")]
     public enum EWFOOSSizelType
     {
         eWFOOS_AsIS,
+        eWFOOS_AsAbsoluteAmmount = eWFOOS_AsIS,
         eWFOOS_AsPercentOfFirstRun
     }
 
@@ -257,7 +262,8 @@ namespace OptimizeManager.interop
     public enum EWFSegmentType
     {
         eWFST_NumOfRuns,
-        eWFST_TimeSpan
+        eWFST_TimeSpan,
+        eWFST_IntervalTime = eWFST_TimeSpan
     }
 
     [ComImport]

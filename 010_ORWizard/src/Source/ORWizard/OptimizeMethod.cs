@@ -496,7 +496,7 @@ namespace ORWizard.Model
               OptimizeManager.interop.EGAAlorithmType algType = IGAOptAlgProps.CurrentAlgorithm;
 
               // Current GA Type
-              IGeneticAlgorithmProperties algProps = IGAOptAlgProps.GetAlgorithmProperties(algType);
+              IGeneticAlgorithmProperties algProps = (IGeneticAlgorithmProperties)IGAOptAlgProps.GetAlgorithmProperties(algType);
               IsGASubTypeBasic = (IGAOptAlgProps.CurrentAlgorithm == OptimizeManager.interop.EGAAlorithmType.GA_TypeBasic);
 
               ISimpleGAProperties simpleProps;
@@ -568,7 +568,7 @@ namespace ORWizard.Model
                   if (gaType == OptimizeManager.interop.EGAAlorithmType.GA_TypeCount)
                     continue;
 
-                  algProps = IGAOptAlgProps.GetAlgorithmProperties(gaType);
+                  algProps = (IGeneticAlgorithmProperties)IGAOptAlgProps.GetAlgorithmProperties(gaType);
 
                   switch (gaType)
                   {

@@ -551,7 +551,7 @@ namespace ORWizard.ViewModel
                 }
 
                 //The container can be null
-                IOptimizableSignalContainer signalContainer = IOptManager.SignalContainerOpt;
+                IOptimizableSignalContainer signalContainer = (IOptimizableSignalContainer)IOptManager.SignalContainerOpt;
                 if (signalContainer != null)
                 {
                     //Get Signals

@@ -107,7 +107,7 @@ namespace ORWizard.Robustness.Model
         /// <param name="min">number minimum value</param>
         /// <param name="max">number maximum value</param>
         /// <param name="operations">posible operations</param>
-        public RobustnessBaseParamIn(double value, string name, double min, double max, IEnumerable<ERobustnessOperation> operations, ERobustnessInput input)
+        public RobustnessBaseParamIn(double value, string name, double min, double max, IEnumerable<ERobustnessOperation> operations, ERobustnessInput input = ERobustnessInput.None)
         {
             Value = value;
             Name = name;

@@ -468,7 +468,7 @@ namespace ORWizard.Robustness.ViewElements
                     if (!String.IsNullOrWhiteSpace(ParamSelected.Name))
                     {
                         OperationGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-                        TextBlock t = new TextBlock { Text = String.Format("{0}{1}", ParamSelected.Name, ParamSelected.Input == ParamInType.IN ? " of" : ""), Margin = new Thickness(5, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
+                        TextBlock t = new TextBlock { Text = String.Format("{0}{1}", ParamSelected.Name, ParamSelected.IsInput ? " of" : ""), Margin = new Thickness(5, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
                         Grid.SetColumn(t, i);
                         i++;
                         OperationGrid.Children.Add(t);
@@ -483,7 +483,7 @@ namespace ORWizard.Robustness.ViewElements
                     }
                     else
                     {
-                        if (ParamSelected.Input == ParamInType.IN)
+                        if (ParamSelected.IsInput)
                         {
                             OperationGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
                             TextBlock t = new TextBlock { Text = ParamSelected.InputName, Margin = new Thickness(5, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
@@ -584,7 +584,7 @@ namespace ORWizard.Robustness.ViewElements
         }
         private void hyperRobustness_Click(Object sender, RoutedEventArgs e)
         {
-            var test = Resources.ResourceManager.GetString(string.Format("{0}_uri", CriterionSelected.ECriterion.ToString()));
+            var test = ORWizard.Properties.Resources.ResourceManager.GetString(string.Format("{0}_uri", CriterionSelected.ECriterion.ToString()));
             if (!String.IsNullOrWhiteSpace(test))
                 Process.Start(new ProcessStartInfo(test));
         }

@@ -36,7 +36,7 @@ namespace BeldeRia.DataServerMode.View
         {
             this.InitializeComponent();
 
-            SyraRia.ButtonsHidder.CreateHidder(this);
+            BrineLia.SyraRia.ButtonsHidder.CreateHidder(this);
 
             if (vm == null) vm = new DataServerModeVM();
 

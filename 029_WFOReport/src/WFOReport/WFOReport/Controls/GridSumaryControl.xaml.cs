@@ -1,7 +1,7 @@
 using Optimization;
 using ORVProxyInterface.Interop;
 using OptimizeManager.interop;
-using BrineLia.BrabevelWinForms;
+using BrineLia.SimplesWinForms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -168,7 +168,7 @@ namespace WFOReport.Controls
 
         private void CustomDgv_RowHeadersWidthChanged(object sender, EventArgs e)
         {
-            BrineLia.BrabevelWinForms.CustomDataGridView dgv = sender as BrineLia.BrabevelWinForms.CustomDataGridView;
+            BrineLia.SimplesWinForms.CustomDataGridView dgv = sender as BrineLia.SimplesWinForms.CustomDataGridView;
             if (dgv != null)
             {
                 this.RowHeaderWidth = dgv.RowHeadersWidth * this.dh.PixelSize;
@@ -209,7 +209,7 @@ namespace WFOReport.Controls
 
         private void CustomDgv_ColumnWidthChanged(object sender, System.Windows.Forms.DataGridViewColumnEventArgs e)
         {
-            BrineLia.BrabevelWinForms.CustomDataGridView dgv = sender as BrineLia.BrabevelWinForms.CustomDataGridView;
+            BrineLia.SimplesWinForms.CustomDataGridView dgv = sender as BrineLia.SimplesWinForms.CustomDataGridView;
 
             if (GridSumary.ColumnDefinitions.Count == dgv.Columns.Count)
             {

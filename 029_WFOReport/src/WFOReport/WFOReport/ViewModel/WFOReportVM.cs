@@ -34,9 +34,9 @@ using WFOReport.Helper;
 using WFOReport.Model;
 using WFOReport.Properties;
 using WFOReport.View;
-using COMUtils = SimplesNET.COMUtils;
+using COMUtils = BrineLia.COMUtils;
 using MessageBox = System.Windows.MessageBox;
-using RegHelpers = SimplesNet.RegHelpers;
+using RegHelpers = BrineLia.RegHelpers;
 
 #endregion using
 
@@ -1311,18 +1311,18 @@ namespace WFOReport.ViewModel
 
             switch (helper.Criterion)
             {
-                case ERobustnessCriterion.OOSProfit:
+                case ERobustnessCriterion.StrategyNetProfit:
                     {
                         var wfOOSCol = WFOItems.SingleOrDefault(wfI => wfI.TypeWFOData == TypeWFOData.OOS &&
                                                                        wfI.TypeBaseFunction ==
                                                                        TypeBaseFunctions.NetProfit);
-                        if (wfOOSCol != null && helper.Operand == ERobustnessOperand.MeanAverage)
+                        if (wfOOSCol != null && helper.Operand == ERobustnessOperand.Money)
                         {
                             vals.Add(wfOOSCol.Avg);
                         }
                         break;
                     }
-                case ERobustnessCriterion.AnnualizedPL:
+                case ERobustnessCriterion.Efficiency:
                     {
                         WFOColumn wfBeginISCol = WFOItems.SingleOrDefault(wfI => wfI.TypeWFOData == TypeWFOData.DateISBegin);
                         WFOColumn wfEndISCol = WFOItems.SingleOrDefault(wfI => wfI.TypeWFOData == TypeWFOData.DateISEnd);
@@ -1367,18 +1367,18 @@ namespace WFOReport.ViewModel
                         }
                         break;
                     }
-                case ERobustnessCriterion.ProfitableRuns:
+                case ERobustnessCriterion.NumOfProfitableRuns:
                     {
                         WFOColumn wfCol = WFOItems.SingleOrDefault(wfI => wfI.TypeWFOData == TypeWFOData.OOS &&
                             wfI.TypeBaseFunction == TypeBaseFunctions.NetProfit);
 
                         if (wfCol != null)
                         {
-                            if (helper.Operand == ERobustnessOperand.Count)
+                            if (helper.Operand == ERobustnessOperand.Number)
                             {
                                 vals.Add(wfCol.DoubleValuesNonForecast.Where(v => !Double.IsNaN(v) && v > 0).Count());
                             }
-                            else if (helper.Operand == ERobustnessOperand.PctOfRuns)
+                            else if (helper.Operand == ERobustnessOperand.Percent)
                             {
                                 if (wfCol.DoubleValuesNonForecast.Count() > 0)
                                 {
@@ -1388,15 +1388,15 @@ namespace WFOReport.ViewModel
                         }
                         break;
                     }
-                case ERobustnessCriterion.Winning:
+                case ERobustnessCriterion.SingleRunContribution:
                     {
                         WFOColumn wfCol = null;
-                        if (helper.Input == ERobustnessInput.NetProfit)
+                        if (helper.Input == ERobustnessInput.TotalProfit)
                         {
                             wfCol = WFOItems.SingleOrDefault(wfI => wfI.TypeWFOData == TypeWFOData.OOS &&
                                 wfI.TypeBaseFunction == TypeBaseFunctions.NetProfit);
                         }
-                        else if (helper.Input == ERobustnessInput.WiningTrades)
+                        else if (helper.Input == ERobustnessInput.ProfitableRunTotal)
                         {
                             wfCol = WFOItems.SingleOrDefault(wfI => wfI.TypeWFOData == TypeWFOData.OOS &&
                                 wfI.TypeBaseFunction == TypeBaseFunctions.WinningTrades);
@@ -1412,10 +1412,10 @@ namespace WFOReport.ViewModel
                         }
                         break;
                     }
-                case ERobustnessCriterion.DrawdownToProfit:
+                case ERobustnessCriterion.MaxDDAnySingleRun:
                     {
-                        if (helper.Operand == ERobustnessOperand.PctOfProfit
-                            && helper.Input == ERobustnessInput.MaxDrawdown)
+                        if (helper.Operand == ERobustnessOperand.PercentInput
+                            && helper.Input == ERobustnessInput.NetProfit)
                         {
                             WFOColumn wfMDCol = WFOItems.SingleOrDefault(wfI => wfI.TypeWFOData == TypeWFOData.OOS &&
                                 wfI.TypeBaseFunction == TypeBaseFunctions.MaxIntradayDrawdown);
@@ -1446,12 +1446,12 @@ namespace WFOReport.ViewModel
                         }
                         break;
                     }
-                case ERobustnessCriterion.CustomFitnessValue:
+                case ERobustnessCriterion.CustomFitnessFunction:
                     {
                         WFOColumn wfFCol = WFOItems.SingleOrDefault(wfI => wfI.TypeWFOData == TypeWFOData.OOS &&
                             wfI.TypeBaseFunction == TypeBaseFunctions.CustomFitnessValue);
 
-                        if (wfFCol != null && helper.Operand == ERobustnessOperand.Count)
+                        if (wfFCol != null && helper.Operand == ERobustnessOperand.Number)
                         {
                             vals.AddRange(wfFCol.DoubleValuesNonForecast);
                             if (vals.Any())
@@ -1463,23 +1463,23 @@ namespace WFOReport.ViewModel
                         }
                         break;
                     }
-                case ERobustnessCriterion.MaxProfitFactor:
+                case ERobustnessCriterion.ProfitFactor:
                     {
                         WFOColumn wfPFCol = WFOItems.SingleOrDefault(wfI => wfI.TypeWFOData == TypeWFOData.OOS &&
                             wfI.TypeBaseFunction == TypeBaseFunctions.ProfitFactor);
 
-                        if (wfPFCol != null && helper.Operand == ERobustnessOperand.Count)
+                        if (wfPFCol != null && helper.Operand == ERobustnessOperand.Number)
                         {
                             vals.Add(wfPFCol.Avg);
                         }
                         break;
                     }
-                case ERobustnessCriterion.MaxIntradayDrawdown:
+                case ERobustnessCriterion.MaxDrawDown:
                     {
                         WFOColumn wfPFCol = WFOItems.SingleOrDefault(wfI => wfI.TypeWFOData == TypeWFOData.OOS &&
                             wfI.TypeBaseFunction == TypeBaseFunctions.MaxIntradayDrawdown);
 
-                        if (wfPFCol != null && helper.Operand == ERobustnessOperand.MeanAverage)
+                        if (wfPFCol != null && helper.Operand == ERobustnessOperand.Money)
                         {
                             vals.AddRange(wfPFCol.DoubleValuesNonForecast.Select(v => Double.IsNaN(v) ? 0 : Math.Abs(v)));
                             if (vals.Any())
@@ -1491,7 +1491,7 @@ namespace WFOReport.ViewModel
                         }
                         break;
                     }
-                case ERobustnessCriterion.TotalTrades:
+                case ERobustnessCriterion.NumberOfTrades:
                     {
                         var wfCol = WFOItems.SingleOrDefault(wfI => wfI.TypeWFOData == TypeWFOData.OOS &&
                             wfI.TypeBaseFunction == TypeBaseFunctions.WinningTrades);
@@ -1500,7 +1500,7 @@ namespace WFOReport.ViewModel
                             wfI.TypeBaseFunction == TypeBaseFunctions.LosingTrades);
 
                         if (wfCol != null && wfLosCol != null && wfLosCol.DoubleValuesNonForecast.Count() == wfCol.DoubleValuesNonForecast.Count()
-                            && helper.Operand == ERobustnessOperand.Count)
+                            && helper.Operand == ERobustnessOperand.Number)
                         {
                             for (int k = 0; k < wfCol.DoubleValuesNonForecast.Count(); k++)
                             {

@@ -48,7 +48,7 @@ namespace WFOReport.Model
 			}
 			bool isFirst = true;
 			foreach (var func in functions)
-				if (func != Optimization.TypeBaseFunctions.Null)
+				if (func != Optimization.TypeBaseFunctions.None)
 				{
 					var item = new SummaryInfoItem(BaseFunctionHelper.GetNameFunction(func, Properties.Resources.None), TypeSummaryInfoItems.BaseFunction, func);
 					item.IsSelected = isFirst;

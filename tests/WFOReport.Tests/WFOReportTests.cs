@@ -1,0 +1,102 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using BrineLia.SimplesWinForms;
+using System.Collections.Generic;
+using ORWizard.Robustness.ViewModel;
+using WFOReport.ViewModel;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WFOReport.Tests
+{
+    // The core's side: walk-forward results of 4 runs (the last one the forecast), 2 performance columns, 1 input.
+    static class Results
+    {
+        public static object Make(string robustness = "")
+        {
+            var d = new DateTime(2020, 1, 1);
+            var runs = new[]
+            {
+                Run(d, 9000, 3000, -500, -400, 10, false),
+                Run(d.AddDays(20), 6000, -1000, -700, -900, 12, false),
+                Run(d.AddDays(40), 12000, 4000, -300, -200, 14, false),
+                Run(d.AddDays(60), 8000, double.NaN, 0, 0, 16, true),
+            };
+            return CoreObject.Create("OptimizeManager.interop.IWFOResultsHelper", new Dictionary<string, Func<object[], object>>
+            {
+                { "get_SamplesCount", a => (uint)runs.Length },
+                { "get_Sample", a => runs[(uint)a[0]] },
+                { "get_DataColumnCount", a => 2u },
+                { "get_DataColumnCaption", a => (uint)a[0] == 0 ? "Net Profit" : "Max Intraday Drawdown" },
+                { "get_SignalsCount", a => 1u },
+                { "get_SignalName", a => "MovAvg Cross LE" },
+                { "get_SignalInputsCount", a => 1u },
+                { "get_SignalInputName", a => "Length" },
+                { "get_RobustnessParams", a => robustness },
+            });
+        }
+
+        static object Run(DateTime start, double isProfit, double oosProfit, double isDD, double oosDD, int length, bool forecast)
+        {
+            return CoreObject.Create("ORVProxyInterface.Interop.IWFORunResult", new Dictionary<string, Func<object[], object>>
+            {
+                { "IS_DateInterval", a => { a[0] = start; a[1] = start.AddDays(60); return null; } },
+                { "OOS_DateInterval", a => { a[0] = start.AddDays(60); a[1] = start.AddDays(80); return null; } },
+                { "get_IS_StrategyPerf", a => (uint)a[0] == 0 ? isProfit : isDD },
+                { "get_OOS_StrategyPerf", a => (uint)a[0] == 0 ? oosProfit : oosDD },
+                { "get_Input", a => length },
+                { "get_IsForecast", a => forecast },
+            });
+        }
+    }
+
+    public class WFOReportTests
+    {
+        // new WFOReportVM(IWFOResultsHelper helper, string filePath, bool isFileMode), the helper typed as the report's own interface
+        static WFOReportVM Report(object helper, string file, bool isFileMode)
+        {
+            var ctor = typeof(WFOReportVM).GetConstructors().Single(c => c.GetParameters().Length == 3 && c.GetParameters()[1].ParameterType == typeof(string));
+            return (WFOReportVM)ctor.Invoke(new[] { helper, file, (object)isFileMode });
+        }
+
+        [Fact]
+        public void ReportBuildsColumnsRowsAndRobustnessFromTheCoreResults()
+        {
+            var criteria = new RobustnessManager(false, false, false);
+            criteria.AllUserCriterions.First().IsSelected = true; // Strategy Net Profit >= 5000 (OOS average 2000)
+
+            var vm = Report(Results.Make(criteria.Save(criteria.AllUserCriterionsIsSelected)), null, false);
+
+            Assert.Contains(vm.WFOItems, c => c.Name == "Out-of-Sample Net Profit");
+            var table = vm.GetTableByWFOItems();
+            Assert.Equal(3, table.Rows.Count); // the forecast run stays out of the table
+            var oos = vm.WFOItems.Single(c => c.Name == "Out-of-Sample Net Profit");
+            Assert.Equal(2000, oos.Avg);
+            Assert.Equal("Fail", vm.OverallRobustnessResult);
+            // IS and OOS cells get their own colours in the grid
+            ICustomDataGridView grid = vm;
+            Assert.NotEqual(grid.GetBackColor("In-Sample Net Profit"), grid.GetBackColor("Out-of-Sample Net Profit"));
+        }
+
+        [Fact]
+        public void SavedReportFileGivesTheChartContext()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "wfo-test.MCReport");
+            File.WriteAllText(file,
+                "<Storage><Context Name='MCReport'><Context Name='WFOptimizationReport'><Context Name='ChartContext'>" +
+                "<Context Name='Chart_0'><Context Name='Series_0'><Context Name='DataSeries'><Context Name='Request'>" +
+                "<Property Name='Symbol'>ESZ9</Property><Property Name='DataFeed'>CQG</Property></Context></Context></Context></Context>" +
+                "<Context Name='Strategy'><Context Name='StrategyHelper'><Context Name='StrategyProperties'><Property Name='Currency'>1</Property>" +
+                "</Context></Context></Context></Context></Context></Context></Storage>");
+
+            var vm = Report(Results.Make(), file, true);
+
+            Assert.EndsWith("Walk forward Optimization - ESZ9 - CQG", vm.Title);
+            Assert.Equal(1, ORWizard.Helper.GlobalSettings.Instance.CurrencyCode);
+            File.Delete(file);
+        }
+    }
+}

@@ -121,6 +121,7 @@ namespace WPFControls
             {
                 case CustomMessageBoxImage.Information: icon = SystemIcons.Information; break;
                 case CustomMessageBoxImage.Warning: icon = SystemIcons.Warning; break;
+                case CustomMessageBoxImage.Exclamation: icon = SystemIcons.Exclamation; break;
                 case CustomMessageBoxImage.Error: icon = SystemIcons.Error; break;
                 case CustomMessageBoxImage.Question: icon = SystemIcons.Question; break;
                 default: return;

@@ -44,6 +44,8 @@ namespace WPFControls
         RetryCancel,
         YesNoYesToAllNoToAll = All,
         YesNoCheck = YesNoNotAsk,
+        YesNoYesnowhenotherundosession = YesNoNotAsk,
+        YesnocancelCancel = YesNoCancel,
     }
 
     public enum CustomMessageBoxImage
@@ -53,6 +55,7 @@ namespace WPFControls
         Warning,
         Error,
         Question,
+        Exclamation,
         Asterisk = Information,
     }
 
@@ -79,6 +82,9 @@ namespace WPFControls
         NoToall = NoType,
         NoToAll2 = NoAll,
         Check = YesNotAsk,
+        YesAlways = YesNotAsk,
+        NoSession = No,
+        Undo = NoNotAsk,
     }
 
     public enum CustomMessageBoxCustomViewPosition

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using ProductPathInfo;
 using OBRITIA;
 using OBRITIA.Settings;
-using UserDataRestore.View;
+using UserDataRestore.Views;
 using UserDataRestore.ViewModels;
 
 namespace UserDataRestore

@@ -6,7 +6,6 @@ using System.Security.Principal;
 using System.Threading;
 using System.Xml.Serialization;
 using ProductPathInfo;
-using Resources;
 using BrineLia;
 
 namespace OBRITIA.Settings

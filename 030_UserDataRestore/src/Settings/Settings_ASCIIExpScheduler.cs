@@ -6,7 +6,6 @@ using System.Security.Principal;
 using ASCIIExportSchedulerDialogs;
 using ProductPathInfo;
 using BrineLia;
-using Resources;
 
 namespace OBRITIA.Settings
 {

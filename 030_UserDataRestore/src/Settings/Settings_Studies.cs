@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using ProductPathInfo;
-using Resources;
 
 namespace OBRITIA.Settings
 {

@@ -1,7 +1,6 @@
 namespace UserDataRestore
 {
     using ASCIIExportSchedulerLib;
-    using ProductPathInfo;
     using BrineLia;
     using System;
     using System.Collections.Generic;

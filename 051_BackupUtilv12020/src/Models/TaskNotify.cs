@@ -371,8 +371,8 @@ namespace UserDataBackup.Models
             : base(null)
         {
             _task = new Task();
-            TypeScheduler = TypeScheduler.TYPE_DAILY;
-            TypeMonthScheduler = TypeMonthScheduler.MONTHLY_DATE;
+            TypeScheduler = TypeScheduler.Daily;
+            TypeMonthScheduler = TypeMonthScheduler.Days;
             StartTime = DateTime.Now;
             Name = name;
             ViewModel = viewModel;
@@ -620,7 +620,7 @@ namespace UserDataBackup.Models
             List<DaysOnWeekSelectNotify> daysOnWeek = new List<DaysOnWeekSelectNotify>();
             foreach (TypeDaysOnWeek item in Enum.GetValues(typeof(TypeDaysOnWeek)))
             {
-                if (item != TypeDaysOnWeek.NULL)
+                if (item != TypeDaysOnWeek.Last)
                 {
                     DaysOnWeekSelectNotify dsItem = new DaysOnWeekSelectNotify(
                         item,
@@ -631,7 +631,7 @@ namespace UserDataBackup.Models
                 }
             }
 
-            DaysOnWeekSelectNotify dowsItem_null = new DaysOnWeekSelectNotify(TypeDaysOnWeek.NULL, false);
+            DaysOnWeekSelectNotify dowsItem_null = new DaysOnWeekSelectNotify(TypeDaysOnWeek.Last, false);
             daysOnWeek.Add(dowsItem_null);
 
             DaysOnWeekSelect = daysOnWeek;
@@ -651,7 +651,7 @@ namespace UserDataBackup.Models
             List<DayNumSelectNotify> daysNum = new List<DayNumSelectNotify>();
             foreach (TypeDaysNum item in Enum.GetValues(typeof(TypeDaysNum)))
             {
-                if (item != TypeDaysNum.NULL)
+                if (item != TypeDaysNum.Last)
                 {
                     DayNumSelectNotify dnsItem = new DayNumSelectNotify(
                         item,
@@ -660,7 +660,7 @@ namespace UserDataBackup.Models
                 }
             }
 
-            DayNumSelectNotify dnsItem_null = new DayNumSelectNotify(TypeDaysNum.NULL, false);
+            DayNumSelectNotify dnsItem_null = new DayNumSelectNotify(TypeDaysNum.Last, false);
             daysNum.Add(dnsItem_null);
 
             DaysNumSelect = daysNum;
@@ -955,7 +955,7 @@ namespace UserDataBackup.Models
                                 new Settings_Folder(
                                     name: catFolder.Name,
                                     pathFiles: path,
-                                    isIncludeSubfolders: true));
+                                    isCalcWeight: true));
                             bool init = true;
                             #region validate
 

@@ -8,6 +8,9 @@ namespace IxteTo.DataFeeds
         eF_BID = 200,
         eF_TRADE = 201,
         eF_ASK = 202,
+
+        EField_Bid = eF_BID, EField_Last = eF_TRADE, EField_Ask = eF_ASK,
+        Bid = eF_BID, Trade = eF_TRADE, Ask = eF_ASK,
     }
 
     public enum RequestMode
@@ -29,6 +32,11 @@ namespace IxteTo.DataFeeds
         eR_SECOND,
         eR_QUARTER,
         eR_POINTS,
+
+        Resolution_Unknown = 0,
+        RESOLUTION_TICK = eR_TICK, RESOLUTION_MINUTE = eR_MINUTE, RESOLUTION_HOURLY = eR_HOUR, RESOLUTION_DAILY = eR_DAY,
+        Resolution_Tick = eR_TICK, Resolution_Min = eR_MINUTE, Resolution_Hour = eR_HOUR, Resolution_Day = eR_DAY,
+        Tick = eR_TICK, Minute = eR_MINUTE, Hour = eR_HOUR, Day = eR_DAY,
     }
 
     public enum ConnectionStatus
@@ -37,6 +45,9 @@ namespace IxteTo.DataFeeds
         eCS_ONLINE = 1,
         eCS_CONNECTING = 2,
         eCS_No_SYMBOL = 3,
+
+        ConnStatDisconnected = eCS_OFFLINE, ConnStatConnected = eCS_ONLINE, ConnStatTCP = eCS_CONNECTING,
+        NotConnected = eCS_OFFLINE, Connected = eCS_ONLINE, Disconnected = eCS_CONNECTING,
     }
 
     [Flags]
@@ -59,6 +70,10 @@ namespace IxteTo.DataFeeds
         TS_STATUS_LINE_BID_SIZE = 0x2000,
         TS_STATUS_LINE_LAST_SIZE = 0x40000,
         TS_STATUS_LINE_TIMESTAMP = 0x80000,
+
+        slfLastUpdateTime = TS_STATUS_LINE_TIMESTAMP, slfOpen = TS_STATUS_LINE_OPEN, slfHigh = TS_STATUS_LINE_HIGH, slfLow = TS_STATUS_LINE_LOW,
+        slfVolume = TS_STATUS_LINE_TOTAL_VOLUME, slfLastPrice = TS_STATUS_LINE_LAST, slfLastSize = TS_STATUS_LINE_LAST_SIZE,
+        slfAskPrice = TS_STATUS_LINE_ASK, slfAskSize = TS_STATUS_LINE_ASK_SIZE, slfBidPrice = TS_STATUS_LINE_BID, slfBidSize = TS_STATUS_LINE_BID_SIZE,
     }
     #endregion Fields flags
 
@@ -160,6 +175,16 @@ namespace IxteTo.DataFeeds
             public double Bid;
             public double Prev;
             public float OpenInterest;
+
+            /// <summary>Valid-field mask of a status line (bits as StatusLineFields; ST_MODE: real-time values).</summary>
+            public enum VALID
+            {
+                ST_OPEN = StatusLineFields.TS_STATUS_LINE_OPEN, ST_HIGH = StatusLineFields.TS_STATUS_LINE_HIGH,
+                ST_LOW = StatusLineFields.TS_STATUS_LINE_LOW, ST_TOTAL_VOL = StatusLineFields.TS_STATUS_LINE_TOTAL_VOLUME,
+                ST_ASK = StatusLineFields.TS_STATUS_LINE_ASK, ST_BID = StatusLineFields.TS_STATUS_LINE_BID,
+                ST_LAST = StatusLineFields.TS_STATUS_LINE_LAST, ST_TIME_STAMP = StatusLineFields.TS_STATUS_LINE_TIMESTAMP,
+                ST_MODE = 0x100000,
+            }
     }
 
     public enum PriceScaleCodes
@@ -189,5 +214,12 @@ namespace IxteTo.DataFeeds
         BASECODE_W,
         BASECODE_X,
         BASECODE_Y,
+
+        // 013 spelling: whole and decimal scales, then fractions
+        ps_Whole = BASECODE_A, ps_Dec = BASECODE_B, ps_Tenth = BASECODE_B, ps_C = BASECODE_C, ps_Price_0_01 = BASECODE_C,
+        ps_Thousands = BASECODE_D, ps_Price_0_001 = BASECODE_D, ps0 = BASECODE_E, ps_Price_0_0001 = BASECODE_E,
+        ps_Price_0_00001 = BASECODE_F, ps_Price_0_000001 = BASECODE_G, ps_Half = BASECODE_H, ps_Quarter = BASECODE_I,
+        ps_Eighth = BASECODE_J, ps_Sixteenth = BASECODE_K, ps_ThirtySecond = BASECODE_L, ps_SixtyFourth = BASECODE_M,
+        ps_Price_16_ths_of_32nds = BASECODE_N, ps_Price_OANDA_Style = BASECODE_O,
     };
 }

@@ -27,7 +27,7 @@ namespace OBRITIA
     public bool IsStopThisOnly { get; set; }
     #endregion
 
-    public HelperRegistry(string regKey, string regName, object regValue)
+    public HelperRegistry(string regKey, string regName = null, object regValue = null)
     {
       this.RegKey = regKey;
       this.RegName = regName;

@@ -61,7 +61,7 @@ namespace TaskSchedulerLib.Model
             Collection<IDayNumSelect> collectionDaysNum = new Collection<IDayNumSelect>();
             foreach (var dayNum in Enum.GetValues(typeof(TypeDaysNum)))
             {
-                if ((daysOfMonth & (int)dayNum) == (int)dayNum)
+                if ((int)dayNum != 0 && (daysOfMonth & (int)dayNum) == (int)dayNum)
                 {
                     collectionDaysNum.Add(new DayNumSelect() { TypeDaysNum = (TypeDaysNum)dayNum, IsSelect = true });
                 }

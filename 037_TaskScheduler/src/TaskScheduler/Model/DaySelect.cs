@@ -62,6 +62,11 @@ namespace TaskSchedulerLib.Model
             }
             return collectionDays;
         }
+
+        public static TypeDays GetTypeDaysByDayOfWeek(DayOfWeek dayOfWeek)
+        {
+            return (TypeDays)(1 << (int)dayOfWeek);
+        }
         #endregion
 
 

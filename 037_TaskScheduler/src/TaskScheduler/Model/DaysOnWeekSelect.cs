@@ -52,7 +52,7 @@ namespace TaskSchedulerLib.Model
             Collection<IDaysOnWeekSelect> collectionDaysOnWeek = new Collection<IDaysOnWeekSelect>();
             foreach (var dayNum in Enum.GetValues(typeof(TypeDaysOnWeek)))
             {
-                if ((daysOfWeek & (short)dayNum) == (short)dayNum)
+                if ((short)dayNum != 0 && (daysOfWeek & (short)dayNum) == (short)dayNum)
                 {
                     collectionDaysOnWeek.Add(new DaysOnWeekSelect() { TypeDaysOnWeek = (TypeDaysOnWeek)dayNum, IsSelect = true });
                 }

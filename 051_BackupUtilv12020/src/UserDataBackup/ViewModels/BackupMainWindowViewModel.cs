@@ -389,8 +389,8 @@ namespace UserDataBackup.ViewModels
             var catDataFeeds = new SettingsCategory(
                 Resources.DataFeed,
                 Resources.DataFeedDesc,
-                TypeCategory.DataFeeds,
-                paramBacup == null ? IsQuietMode : paramBacup.Contains((uint)TypeCategory.DataFeeds),
+                TypeCategory.DataFeedSettings,
+                paramBacup == null ? IsQuietMode : paramBacup.Contains((uint)TypeCategory.DataFeedSettings),
                 false,
                 null, catPrivateAuthenticationData);
             catDataFeeds.AddSettings(new Settings_DataFeeds(Resources.DataFeed, !IsQuietMode));

@@ -19,6 +19,8 @@ namespace IxteTo.DataFeeds
         eSC_FOREX,
         eSC_COMPOSITE = 14,
         eSC_CUSTOM_FUTURES = 18,
+
+        Futures = eSC_FUTURE, Equities = eSC_STOCK,
     }
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 1)]

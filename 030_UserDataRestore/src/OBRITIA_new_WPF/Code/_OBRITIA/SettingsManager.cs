@@ -589,7 +589,7 @@ namespace OBRITIA
                 foreach (var fItem in lFiles)
                 {
                     if (string.IsNullOrWhiteSpace(fItem.Value)) continue;
-                    if (fItem.TypeFiles == TypeFilesPath.Path)
+                    if (fItem.TypeFiles == TypeFiles.Path)
                     {
                         CollectFilesPath(infoItem, fItem.Value, fItem.Extensions, progressProcess);
                     }
@@ -1253,7 +1253,7 @@ namespace OBRITIA
                                                           us.Value.ToString() == Path.GetExtension(fileName)) &&
                                                          us.TypeData == TypeData.FileReplace))
                             {
-                                var quest = CustomMessageBox.Show(string.Format(GetMessageStatusByMsgSource(MsgTypeSource.QuestAlreadyFileReplace)
+                                var quest = FileReplaceQuestion.Show(string.Format(GetMessageStatusByMsgSource(MsgTypeSource.QuestAlreadyFileReplace)
                                     , Path.GetFileName(fileName)), ProcessTitle
                                                                   , isTypeQuestions
                                                                         ? CustomMessageBoxButtons.YesNoYesToAllNoToAll

@@ -169,7 +169,7 @@ namespace UserDataRestore.ViewModels
                                                      Trace.TraceInformation("Restore completed successfully");
                                                      if (lSettings != null && lSettings.ContainsKey(TypeData.File) && lSettings.ContainsKey(TypeData.Info))
                                                      {
-                                                         MessageCenterNet.Model.MessageCenterClient.SendMessageService(MessageCenterNet.Enum.MessageType.Information, startupPath, String.Format(Properties.Resources.RestoreCompletedSuccess, lSettings[TypeData.File]), "explorer", String.Format("/select,\"{0}\"", lSettings[TypeData.Info]));
+                                                         MessageCenterNet.Model.MessageCenterClient.SendMessageService(MessageCenterNet.Enum.MessageType.Info, startupPath, String.Format(Properties.Resources.RestoreCompletedSuccess, lSettings[TypeData.File]), "explorer", String.Format("/select,\"{0}\"", lSettings[TypeData.Info]));
                                                      }
                                                  }
                                                  else

@@ -35,7 +35,7 @@ namespace OBRITIA.Settings
                 return null;
 
             var listFiles = GetASCIIMappingFiles().Select(s => new HelperFiles(TypeFiles.File, s)).ToList();
-            var res = SettingsManager.InfoCollect(listFiles: listFiles, type: TypeSettings,
+            var res = SettingsManager.InfoCollect(lRegs: null, lFiles: listFiles, typeSettings: TypeSettings,
                     progressProcess: progressProcess);
 
             if (res.GetAllList().Any(l => l.TypeData == TypeData.File || l.TypeData == TypeData.FileSkip))

@@ -33,7 +33,7 @@ namespace OBRITIA.Settings
             {
                 var listFiles = new List<HelperFiles>() { new HelperFiles(TypeFiles.File, ProductPathInfo.ProductPathInfo.CommissionsFilePath) };
 
-                var res = SettingsManager.InfoCollect(listFiles: listFiles, type: TypeSettings,
+                var res = SettingsManager.InfoCollect(lRegs: null, lFiles: listFiles, typeSettings: TypeSettings,
                     progressProcess: progressProcess);
 
                 if (res.GetAllList().Any(l => l.TypeData == TypeData.File))

@@ -57,7 +57,7 @@ namespace OBRITIA.Settings
                         },
                 };
 
-                var res = SettingsManager.InfoCollect(listRegistrys: list, removeHKCURegistrys: removeHKCURegistrys, type: TypeSettings,
+                var res = SettingsManager.InfoCollect(lRegs: list, lFiles: null, lRegStop: removeHKCURegistrys, typeSettings: TypeSettings,
                     progressProcess: progressProcess);
 
                 if (res.ChildrenInfo != null && res.ChildrenInfo.Any())

@@ -81,7 +81,7 @@ namespace UserDataBackup
 
                 try
                 {
-                    var restoreSignal = new EventWaitHandle(false, EventResetMode.ManualReset, string.Format("Global\\{0}", "{60ade841-e176-4f23-9924-014934c87c5f}"),
+                    var restoreSignal = new EventWaitHandle(false, EventResetMode.ManualReset, string.Format("Global\\{0}", "{ada0c8a2-744d-4e3a-a803-fd05a59ff6a8}"),
                                         out isCanBackup, this.EwhSecurity);
                     //позволяет разлочить восстановление и продолжить работу.
                     restoreSignal.Set();

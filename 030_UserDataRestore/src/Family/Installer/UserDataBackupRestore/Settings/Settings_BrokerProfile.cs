@@ -63,7 +63,7 @@ namespace OBRITIA.Settings
 				}
 			};
 
-			SettingsInfoCollect psRes = Settings.SettingsManager.InfoCollect(helperRegestries, helperFiles, TypeSettings, helperStopRegestries, null, progressProcess);
+			SettingsInfoCollect psRes = SettingsManager.InfoCollect(helperRegestries, helperFiles, TypeSettings, helperStopRegestries, null, progressProcess);
 			if (psRes.ChildrenInfo != null && psRes.ChildrenInfo.Any())
 				return psRes;
 			return null;

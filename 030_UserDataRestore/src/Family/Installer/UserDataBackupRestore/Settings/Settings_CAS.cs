@@ -32,7 +32,7 @@ namespace OBRITIA.Settings
 				{
 					new HelperFiles(TypeFiles.Path, ProductPathInfo.ProductPathInfo.CASDataPath, new [] { "json" })
 				};
-				SettingsInfoCollect psRes = Settings.SettingsManager.InfoCollect(null, helperFiles, TypeSettings, null, null, progressProcess);
+				SettingsInfoCollect psRes = SettingsManager.InfoCollect(null, helperFiles, TypeSettings, null, null, progressProcess);
 				if (psRes.GetAllList().Any(s => s.TypeData == TypeData.File))
 					return psRes;
 			}

@@ -37,7 +37,7 @@ namespace OBRITIA.Settings
 
 			if (helperRegestries.Any())
 			{
-				SettingsInfoCollect psRes = Settings.SettingsManager.InfoCollect(helperRegestries, null, TypeSettings, null, null, progressProcess);
+				SettingsInfoCollect psRes = SettingsManager.InfoCollect(helperRegestries, null, TypeSettings, null, null, progressProcess);
 				if (psRes.ChildrenInfo != null && psRes.ChildrenInfo.Any())
 					return psRes;
 			}

@@ -34,7 +34,7 @@ namespace OBRITIA.Settings
 				new HelperFiles(TypeFiles.File, ProductPathInfo.ProductPathInfo.UnicodeDictionaryFilePath)
 			};
 
-			SettingsInfoCollect psRes = Settings.SettingsManager.InfoCollect(null, helperFiles, TypeSettings, null, null, progressProcess);
+			SettingsInfoCollect psRes = SettingsManager.InfoCollect(null, helperFiles, TypeSettings, null, null, progressProcess);
 			if (HelperFiles.IsFileExist(ProductPathInfo.ProductPathInfo.DictionaryFilePath) || HelperFiles.IsFileExist(ProductPathInfo.ProductPathInfo.UnicodeDictionaryFilePath))
 				return psRes;
 			return null;

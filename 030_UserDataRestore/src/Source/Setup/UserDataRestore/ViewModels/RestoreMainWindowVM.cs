@@ -289,7 +289,7 @@ namespace UserDataRestore.ViewModels
 			{
 				Process process = new Process();
 				string logFile = Path.Combine(Path.GetTempPath(), string.Format("{0}.txt", Path.GetRandomFileName()));
-				if (SettingsManager.RestoreFile("MCBackup.log", FileName, logFile))
+				if (SettingsManager.RestoreFile("MCBackup.log", FileName, logFile, null, TypeSettings.Folder, true))
 				{
 					tempLogFiles.Add(logFile);
 					try

@@ -24,11 +24,11 @@ namespace RestApi20
 
 		const int REQ_CLEAR_INFO_TIMEOUT = 30;
 
-		static string s_apiServer = "https://api-fxpractice.oanda.com/";
-		static string s_apiStreamServer = "https://stream-fxpractice.oanda.com/";
+		static string s_apiServer = ServerUrl.Get("https://api-fxpractice.oanda.com/");
+		static string s_apiStreamServer = ServerUrl.Get("https://stream-fxpractice.oanda.com/");
 
-		static string s_apiRealServer = "https://api-fxtrade.oanda.com/";
-		static string s_apiRealStreamServer = "https://stream-fxtrade.oanda.com/";
+		static string s_apiRealServer = ServerUrl.Get("https://api-fxtrade.oanda.com/");
+		static string s_apiRealStreamServer = ServerUrl.Get("https://stream-fxtrade.oanda.com/");
 
 		const int INVALID_TRANS_ID = -1;
 

@@ -48,7 +48,7 @@ namespace ProductPathInfo
             {
                 ProcessModule mod = Process.GetCurrentProcess().MainModule;
                 FileVersionInfo version = mod.FileVersionInfo;
-                return version.ProductName;
+                return version.ProductName ?? string.Empty;
             }
         }
 
@@ -58,7 +58,7 @@ namespace ProductPathInfo
             {
                 ProcessModule mod = Process.GetCurrentProcess().MainModule;
                 FileVersionInfo version = mod.FileVersionInfo;
-                return version.ProductVersion;
+                return version.ProductVersion ?? string.Empty;
             }
         }
 
@@ -68,7 +68,7 @@ namespace ProductPathInfo
             {
                 ProcessModule mod = Process.GetCurrentProcess().MainModule;
                 FileVersionInfo version = mod.FileVersionInfo;
-                return version.LegalCopyright;
+                return version.LegalCopyright ?? string.Empty;
             }
         }
         
@@ -78,7 +78,7 @@ namespace ProductPathInfo
             {
                 ProcessModule mod = Process.GetCurrentProcess().MainModule;
                 FileVersionInfo version = mod.FileVersionInfo;
-                return version.CompanyName;
+                return version.CompanyName ?? string.Empty;
             }
         }
         

@@ -120,7 +120,11 @@ namespace BittrexDataFeedProxy.interop
     [ComImport, Guid("5D0E2A61-4C1B-4B7E-9F3A-1E0C6B7A2011")]
     public interface ItsSupplierListener
     {
+#if FEED_TT
+        void Status(int Id, int Mode, int Date, int Time, uint Status); // TT's import: unsigned status
+#else
         void Status(int Id, int Mode, int Date, int Time, int Status);
+#endif
         void Update(int Id);
         void Complete(int Id);
         void DataChanged(int Id, [MarshalAs(UnmanagedType.Struct)] object Data);
@@ -153,10 +157,14 @@ namespace BittrexDataFeedProxy.interop
         void StatusChanged(int Id, int Code, [MarshalAs(UnmanagedType.Struct)] object Data);
     }
 
-    /// <summary>The core's portfolio given to DoAddingSymbols (no member is called by the feeds).</summary>
+    /// <summary>The core's portfolio given to DoAddingSymbols: the feed's add-symbols dialog adds the symbols chosen.</summary>
     [ComImport, Guid("5D0E2A61-4C1B-4B7E-9F3A-1E0C6B7A2016")]
     public interface IqmAddingSymbol
     {
+        /// <summary>Adds a symbol of the feed to the core's symbol list; 0 or an AddSymbolResults code.</summary>
+        [DispId(1)]
+        int AddSymbol([In][MarshalAs(UnmanagedType.BStr)] string SymbolName, [In][MarshalAs(UnmanagedType.BStr)] string Description,
+            [In][MarshalAs(UnmanagedType.BStr)] string ExchangeName, [In] int Category);
     }
 
 #if !FEED_BITTREX

@@ -182,7 +182,7 @@ namespace PlatformHost
         /// <summary>feed-rt CLSID SYMBOL [FIELD] [SECONDS]: real-time ticks of a symbol.</summary>
         public static int RealTime(string[] args)
         {
-            if (args.Length < 2) return Usage("feed-rt CLSID SYMBOL[|DESCRIPTION[|EXCHANGE]] [trade|bid|ask|FIELD] [SECONDS]");
+            if (args.Length < 2) return Usage("feed-rt CLSID SYMBOL[|DESCRIPTION[|EXCHANGE[|SESSIONS[|TIMEZONE]]]] [trade|bid|ask|FIELD] [SECONDS]");
             DateTime finish = DateTime.Now.AddDays(1);
             return Transaction(args[0], args[1], 1, ParseField(Arg(args, 2, "trade")), DateTime.Now, finish, Arg(args, 3, 10));
         }
@@ -190,7 +190,7 @@ namespace PlatformHost
         /// <summary>feed-history CLSID SYMBOL RESOLUTION FROM TO [FIELD] [SECONDS]: history backfill.</summary>
         public static int History(string[] args)
         {
-            if (args.Length < 5) return Usage("feed-history CLSID SYMBOL[|DESCRIPTION[|EXCHANGE]] tick|minute|hour|day|N FROM TO (yyyy-MM-dd[THH:mm]) [trade|bid|ask|FIELD] [SECONDS]");
+            if (args.Length < 5) return Usage("feed-history CLSID SYMBOL[|DESCRIPTION[|EXCHANGE[|SESSIONS[|TIMEZONE]]]] tick|minute|hour|day|N FROM TO (yyyy-MM-dd[THH:mm]) [trade|bid|ask|FIELD] [SECONDS]");
             return Transaction(args[0], args[1], ParseResolution(args[2]), ParseField(Arg(args, 5, "trade")),
                 DateTime.Parse(args[3], CultureInfo.InvariantCulture), DateTime.Parse(args[4], CultureInfo.InvariantCulture), Arg(args, 6, 10));
         }
@@ -198,13 +198,13 @@ namespace PlatformHost
         /// <summary>feed-dom CLSID SYMBOL [ROWS] [SECONDS]: depth of market.</summary>
         public static int Dom(string[] args)
         {
-            if (args.Length < 2) return Usage("feed-dom CLSID SYMBOL[|DESCRIPTION[|EXCHANGE]] [ROWS] [SECONDS]");
+            if (args.Length < 2) return Usage("feed-dom CLSID SYMBOL[|DESCRIPTION[|EXCHANGE[|SESSIONS[|TIMEZONE]]]] [ROWS] [SECONDS]");
             Symbol symbol = new Symbol(args[1]);
             return Session(args[0], Arg(args, 3, 10), (feed, sink) =>
             {
                 object request = ComCall.NewStruct(ComCall.ParameterType(feed, "ItsSupplierDOM", "SubscribeDOM", 1),
                     "TransactionId", TransactionId, "SymbolName", symbol.Name, "Description", symbol.Description,
-                    "ExchangeName", symbol.Exchange, "ExchangeTimeZoneInformation", "", "NumRows", Arg(args, 2, 10));
+                    "ExchangeName", symbol.Exchange, "ExchangeTimeZoneInformation", symbol.TimeZone, "NumRows", Arg(args, 2, 10));
                 ComCall.Try("SubscribeDOM", () => ComCall.Call(feed, "ItsSupplierDOM", "SubscribeDOM", sink.Object, request));
             }, feed => ComCall.Try("UnsubscribeDOM", () => ComCall.Call(feed, "ItsSupplierDOM", "UnsubscribeDOM", TransactionId)));
         }
@@ -212,11 +212,11 @@ namespace PlatformHost
         /// <summary>feed-statusline CLSID SYMBOL [SECONDS]: the status line (last, bid, ask, daily values) of a symbol.</summary>
         public static int StatusLine(string[] args)
         {
-            if (args.Length < 2) return Usage("feed-statusline CLSID SYMBOL[|DESCRIPTION[|EXCHANGE]] [SECONDS]");
+            if (args.Length < 2) return Usage("feed-statusline CLSID SYMBOL[|DESCRIPTION[|EXCHANGE[|SESSIONS[|TIMEZONE]]]] [SECONDS]");
             Symbol symbol = new Symbol(args[1]);
             return Session(args[0], Arg(args, 2, 10), (feed, sink) =>
                 ComCall.Try("AdviseStatusLine", () => ComCall.Call(feed, "ItsSupplier", "AdviseStatusLine", TransactionId, DatafeedId, SymbolId,
-                    symbol.Name, symbol.Description, 0, 1, 1, 201, 1, symbol.Exchange, "", "")),
+                    symbol.Name, symbol.Description, 0, 1, 1, 201, 1, symbol.Exchange, symbol.Sessions, symbol.TimeZone)),
                 feed => ComCall.Try("UnadviseStatusLine", () => ComCall.Call(feed, "ItsSupplier", "UnadviseStatusLine", TransactionId)));
         }
 
@@ -232,13 +232,13 @@ namespace PlatformHost
             {
                 if (!ComCall.Implements(feed, "ItsSupplierEx"))
                     ComCall.Try("AdviseTransaction", () => ComCall.Call(feed, "ItsSupplier", "AdviseTransaction", TransactionId, DatafeedId, SymbolId, symbol.Name, symbol.Description,
-                        0, 1, resolution, field, 1, symbol.Exchange, fromDate, fromTime, toDate, toTime, "", "", ""));
+                        0, 1, resolution, field, 1, symbol.Exchange, fromDate, fromTime, toDate, toTime, symbol.Sessions, symbol.TimeZone, symbol.TimeZone));
                 else if (realtime)
                     ComCall.Try("AdviseRealtime", () => ComCall.Call(feed, "ItsSupplierEx", "AdviseRealtime", TransactionId, TransactionId, DatafeedId, SymbolId, symbol.Name, symbol.Description,
-                        0, 1, resolution, field, 1, symbol.Exchange, toDate, toTime, "", "", ""));
+                        0, 1, resolution, field, 1, symbol.Exchange, toDate, toTime, symbol.Sessions, symbol.TimeZone, symbol.TimeZone));
                 else
                     ComCall.Try("AdviseHistory", () => ComCall.Call(feed, "ItsSupplierEx", "AdviseHistory", TransactionId, TransactionId, DatafeedId, SymbolId, symbol.Name, symbol.Description,
-                        0, 1, resolution, field, 1, symbol.Exchange, fromDate, fromTime, toDate, toTime, "", "", ""));
+                        0, 1, resolution, field, 1, symbol.Exchange, fromDate, fromTime, toDate, toTime, symbol.Sessions, symbol.TimeZone, symbol.TimeZone));
             }, feed => ComCall.Try("UnadviseTransaction", () => ComCall.Call(feed, "ItsSupplier", "UnadviseTransaction", TransactionId)));
         }
 
@@ -286,6 +286,8 @@ namespace PlatformHost
         class Symbol
         {
             public readonly string Name, Description, Exchange;
+            /// <summary>The symbol's sessions and exchange time zone as the core passes them (4th and 5th part, else empty).</summary>
+            public readonly string Sessions, TimeZone;
 
             public Symbol(string text)
             {
@@ -293,6 +295,8 @@ namespace PlatformHost
                 Name = parts[0];
                 Description = parts.Length > 1 ? parts[1] : parts[0];
                 Exchange = parts.Length > 2 ? parts[2] : "";
+                Sessions = parts.Length > 3 ? parts[3] : "";
+                TimeZone = parts.Length > 4 ? parts[4] : "";
             }
         }
 

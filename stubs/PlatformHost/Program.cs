@@ -24,6 +24,7 @@ namespace PlatformHost
             { "feed-history", DataFeeds.History },
             { "feed-dom", DataFeeds.Dom },
             { "feed-statusline", DataFeeds.StatusLine },
+            { "feed-config", FeedConfig.Run },
             { "trade", Trading.Run },
         };
 

@@ -87,7 +87,11 @@ public class ChartTests
             Assert.False(tb.Disposed);        // still referenced once
             pool.Free(tb);
             Assert.True(tb.Disposed);
-            Application.DoEvents();           // the window thread removes the tool bar
+            for (int i = 0; i < 100 && !found.IsDisposed; i++)
+            {
+                Application.DoEvents();       // the window thread removes the tool bar
+                System.Threading.Thread.Sleep(20);
+            }
             Assert.True(found.IsDisposed);
             var again = pool.Get(hwnd);       // a chart that comes back gets a new tool bar
             Assert.NotSame(tb, again);

@@ -15,7 +15,7 @@ namespace OxyPlotExtensions.Series
             get { return pointsSubTotal; }
         }
 
-        protected override void RenderPoints(OxyPlot.IRenderContext rc, OxyPlot.OxyRect clippingRect, System.Collections.Generic.ICollection<OxyPlot.DataPoint> points)
+        protected override void RenderLine(OxyPlot.IRenderContext rc, OxyPlot.OxyRect clippingRect, System.Collections.Generic.IList<OxyPlot.ScreenPoint> points)
         {
           
             foreach (var dataPoint in PointsSubTotal)
@@ -49,7 +49,7 @@ namespace OxyPlotExtensions.Series
                 RenderingExtensions.DrawLine(rc, p.X, p.Y, dLeft, p.Y, dataPoint.Pen, true);
             }
 
-            base.RenderPoints(rc, clippingRect, points);
+            base.RenderLine(rc, clippingRect, points);
         }
      }
 }

@@ -30,8 +30,9 @@ namespace TTServiceLib
             {
                 const string SERVICE_NAME = "TTService";
                 var sname = ProductPathInfo.ProductPathInfo.ProductName.Replace(" ", "").Replace(".", "");
-                Uri memNamedPipeUri = new Uri("net.pipe://localhost/TTServiceLib/" + SERVICE_NAME + "/" + sname);
+                Uri memNamedPipeUri = IxteTo.WCFConfiguration.ServiceUri(new Uri("net.pipe://localhost/TTServiceLib/" + SERVICE_NAME + "/" + sname));
                 m_host = new ServiceHost(TypeOfTTService(), memNamedPipeUri);
+                IxteTo.WCFConfiguration.ServiceConfig(m_host, typeof(ITTService));
                 m_host.Faulted += MHostOnFaulted;
                 m_host.Open();
                 Trace.TraceInformation("Start TT service.");

@@ -8,7 +8,8 @@ namespace RestApi20.DataTypes
     {
         Complete = 1,
         Aborted = 2,
-        AsyncCompleted = 3
+        AsyncCompleted = 3,
+        HistoryOK = Complete, RequestAsyncCompleted = AsyncCompleted, RequestPending = 4
     };
     public class ChartRec_v1 : ICloneable
     {

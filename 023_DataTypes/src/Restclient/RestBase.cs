@@ -55,7 +55,7 @@ public class RestBase
         headers.Authorization = new AuthenticationHeaderValue("BEARER", accessToken);
         x_req_id++;
         headers.Add("x-request-id", x_req_id.ToString());
-        var product_version = Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductVersion;
+        var product_version = Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductVersion ?? "";
         int i = product_version.LastIndexOf('.');
         if (i > 0) product_version = product_version.Substring(0, i);
         headers.Add("SAXO-Agent", "BraraVex/" + product_version + " (" + Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductName + ")");
@@ -74,7 +74,7 @@ public class RestBase
         req.Headers.Add("Authorization", "Bearer " + accessToken);
         x_req_id++;
         req.Headers.Add("x-request-id", x_req_id.ToString());
-        var product_version = Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductVersion;
+        var product_version = Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductVersion ?? "";
         int i = product_version.LastIndexOf('.');
         if (i > 0) product_version = product_version.Substring(0, i);
         req.Headers.Add("SAXO-Agent", "BraraVex/" + product_version + " (" + Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductName + ")");

@@ -27,7 +27,7 @@ namespace TTATPlugin
 		MTPA_IPluginPropertiesInfo, MTPA_ITradingPluginOrdersModify, MTPA_ITradingPluginOrders3Modify
 	{
 		private const int PluginHostAddressee = 2;
-		private const int LastPriceField = 202;
+		private const int LastPriceField = 201;
 		private const int BidPriceField = 200;
 
 		private ILocalEmailSettingsDlgShow m_mailSender;
@@ -351,7 +351,7 @@ namespace TTATPlugin
 			BugSlayerClientNET.BSClient.Activate();
 			need_log_prices();
 
-			m_mailSender = (ILocalEmailSettingsDlgShow)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("{a812e02b-99da-4420-9c5c-af0bdb65b1bd}")));
+			m_mailSender = (ILocalEmailSettingsDlgShow)IxteTo.ComActivator.CreateInstance(Type.GetTypeFromCLSID(new Guid("{a812e02b-99da-4420-9c5c-af0bdb65b1bd}")));
 			m_mailSender.Show(-1, string.Empty, this);
 		}
 
@@ -640,7 +640,7 @@ namespace TTATPlugin
 			if (m_proxy == null)
 			{
 				IxteTo.HttpReg.HttpUtils.CheckHttpRegistered();
-				m_proxy =  (ITTProxy)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("b8c1de00-24cd-4e79-bee0-150c46c716fb")));
+				m_proxy =  (ITTProxy)IxteTo.ComActivator.CreateInstance(Type.GetTypeFromCLSID(new Guid("b8c1de00-24cd-4e79-bee0-150c46c716fb")));
 				m_proxy.Advise();
 			}
 			//create the client

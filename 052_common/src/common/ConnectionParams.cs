@@ -48,6 +48,11 @@ namespace PaperTrading.Plugin
             return DataSource + '|' + DataID;
         }
 
+        public override string ToString()
+        {
+            return AsString();
+        }
+
         public bool Equals(ConnectionParams other)
         {
             if (ReferenceEquals(null, other)) return false;

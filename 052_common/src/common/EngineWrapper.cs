@@ -9,8 +9,8 @@ namespace PaperTrading.Plugin
         private static MethodInfo getFactoryMethod(Type[] signature)
         {
             var process_file = Process.GetCurrentProcess();
-            var process_dir  = Path.GetDirectoryName( process_file.MainModule.FileName);
-            var engine_asm   = Assembly.LoadFrom(process_dir + "\\PaperTradingEngine.dll");
+            var process_dir  = Path.GetDirectoryName( typeof(EngineWrapper).Assembly.Location);
+            var engine_asm   = Assembly.LoadFrom(Path.Combine(process_dir, "PaperTradingEngine.dll"));
             var factory      = engine_asm.GetType("PaperTrading.Engine.Factory");
             var method       = factory.GetMethod("Create", signature);
             return method;

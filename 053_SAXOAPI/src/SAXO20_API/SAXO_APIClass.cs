@@ -213,7 +213,7 @@ namespace SAXO_API
                     string assetType = "";
                     string symbol = "";
                     string contractName = "";
-                    Rest20.ParseSymbolName(curcontr, out assetType, out symbol, out contractName);
+                    Rest20.ParseSymbolName(curcontr, ref assetType, ref symbol, ref contractName);
                     symbol = GetUIC(symbol);
                     if (assetType == AssetType && !tmp.ContainsKey(symbol))
                     {
@@ -736,7 +736,7 @@ TORLAFENSubscrType.SubscrType_Minute == SubscrInfo.m_SubscrType ? (202 == Subscr
 
                 Log("UpdateUserInfo Start");
                 bool bReAuth = false;
-                UpdateUserInfo(out bReAuth);
+                UpdateUserInfo(ref bReAuth);
                 Log("UpdateUserInfo Finish");
 
                 if (user_info != null)

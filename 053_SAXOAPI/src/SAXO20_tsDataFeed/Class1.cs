@@ -727,15 +727,13 @@ namespace SAXO_API
 		}
 		private void WBSConnect(bool bDemoMode)
 		{
-			wbs = new WebSocket((bDemoMode? _webSocketConnectionUrl : _webSocketConnectionUrl_LIVE) + "?contextId=" + Rest20.GetContextID());
+			wbs = new WebSocket((bDemoMode? _webSocketConnectionUrl : _webSocketConnectionUrl_LIVE) + "?contextId=" + Rest20.GetContextID()
+				+ "&authorization=" + Uri.EscapeDataString("BEARER " + saxo_auth.GetAccessToken()));	// websocket-sharp sends no custom headers: SAXO takes the token as a query parameter
 			wbs.EmitOnPing = true;
 			wbs.WaitTime = TimeSpan.FromSeconds(40);
-			wbs.CustomHeaders = new Dictionary<string, string> 
-			{
-				{ "Authorization", "BEARER " + saxo_auth.GetAccessToken()},
-				{ "Host", "ab.orange.saxobank.com"}
-			};
+			if (wbs.IsSecure)
 			wbs.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;
+			if (wbs.IsSecure)
 			Log("EnabledSslProtocols= " + wbs.SslConfiguration.EnabledSslProtocols);
 			wbs.WaitTime = new TimeSpan(0, 1, 0);//1 min
 			wbs.OnError += wbs_OnError;

@@ -162,6 +162,6 @@ namespace SAXO_API
 
         public enum ChanelStreamType { None, ticker, trades, book, candles};
         
-        public enum LogLevel { All, NoRT };
+        public enum LogLevel { All, NoRT, LOGLEVEL_ERROR = NoRT, LogActivity = All };
     }
 }

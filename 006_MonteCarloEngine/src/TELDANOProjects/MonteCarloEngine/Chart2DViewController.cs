@@ -11,15 +11,13 @@ namespace BrineLia.SyraRia
         {
             this.UnbindMouseDown(OxyMouseButton.Right);
             this.UnbindMouseDown(OxyMouseButton.Left);
-            this.BindMouseDown(OxyMouseButton.Right, OxyPlot.PlotCommands.SeriesSelect);
             this.BindMouseDown(OxyMouseButton.Right, OxyPlot.PlotCommands.SnapTrack);
             
-            this.BindMouseDown(OxyMouseButton.Left, OxyPlot.PlotCommands.SeriesSelect);
             this.BindMouseDown(OxyMouseButton.Left, OxyPlot.PlotCommands.PanAt);
             this.UnbindKeyDown(OxyKey.C, OxyModifierKeys.Control | OxyModifierKeys.Alt);
         }
 
-        protected override void BindCore(OxyInputGesture gesture, IViewCommand command)
+        protected new void BindCore(OxyInputGesture gesture, IViewCommand command)
         {
             if (command != null)
             {

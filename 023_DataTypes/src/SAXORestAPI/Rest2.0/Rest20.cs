@@ -15,10 +15,10 @@ namespace RestApi20
 {
     public class Rest20 : RestBase
     {
-        private const string s_apiServer = "https://gateway.saxobank.com/sim/openapi/";
-        private const string s_apiRealServer = "https://gateway.saxobank.com/openapi/";
-        private const string _webSocketAuthorizationUrl_SIM = "https://streaming.saxobank.com/sim/openapi/streamingws/authorize";
-        private const string _webSocketAuthorizationUrl_LIVE = "https://streaming.saxobank.com/openapi/streamingws/authorize";
+        private static readonly string s_apiServer = ServerUrl.Get("https://gateway.saxobank.com/sim/openapi/");
+        private static readonly string s_apiRealServer = ServerUrl.Get("https://gateway.saxobank.com/openapi/");
+        private static readonly string _webSocketAuthorizationUrl_SIM = ServerUrl.Get("https://streaming.saxobank.com/sim/openapi/streamingws/authorize");
+        private static readonly string _webSocketAuthorizationUrl_LIVE = ServerUrl.Get("https://streaming.saxobank.com/openapi/streamingws/authorize");
         private const string FINISH_STATUS = "!!!!END";
 
         private static string _contextId = (Environment.TickCount & Int32.MaxValue).ToString();

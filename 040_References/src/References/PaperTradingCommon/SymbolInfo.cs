@@ -2,8 +2,8 @@ using System;
 using ATPluginInterfaceInterop;
 
 namespace PaperTrading.Plugin {
-    public class SymbolInfo  {
-		public static MTPA_MCSymbolInfo2 asStruct( string SymbolName) {
+    public static class SymbolInfo  {
+		public static MTPA_MCSymbolInfo2 asStruct( this string SymbolName) {
 			string str = SymbolName;
 			string[] strArr = str.Split( new char[] { '|' });
 			MTPA_MCSymbolCurrency currency = default(MTPA_MCSymbolCurrency);
@@ -30,7 +30,7 @@ namespace PaperTrading.Plugin {
 			};
 		}
 
-		public static string asString( MTPA_MCSymbolInfo2 SymbolInfo) {
+		public static string asString( this MTPA_MCSymbolInfo2 SymbolInfo) {
 			string str = SymbolInfo.SymbolName;
 			str += '|' + SymbolInfo.SymbolCategory.ToString();
 			str += '|' + SymbolInfo.SymbolExchange;

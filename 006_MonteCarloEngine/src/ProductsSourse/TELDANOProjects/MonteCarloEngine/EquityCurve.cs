@@ -291,7 +291,7 @@ namespace MonteCarloEngine
             Settings = settings;
             switch (type)
             {
-                case AnalysisType.ABCD:
+                case AnalysisType.eShuffled:
                     {
                         Action act = () => GenerateABCD();
                         act.BeginInvoke((ar) =>

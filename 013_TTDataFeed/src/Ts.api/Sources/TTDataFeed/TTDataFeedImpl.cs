@@ -399,7 +399,7 @@ namespace TTDataFeedImpl {
 				HttpUtils.CheckHttpRegistered();
 
 				Type TTProxyType = Type.GetTypeFromCLSID(new Guid("b8c1de00-24cd-4e79-bee0-150c46c716fb"));
-				this.m_proxy = (ITTProxy)Activator.CreateInstance(TTProxyType);
+				this.m_proxy = (ITTProxy)ComActivator.CreateInstance(TTProxyType);
 				this.m_proxy.Advise();
 			}
 		}

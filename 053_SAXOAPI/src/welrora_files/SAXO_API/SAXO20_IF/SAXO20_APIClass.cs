@@ -209,7 +209,7 @@ namespace SAXO_API {
         foreach (TORLAFENAvgPositionChangedEvent ri in BalanceRefSubscr.Values.ToList())
         {
           TORLAFENAvgPositionChangedEvent pe = ri;
-          InitBalanceAccountInfo(ri.m_Account, null, ref pe);
+          InitBalanceAccountInfo(ri.m_Account, (IDictionary<string, JToken>)null, ref pe);
           pe.m_Account = GetAccountAliasByID(ri.m_Account);
           if (OnAvgPositionChanged != null)
             OnAvgPositionChanged(pe);
@@ -626,8 +626,8 @@ namespace SAXO_API {
     private const string SYMLIST_ALL = "*";
     private const string UNDEF_EXCH = "UNDEF";
 
-    private const string _webSocketConnectionUrl = "wss://streaming.saxobank.com/sim/openapi/streamingws/connect";
-    private const string _webSocketConnectionUrl_LIVE = "wss://streaming.saxobank.com/openapi/streamingws/connect";
+    private static readonly string _webSocketConnectionUrl = ServerUrl.Get("wss://streaming.saxobank.com/sim/openapi/streamingws/connect");
+    private static readonly string _webSocketConnectionUrl_LIVE = ServerUrl.Get("wss://streaming.saxobank.com/openapi/streamingws/connect");
 
     private const string BALANCE_CASH = "CashBalance";
     private const string BALANCE_CASH2 = "CashAvailableForWithdrawal";

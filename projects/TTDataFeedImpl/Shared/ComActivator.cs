@@ -1,0 +1,93 @@
+// IxteTo.ComActivator: creates a COM class from its CLSID type as Activator.CreateInstance does; where the runtime has
+// no COM registration (Mono), it creates the .NET class registered under that CLSID from the assemblies loaded or lying
+// beside this one (the platform's install folder), as an in-process CoCreateInstance of a .NET COM server would.
+// The object is handed out as COM would: cast to an interface, it answers for the interface of the same IID that the
+// class implements, whichever assembly declares it (each client compiles its own copy of the interface, e.g. ITTProxy).
+// Compiled by TTDataFeedImpl and TTATPlugin.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+
+namespace IxteTo
+{
+    internal static class ComActivator
+    {
+        public static object CreateInstance(Type comType)
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+                return Activator.CreateInstance(comType);
+
+            Guid clsid = comType.GUID;
+            Func<Assembly, Type> find = assembly =>
+            {
+                Type[] types;
+                try { types = assembly.GetTypes(); }
+                catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
+                catch (Exception) { return null; }
+                return types.FirstOrDefault(t => t.IsClass && !t.IsAbstract && t.IsDefined(typeof(GuidAttribute), false) && t.GUID == clsid);
+            };
+            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(find).FirstOrDefault(t => t != null);
+            if (type == null)
+            {
+                string folder = Path.GetDirectoryName(typeof(ComActivator).Assembly.Location);
+                foreach (string file in Directory.GetFiles(folder, "*.dll"))
+                {
+                    try { type = find(Assembly.LoadFrom(file)); }
+                    catch (Exception) { }
+                    if (type != null)
+                        break;
+                }
+            }
+            return type != null ? new ComObject(Activator.CreateInstance(type)).GetTransparentProxy() : Activator.CreateInstance(comType);
+        }
+
+        /// <summary>QueryInterface by IID over a .NET object: calls go to the member of the same name of its interface with that IID.</summary>
+        class ComObject : RealProxy, IRemotingTypeInfo
+        {
+            readonly object m_target;
+
+            public ComObject(object target) : base(typeof(MarshalByRefObject)) { m_target = target; }
+
+            public string TypeName { get; set; }
+
+            Type Implementation(Type iface)
+            {
+                return m_target.GetType().GetInterfaces().FirstOrDefault(i => i == iface || i.GUID == iface.GUID);
+            }
+
+            public bool CanCastTo(Type fromType, object o)
+            {
+                return fromType.IsInstanceOfType(m_target) || fromType.IsInterface && Implementation(fromType) != null;
+            }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                var method = (MethodInfo)call.MethodBase;
+                try
+                {
+                    Type iface = method.DeclaringType.IsInterface ? Implementation(method.DeclaringType) : null;
+                    MethodInfo target = iface != null ? iface.GetMethod(method.Name, method.GetParameters().Select(p => p.ParameterType).ToArray()) ?? iface.GetMethod(method.Name) : method;
+                    object[] args = call.Args;
+                    object result = target.Invoke(m_target, args);
+                    if (result != null && method.ReturnType != typeof(void) && !method.ReturnType.IsInstanceOfType(result))
+                        result = Convert.ChangeType(result, method.ReturnType);
+                    return new ReturnMessage(result, args, args.Length, call.LogicalCallContext, call);
+                }
+                catch (TargetInvocationException ex)
+                {
+                    return new ReturnMessage(ex.InnerException, call);
+                }
+                catch (Exception ex)
+                {
+                    return new ReturnMessage(ex, call);
+                }
+            }
+        }
+    }
+}

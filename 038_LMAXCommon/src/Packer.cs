@@ -86,7 +86,7 @@ namespace LMAX.Common
             return ret;
         }
 
-        public static byte[] Pack<T>(params T[] _items)
+        public static byte[] Pack<T>(this T[] _items)
         {
             if (typeof (T).Equals(typeof (RTTick)))
             {
@@ -144,7 +144,7 @@ namespace LMAX.Common
             using (MemoryStream ms = new MemoryStream())
             {
                 Serializer.Serialize(ms, _items);
-                return ms.GetBuffer();
+                return ms.ToArray();
             }
         }
 

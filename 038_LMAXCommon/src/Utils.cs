@@ -20,7 +20,7 @@ namespace LMAX.Common
     /// <summary>
     /// Some usable stuff
     /// </summary>
-    public static class Utils
+    public static partial class Utils
     {
         [ComVisible(true)]
         public class MarshalByRefObjectInfiniteLifeTime : MarshalByRefObject
@@ -37,7 +37,7 @@ namespace LMAX.Common
         /// <param name="_ptr">and will be like string or TObject or something like this</param>
         public static void ReleaseComRef<T>(T _ptr)
         {
-            if (!ReferenceEquals(null, _ptr))
+            if (!ReferenceEquals(null, _ptr) && Marshal.IsComObject(_ptr))
             {
                 Marshal.ReleaseComObject(_ptr);
             }
@@ -48,7 +48,7 @@ namespace LMAX.Common
         /// </summary>
         public static void FinalReleaseComRef<T>(T _ptr)
         {
-            if (!ReferenceEquals(null, _ptr))
+            if (!ReferenceEquals(null, _ptr) && Marshal.IsComObject(_ptr))
             {
                 Marshal.FinalReleaseComObject(_ptr);
             }
@@ -56,7 +56,7 @@ namespace LMAX.Common
 
         public static void FinalReleaseComRef<T>(ref T _ptr)
         {
-            if (!ReferenceEquals(null, _ptr))
+            if (!ReferenceEquals(null, _ptr) && Marshal.IsComObject(_ptr))
             {
                 Marshal.FinalReleaseComObject(_ptr);
             }
@@ -363,7 +363,7 @@ namespace LMAX.Common
 
         #region string-t conversion
 
-        public static T FromString<T>(String _str)
+        public static T FromString<T>(this String _str)
         {
             byte[] base64EncodedBytes = Convert.FromBase64String(_str);
             using (MemoryStream ms = new MemoryStream(base64EncodedBytes))
@@ -373,7 +373,7 @@ namespace LMAX.Common
             }
         }
 
-        public static String AsString<T>(T _obj)
+        public static String AsString<T>(this T _obj)
         {
             using (MemoryStream ms = new MemoryStream())
             {

@@ -150,16 +150,16 @@ namespace BittrexDataFeed
             LogText(message);
             switch (_new_state)
             {   // its OK
-                case ConnectionState.ACTIVE:
+                case ConnectionState.Connected:
                     fire_connection_status(ConnectionStatus.CONNECTED);
                     break;
                 // error
-                case ConnectionState.FATAL:
-                case ConnectionState.EXHAUSTED:
+                case ConnectionState.Disconnected:
+                case ConnectionState.ReConnecting:
                     fire_connection_status(ConnectionStatus.DISCONNECTED);
                     break;
                 // problem
-                case ConnectionState.CONNECTING:
+                case ConnectionState.Connecting:
                     fire_connection_status(ConnectionStatus.CONNECTING);
                     break;
             }
@@ -788,7 +788,7 @@ namespace BittrexDataFeed
                 if (req_params.m_status != ConnectionStatus.CONNECTED)
                     fire_connection_status(Id, ConnectionStatus.CONNECTED);
 
-                if ((int)rtTick.Data.Field.FromFieldType() == req_params.m_Field)
+                if ((int)IxteTo.Utils.FromFieldType(rtTick.Data.Field) == req_params.m_Field)
                 {
                     m_sink2.OnEvent(Id, tagSupplierEvent.TS_SUPPLIER_EVENT_DATA_CHANGED_V3, BarsPack.Bars2Bytes(new[] { rtTick.AsSTick(true) }));
                     m_sink2.OnEvent(Id, tagSupplierEvent.TS_SUPPLIER_EVENT_UPDATE, null);

@@ -129,6 +129,8 @@ namespace PlatformHost
             MethodInfo method = new[] { type }.Concat(type.GetInterfaces())
                 .SelectMany(t => t.GetMethods())
                 .FirstOrDefault(m => m.Name == name && (argCount < 0 || m.GetParameters().Length == argCount));
+            if (method == null) // a class its host calls directly (.NET wrapper, not COM) has the rest as public methods
+                method = target.GetType().GetMethods().FirstOrDefault(m => m.Name == name && (argCount < 0 || m.GetParameters().Length == argCount));
             if (method == null)
                 throw new MissingMethodException(iface, name);
             return method;
@@ -167,6 +169,8 @@ namespace PlatformHost
             for (int i = 0; i < namesAndValues.Length; i += 2)
             {
                 FieldInfo field = type.GetField((string)namesAndValues[i]);
+                if (field == null) // this import of the structure has no such field
+                    continue;
                 object v = namesAndValues[i + 1];
                 if (field.FieldType.IsEnum && v is string)
                     v = Enum.Parse(field.FieldType, (string)v, true);

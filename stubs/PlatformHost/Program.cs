@@ -25,7 +25,10 @@ namespace PlatformHost
             { "feed-dom", DataFeeds.Dom },
             { "feed-statusline", DataFeeds.StatusLine },
             { "feed-config", FeedConfig.Run },
+            { "feed-properties", FeedProperties.Run },
             { "trade", Trading.Run },
+            { "broker", BrokerApi.Run },
+            { "bc-api", BarchartApi.Run },
         };
 
         [STAThread]

@@ -137,6 +137,10 @@ Steps, in order:
                         break;
                     case "account":
                         account = value;
+                        // the trader's account, where the plug-in keeps it in its trader parameters (the core's trader settings)
+                        FieldInfo accountField = host.TraderAdditionalParams == null ? null : host.TraderAdditionalParams.GetType().GetField("Account");
+                        if (accountField != null)
+                            accountField.SetValue(host.TraderAdditionalParams, value);
                         break;
                     case "rt":
                         ComCall.Try("SubscribeToRT", () => ComCall.Call(plugin, "MTPA_ITradingPluginSymbology", "SubscribeToRT", brokerSymbol));

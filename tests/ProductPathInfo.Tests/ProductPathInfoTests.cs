@@ -21,9 +21,16 @@ namespace ProductPathInfo.Tests
             }
             finally
             {
-                Registry.CurrentUser.DeleteSubKeyTree(Paths.ProductRegistry, false);
-                Registry.LocalMachine.DeleteSubKeyTree(Paths.ProductRegistry, false);
+                DeleteValue(key, "MSDataPath");
+                DeleteValue(Paths.DatabaseStorageRegistry, "Path");
             }
+        }
+
+        static void DeleteValue(string fullKey, string name)
+        {
+            RegistryKey root = fullKey.StartsWith(Registry.CurrentUser.Name) ? Registry.CurrentUser : Registry.LocalMachine;
+            using (RegistryKey key = root.OpenSubKey(fullKey.Substring(root.Name.Length + 1), true))
+                key?.DeleteValue(name, false);
         }
 
         [Fact]

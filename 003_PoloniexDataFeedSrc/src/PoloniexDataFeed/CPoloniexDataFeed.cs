@@ -23,7 +23,7 @@ namespace PoloniexDataFeed
 	using IxteTo.DataFeeds;
 	using IxteTo.ReqInfos;
 	using IxteTo.SymbolInfos;
-	using IxteTo.Utils;
+	using static IxteTo.Utils;
 
 	using PoloniexDataFeed.View;
 	using PoloniexDataFeed.ViewModel;
@@ -192,7 +192,7 @@ namespace PoloniexDataFeed
 		#endregion
 
 		// ReSharper disable InconsistentlySynchronizedField
-		public void Async(ActiveObject.TVoidFunc _lamda)
+		public void Async(IxteTo.ActiveObject.TVoidFunc _lamda)
 		{
 			try
 			{
@@ -649,7 +649,7 @@ namespace PoloniexDataFeed
 				LogText(string.Format("Process history transaction {0} [{1}, {2}] {3} {4} for {5}", Id, dt_start, dt_finish, ResolutionSize, (Resolution)_Resolution, st_info));
 
 				//Начинаем загрузку
-				Service.MarketData.LoadData(new HDataRequest(SymbolName, Utils.FromField((Field) _Field), (Resolution) _Resolution, dt_start, dt_finish, Id), this.OnHistoryTransaction);
+				Service.MarketData.LoadData(new HDataRequest(SymbolName, IxteTo.Utils.FromField((Field) _Field), (Resolution) _Resolution, dt_start, dt_finish, Id), this.OnHistoryTransaction);
 			}
 			else
 			{
@@ -713,7 +713,7 @@ namespace PoloniexDataFeed
 
 				if (bReqTrade)
 				{
-                    Service.MarketData.SubscribeToRT(new RTSymbolRequest(SymbolName, Utils.FromField((Field)_Field)), OnRealTime);
+                    Service.MarketData.SubscribeToRT(new RTSymbolRequest(SymbolName, IxteTo.Utils.FromField((Field)_Field)), OnRealTime);
 				}
 			}
 			else
@@ -852,7 +852,7 @@ namespace PoloniexDataFeed
 					fire_connection_status(Id, ConnectionStatus.Connected);
 				}
 
-				if ((int)rtTick.Data.Field.FromFieldType() == req_params.m_Field)
+				if ((int)IxteTo.Utils.FromFieldType(rtTick.Data.Field) == req_params.m_Field)
 				{
 					m_sink2.OnEvent(Id, tagSupplierEvent.TS_SUPPLIER_EVENT_DATA_CHANGED_V3, BarsPack.Bars2Bytes(new[] { rtTick.AsSTick(true) }));
 					m_sink2.OnEvent(Id, tagSupplierEvent.TS_SUPPLIER_EVENT_UPDATE, null);
@@ -1041,7 +1041,7 @@ namespace PoloniexDataFeed
 					}
 				}
 				if (bReqUn)
-                    Service.MarketData.UnSubscribeFromRT(new RTSymbolRequest(sSymName, Utils.FromField((Field)req_params.m_Field)), OnRealTime);
+                    Service.MarketData.UnSubscribeFromRT(new RTSymbolRequest(sSymName, IxteTo.Utils.FromField((Field)req_params.m_Field)), OnRealTime);
 
 				LogText(string.Format("Process realtime transaction {0} Complete()", Id));
 			}
@@ -1049,7 +1049,7 @@ namespace PoloniexDataFeed
 			{
 				SBarRequestData req_params = m_Requests.GetHTReq(Id);
 
-				Service.MarketData.StopLoadData(new HDataRequest(req_params.m_Symbol, Utils.FromField((Field)req_params.m_Field), (Resolution)req_params.m_Resolution, req_params.m_start, req_params.m_finish, Id), this.OnHistoryTransaction);
+				Service.MarketData.StopLoadData(new HDataRequest(req_params.m_Symbol, IxteTo.Utils.FromField((Field)req_params.m_Field), (Resolution)req_params.m_Resolution, req_params.m_start, req_params.m_finish, Id), this.OnHistoryTransaction);
 
 				m_Requests.RemoveHTReq(Id);
 			}

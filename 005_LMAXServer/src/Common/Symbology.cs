@@ -87,10 +87,10 @@ namespace LMAX.Server
 		{
 			switch (_new_state)
 			{
-				case ConnectionState.Connected:
+				case ConnectionState.Login:
 					_on_connected();
 					break;
-				case ConnectionState.Disconnected:
+				case ConnectionState.Logout:
 					_on_disconnected();
 					break;
 			}
@@ -130,9 +130,9 @@ namespace LMAX.Server
 				var list = new List<Instrument>();
 				_request_instruments("", list);
 
-				m_symbols_loading = false;
-				m_symbols_loaded = true;
 				_added(list.ToArray());
+				// loaded once the instruments are in the collection (_added runs on the processing channel)
+				m_ctx.Async(() => { m_symbols_loading = false; m_symbols_loaded = true; });
 				// запускаем не из рабочего потока так как там может быть более одного слота подписавшегося на событие
 				// и тогда бот будет ставить задания на выполнение в J оториваясь на подписавшихся
 				// а те, руководствуясь своими интересами, могут невсегда освобождать рабочую очередь
@@ -353,7 +353,7 @@ namespace LMAX.Server
 
 				switch (_new_state)
 				{
-					case ConnectionState.Connected:
+					case ConnectionState.Login:
 						lock (this)
 						{
 							foreach (var tran in m_active_transactions)
@@ -912,7 +912,7 @@ namespace LMAX.Server
 						}
 						catch (Exception e)
 						{
-							if (m_ctx.State == ConnectionState.Connected)
+							if (m_ctx.State == ConnectionState.Login)
 							{
 								Trace.TraceError("Error during request: {0}", e);
 								Thread.Sleep(100);
@@ -1524,11 +1524,11 @@ namespace LMAX.Server
 			{
 				switch (_new_state)
 				{
-					case ConnectionState.Connected:
+					case ConnectionState.Login:
 						m_ctx.Session.MarketDataChanged += _MarketDataChanged;
 						ReSubscribe();
 						break;
-					case ConnectionState.Disconnected:
+					case ConnectionState.Logout:
 						m_ctx.Session.MarketDataChanged -= _MarketDataChanged;
 						break;
 				}
@@ -1909,7 +1909,7 @@ namespace LMAX.Server
 			{
 				switch (_new_state)
 				{
-					case ConnectionState.Disconnected:
+					case ConnectionState.Logout:
 						_on_disconnected();
 						break;
 				}

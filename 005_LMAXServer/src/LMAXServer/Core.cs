@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using LMAX.Common;
-using LMAX.Common.Utils;
+using static LMAX.Common.Utils;
 
 namespace LMAX.Server
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using LMAX.Common;
-using LMAX.Common.Utils;
+using static LMAX.Common.Utils;
 
 namespace LMAX.Server
 {
@@ -22,13 +22,13 @@ namespace LMAX.Server
         {
             switch( _new_state )
             {
-            case ConnectionState.ESTABLISHED:
+            case ConnectionState.Login:
                 m_ctx.Session.OrderChanged          += _OrderChanged;
                 m_ctx.Session.OrderExecuted         += _OrderExecuted;
                 m_ctx.Session.InstructionRejected   += _InstructionRejected; 
                 break;
 
-            case ConnectionState.STOPPING:
+            case ConnectionState.Logout:
                 m_ctx.Session.OrderChanged          -= _OrderChanged;
                 m_ctx.Session.OrderExecuted         -= _OrderExecuted;
                 m_ctx.Session.InstructionRejected   -= _InstructionRejected; 
@@ -36,8 +36,8 @@ namespace LMAX.Server
                 _removed_all();
                 break;
 
-            case ConnectionState.STOPPED:
-                if( _old_state == ConnectionState.ESTABLISHED )
+            case ConnectionState.Connecting:
+                if( _old_state == ConnectionState.Login )
                 {
                     m_ctx.Session.OrderChanged          -= _OrderChanged;
                     m_ctx.Session.OrderExecuted         -= _OrderExecuted;

@@ -86,8 +86,8 @@ namespace PoloniexServer
             private static object syncSymbol = new object();
             public static DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-            private const string _urlApiStream = "wss://api2.poloniex.com";
-            private const string _urlApi = "https://poloniex.com/";
+            private static readonly string _urlApiStream = Environment.GetEnvironmentVariable("POLONIEX_WS_URL") ?? "wss://api2.poloniex.com";
+            private static readonly string _urlApi = Environment.GetEnvironmentVariable("POLONIEX_API_URL") ?? "https://poloniex.com/";
             private const string HEARTBEAT_CODE = "1010";
 
             private event SyncCheckInvocation OnSyncCheckInvocation;
@@ -555,7 +555,7 @@ namespace PoloniexServer
                 var rttics = new RTTick[trades.Length];
                 for (int i = trades.Length - 1; i >= 0; i--)
                 {
-                    rttics[trades.Length - 1 - i] = new RTTick((trades[i].Type == OpenLimit.OpenLimitType.Ask) ? FieldType.Sell : FieldType.Buy,
+                    rttics[trades.Length - 1 - i] = new RTTick((trades[i].Type == OperationType.sell) ? FieldType.Sell : FieldType.Buy,
                                  trades[i].Rate, Convert.ToDouble(symbol.VerifyVolumeMultiplierWarning(Resolution.Tick, (decimal)trades[i].Amount, false, false)), trades[i].Date, symbol.SymbolJob);
                 }
                 return rttics;
@@ -886,6 +886,7 @@ namespace PoloniexServer
                     var dataStream = response.GetResponseStream();
                     var reader = new StreamReader(dataStream);
                     data = reader.ReadToEnd();
+                    response.Close();
                     if (data[0] != '[' && data.IndexOf('[') > -1)
                     {
                         data = data.Substring(data.IndexOf('['));
@@ -904,7 +905,7 @@ namespace PoloniexServer
 
             public Dictionary<string, Currency> GetCurrencies(IRequestsMonitoring rMon, out bool hasError, out string error)
             {
-                string str = "https://poloniex.com/public?command=returnCurrencies";
+                string str = _urlApi + "public?command=returnCurrencies";
                 string data = GetData(str, rMon, out hasError, out error);
 
                 try
@@ -937,7 +938,7 @@ namespace PoloniexServer
 
             public Dictionary<string, Ticker> GetTicker(IRequestsMonitoring rMon, out bool hasError, out string error)
             {
-                string str = "https://poloniex.com/public?command=returnTicker";
+                string str = _urlApi + "public?command=returnTicker";
                 string data = GetData(str, rMon, out hasError, out error);
 
                 try
@@ -1184,7 +1185,7 @@ namespace PoloniexServer
 
                 var marketDepth = new OrderBookItem
                                       {
-                                          Type = (int)data[1] == 0 ? OperationType.Remove : OperationType.Update,
+                                          Type = (int)data[1] == 0 ? OperationType.sell : OperationType.buy,
                                           Price = (double)data[2],
                                           Amount = (double)data[3],
                                           TimeTick = DateTime.UtcNow

@@ -163,8 +163,10 @@ namespace LMAX.Server.Proxy
 			Trace.TraceInformation("Start creating server");
 
 			var server_host_type = Type.GetTypeFromCLSID(new Guid("6273d759-f429-486b-969e-3e182045508a"));
-			s_com_server = System.Activator.CreateInstance(server_host_type);
-			configure_net_remoting();
+			// No registered server host (no COM here): LMAXServer.dll is loaded into this process.
+			try { s_com_server = System.Activator.CreateInstance(server_host_type); }
+			catch (Exception _e) { s_com_server = null; Trace.TraceInformation("no LMAX server host: {0}", _e.Message); }
+			if (null != s_com_server) configure_net_remoting();
 
 			m_accessor = (ILMAXServerAccessor)System.Activator.CreateInstanceFrom(
 						   RootDir + "LMAXServer.dll",

@@ -152,7 +152,7 @@ namespace LMAX.Server.Proxy
 				{
 					switch (_new_state)
 					{
-						case ConnectionState.DISCONNECTED:
+						case ConnectionState.Logout:
 						{
 							lock(this)
 							{

@@ -131,6 +131,7 @@ namespace belrato
                 return bRes;
 
             StartRTTimer(); 
+            Disconnecting.Reset();
 
             Connection.Username = strLogin;
             Connection.Password = strPassword;
@@ -144,6 +145,7 @@ namespace belrato
             {
                 Connection.Mode = ConnectionMode.Auto;
             }
+            Connection.StatusChange -= new Connection.StatusChangeEventHandler(_client_StatusChangeEventHandler);
             Connection.StatusChange += new Connection.StatusChangeEventHandler(_client_StatusChangeEventHandler);
             bRes = (int)RES_OK;
             return bRes;
@@ -577,7 +579,7 @@ namespace belrato
                     SymListRequestState myState = new SymListRequestState();
                     m_SymListRequests[strSymbol] = myState;
 
-                    HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create("http://extras.ddfplus.com/instruments/?lookup=" + strSymbol);
+                    HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(InstrumentsUrl.Get("http://extras.ddfplus.com/instruments/") + "?lookup=" + strSymbol);
                     req.AutomaticDecompression = DecompressionMethods.GZip;
                     myState.request = req;
                     myState.symbol = strSymbol;
@@ -617,7 +619,7 @@ namespace belrato
                     string sExchArg =((sExch != strExchange && 'X' == sExch[0]) || CRYPTO_EXCHANGE_NAME == sExch) ? "exchangemic=" + sExch : "exchange=" + sExch;
                     Log("RequestSymbolListByExchange: " + sExchArg);
 
-                    HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create("http://extras.ddfplus.com/instruments/?" + sExchArg);
+                    HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(InstrumentsUrl.Get("http://extras.ddfplus.com/instruments/") + "?" + sExchArg);
                     req.AutomaticDecompression = DecompressionMethods.GZip;
                     myState.request = req;
                     myState.exchange = strExchange;

@@ -805,7 +805,7 @@ namespace BridaRoAPI
                 string key = subscribe_key("", "Balance", account);
                 if (m_subscribtions.ContainsKey(key)) return;
 
-                SubscribeValue val = new SubscribeValue(new TcpSocketConnection(m_tcp_host, m_tcp_port, OnBalance, connection_loss), 1);
+                SubscribeValue val = new SubscribeValue(new TcpSocketConnection(m_tcp_host, m_tcp_port, data => OnBalance(account, data), connection_loss), 1);
                 m_subscribtions.Add(key, val);
 
                 if (m_connectLossDetected == true) return;
@@ -1193,7 +1193,7 @@ namespace BridaRoAPI
             }
         }
 
-        void OnBalance(string balanceStr)
+        void OnBalance(string account, string balanceStr)
         {
             if (m_log_answers) Trace.TraceInformation("fromAPI (TCP): {0}", balanceStr);
             try
@@ -1210,7 +1210,7 @@ namespace BridaRoAPI
                     double investm = (values[2] == string.Empty || values[2].Length == 0 ? 0.0 : Double.Parse(values[2], m_format));
                     double amount = liquid + investm;
                     if (amount != 0.0) last_non_null_balance = amount;
-                    m_balance_updates(currency, last_non_null_balance);
+                    m_balance_updates(account, last_non_null_balance);
                 }
             }
             catch (Exception ex)
@@ -1657,7 +1657,7 @@ namespace BridaRoAPI
                         double close = Double.Parse(val[4], m_format);
                         int volume = int.Parse(val[5]);
 
-                        m_last_BarRequest_data[hash].Add(new BarData(date, low, open, high, close, volume));
+                        m_last_BarRequest_data[hash].Add(new BarData(date, open, high, low, close, volume));
                     }
                 }
                 catch (Exception) { }

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using ATExplorerInterface;
 using Com.Lmax.Api;
-using LMAX.Com;
 using Microsoft.Win32;
 using ProductPathInfo;
 

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using IxteTo.ActiveObject;
-using Utils = IxteTo.Utils;
+using Utils = LMAX.Common.Utils;
 
 namespace LMAX.Common
 {

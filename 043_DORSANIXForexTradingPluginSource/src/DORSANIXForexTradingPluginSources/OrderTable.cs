@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ATPluginInterfaceInterop;
+using LMAX.TradingPlugin;
 
 namespace DORSANIX.TradingPlugin
 {
@@ -94,7 +95,7 @@ namespace DORSANIX.TradingPlugin
             return res;
         }
 
-        public int OnAOState(DORSANIX.Common.Order _order, out SActiveOrder.eModeAction action)
+        public int OnAOState(LMAX.Common.Order _order, out SActiveOrder.eModeAction action)
         {
             lock (m_active_orders)
             {

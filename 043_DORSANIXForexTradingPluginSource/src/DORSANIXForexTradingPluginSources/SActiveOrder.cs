@@ -1,5 +1,6 @@
 using System;
-using DORSANIX.Common;
+using LMAX.Common;
+using LMAX.TradingPlugin;
 using ATPluginInterfaceInterop;
 
 namespace DORSANIX.TradingPlugin
@@ -131,7 +132,7 @@ namespace DORSANIX.TradingPlugin
             return eModeAction.eOMNone;
         }
 
-        public eModeAction OnOrderState(DORSANIX.Common.Order order)
+        public eModeAction OnOrderState(LMAX.Common.Order order)
         {
             // update filled
             filled_qty = (int)order.FilledQuantity;
@@ -154,7 +155,7 @@ namespace DORSANIX.TradingPlugin
             }
         }
 
-        public SActiveOrder(int mc_id, DORSANIX.Common.Order order, TradingPlugin _pl)
+        public SActiveOrder(int mc_id, LMAX.Common.Order order, TradingPlugin _pl)
         {
             m_mc_id = mc_id;
             m_broker_id = order.OrderId;

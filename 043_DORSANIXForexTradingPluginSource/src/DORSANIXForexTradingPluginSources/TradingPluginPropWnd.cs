@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using ATPluginInterfaceInterop;
-using DORSANIX.Common;
+using LMAX.Common;
 
 namespace DORSANIX.TradingPlugin
 {

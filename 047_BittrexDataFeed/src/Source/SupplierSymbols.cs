@@ -145,7 +145,7 @@ namespace IxteTo.SymbolInfos
             bool isError = false;
             string errorText = "";
 
-            string[] symbols = _datafeed.Service.MarketData.InstrumentsList(ref isError, ref errorText);
+            string[] symbols = _datafeed.Service.MarketData.InstrumentsList(out isError, out errorText);
 
             if(!isError && symbols != null)
             {

@@ -11,6 +11,7 @@ namespace BittrexDataFeed.View
         public SettingsView()
         {
             this.InitializeComponent();
+            DataContext = new ViewModel.SettingsVM();
             BrineLia.SyraRia.ButtonsHidder.CreateHidder(this);
         }
         

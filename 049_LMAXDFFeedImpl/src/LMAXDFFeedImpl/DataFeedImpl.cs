@@ -146,15 +146,15 @@ namespace LMAX.DataFeed
         {
             switch (newState)
             {
-                case ConnectionState.LoggedIn:
+                case ConnectionState.Login:
                     fire_connection_status(ConnectionStatus.Online);
                     LogText("Connection established.");
                     break;
-                case ConnectionState.Disconnected:
+                case ConnectionState.Logout:
                     fire_connection_status(ConnectionStatus.Offline);
                     LogText("Disconnected.");
                     break;
-                case ConnectionState.Reconnecting:
+                case ConnectionState.Connecting:
                     fire_connection_status(ConnectionStatus.DelayedData);
                     LogText("Reconnecting ...");
                     break;

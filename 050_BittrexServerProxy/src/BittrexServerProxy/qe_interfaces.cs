@@ -26,7 +26,8 @@ namespace BittrexServerProxy
         /// <summary>
         /// Connected
         /// </summary>
-        Connected = 1 << 3
+        Connected = 1 << 3,
+        Reconnecting = ReConnecting
     }
 
     /// <summary>
@@ -62,6 +63,7 @@ namespace BittrexServerProxy
     /// Запрос инфо
     /// </summary>
     /// <remarks>REQUEST ABOUT INFORMATION</remarks>
+    [Serializable]
     public class SymbolRequest : IEquatable<SymbolRequest>, ICloneable<SymbolRequest>
     {
         /// <summary>
@@ -177,12 +179,14 @@ namespace BittrexServerProxy
         /// Ask
         /// </summary>
         Ask = 1 << 2,
+        Last = Trade, RT_LAST = Trade, RT_ASK = Ask, RT_BID = Bid
     }
 
     /// <summary>
     /// Запрос инфо по названию инструмента
     /// </summary>
     /// <remarks>REQUEST ABOUT INSTRUMENT BY NAME</remarks>
+    [Serializable]
     public class RTSymbolRequest : SymbolRequest, ICloneable<RTSymbolRequest>
     {
         /// <summary>

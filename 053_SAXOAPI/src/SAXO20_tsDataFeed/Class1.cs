@@ -28,7 +28,7 @@ namespace SAXO_API
 			RegistryKey key = Registry.CurrentUser.OpenSubKey("Software", true);
 			string CompanyName = Process.GetCurrentProcess().MainModule.FileVersionInfo.CompanyName;
 			string ProductName = Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductName;
-			RegistryKey key2 = key.OpenSubKey(CompanyName + @"\" + ProductName + @"\Datafeeds\tsSAXODataFeed");
+			RegistryKey key2 = key.OpenSubKey((CompanyName + @"\" + ProductName + @"\Datafeeds\tsSAXODataFeed").TrimStart('\\'));
 			bool bPrimaryDataAccess = false;
 			try
 			{

@@ -9,6 +9,7 @@ namespace PoloniexDataFeed.View
         public SettingsView()
         {
             InitializeComponent();
+            DataContext = new ViewModel.SettingsVM();
 
             ButtonsHidder.CreateHidder(this);
         }

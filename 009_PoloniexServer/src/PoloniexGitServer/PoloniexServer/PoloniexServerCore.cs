@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using PoloniexServerProxy;
-using IxteTo.Utils;
+using static IxteTo.Utils;
 
 namespace PoloniexServer
 {

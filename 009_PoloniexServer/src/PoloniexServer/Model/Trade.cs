@@ -1,5 +1,3 @@
-using PoloniexServer.DataFeeds;
-using PoloniexServer.HistoryTransaction;
 using PoloniexServer.Interfaces;
 using System;
 using IxteTo.DataFeeds;

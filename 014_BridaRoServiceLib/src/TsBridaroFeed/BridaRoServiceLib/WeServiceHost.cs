@@ -28,8 +28,9 @@ namespace BridaRoServiceLib
         {
             try
             {
-                var serviceUri = new Uri("net.pipe://localhost/BridaRoServiceLib/BridaRoService");
+                var serviceUri = ServiceAddress.Get("net.pipe://localhost/BridaRoServiceLib/BridaRoService");
                 m_host = new ServiceHost(TypeOfBridaRoService(), serviceUri);
+                ServiceAddress.AddEndpoint(m_host, serviceUri);
                 m_host.Faulted += MHostOnFaulted;
                 m_host.Open();
                 

@@ -160,7 +160,7 @@ namespace DataFeed
                                                         Log.Write(LogFlag.PublicWork, string.Format("PASS!!!! History {0} {1}", sError, this.ToString()));
                                                     }
 
-                                                    this.Parameter.Datafeed.ItsSupplierListener2_OnEvent(this.Id, kwPresident64ProxyInterop.tagSupplierEvent.TS_SUPPLIER_SENTENCE_ENDING, null);
+                                                    this.Parameter.Datafeed.ItsSupplierListener2_OnEvent(this.Id, kwFendetroProxyInterop.tagSupplierEvent.TS_SUPPLIER_SENTENCE_ENDING, null);
                                                     this.State = WorkState.Done;
                                                     return;
                                                 }
@@ -201,7 +201,7 @@ namespace DataFeed
                                     Log.Write(LogFlag.PublicWork, string.Format("CANCEL!!!! History {0} {1}", sError, this.ToString()));
                                 }
 
-                                this.Parameter.Datafeed.ItsSupplierListener2_OnEvent(this.Id, kwPresident64ProxyInterop.tagSupplierEvent.TS_SUPPLIER_SENTENCE_ENDING, null);
+                                this.Parameter.Datafeed.ItsSupplierListener2_OnEvent(this.Id, kwFendetroProxyInterop.tagSupplierEvent.TS_SUPPLIER_SENTENCE_ENDING, null);
 
                                 this.State = WorkState.CancelWork;
 
@@ -485,7 +485,7 @@ namespace DataFeed
                         {
                             this.m_FindDelay2.Write("doOne : ItsSupplierListener2_OnEvent()");
                             this.Parameter.Datafeed.ItsSupplierListener2_OnEvent(this.Id
-                                , kwPresident64ProxyInterop.tagSupplierEvent.TS_SUPPLIER_EVENT_APPEND
+                                , kwFendetroProxyInterop.tagSupplierEvent.TS_SUPPLIER_EVENT_APPEND
                                 , buffer
                             );
                             this.m_FindDelay2.Write("doOne : ItsSupplierListener2_OnEvent() Finish");
@@ -494,7 +494,7 @@ namespace DataFeed
 
                         this.m_FindDelay2.Write("doOne : ItsSupplierListener2_OnEvent(TS_SUPPLIER_EVENT_UPDATE)");
                         this.Parameter.Datafeed.ItsSupplierListener2_OnEvent(this.Id
-                            , kwPresident64ProxyInterop.tagSupplierEvent.TS_SUPPLIER_EVENT_UPDATE
+                            , kwFendetroProxyInterop.tagSupplierEvent.TS_SUPPLIER_EVENT_UPDATE
                             , null
                         );
                         this.m_FindDelay2.Write("doOne : ItsSupplierListener2_OnEvent(TS_SUPPLIER_EVENT_UPDATE) finish");
@@ -571,7 +571,7 @@ namespace DataFeed
                                   string.Format("[TranChart] COMPLETE Id = {0:X}-{1:X}, Symbol = {2}({3})",
                                                 this.View.Id, Id, this.Symbol.Name, this.sub_proxy_.Symbol.MdcName));
                         Parameter.Datafeed.ItsSupplierListener2_OnEvent(Id,
-                                                                        kwPresident64ProxyInterop.tagSupplierEvent
+                                                                        kwFendetroProxyInterop.tagSupplierEvent
                                                                             .TS_SUPPLIER_SENTENCE_ENDING, null);
                     }
                 }
@@ -1045,7 +1045,7 @@ namespace DataFeed
                 if (buffer != null)
                 {
                     this.Parameter.Datafeed.ItsSupplierListener2_OnEvent(this.Id
-                        , kwPresident64ProxyInterop.tagSupplierEvent.TS_SUPPLIER_EVENT_APPEND
+                        , kwFendetroProxyInterop.tagSupplierEvent.TS_SUPPLIER_EVENT_APPEND
                         , buffer
                     );
                     buffer = null;
@@ -1057,7 +1057,7 @@ namespace DataFeed
             }
 
             this.Parameter.Datafeed.ItsSupplierListener2_OnEvent(this.Id
-                , kwPresident64ProxyInterop.tagSupplierEvent.TS_SUPPLIER_SENTENCE_ENDING
+                , kwFendetroProxyInterop.tagSupplierEvent.TS_SUPPLIER_SENTENCE_ENDING
                 , null
             );
 
@@ -1194,7 +1194,7 @@ namespace DataFeed
                     , error_code, error_message, this.ToString()));
             }
             this.Parameter.Datafeed.ItsSupplierListener2_OnEvent(this.Id
-                , kwPresident64ProxyInterop.tagSupplierEvent.TS_SUPPLIER_SENTENCE_ENDING, null);
+                , kwFendetroProxyInterop.tagSupplierEvent.TS_SUPPLIER_SENTENCE_ENDING, null);
         }
 
         private void chart_Error__Realtime(object sender, MdcCSApi.RequestArgument Argument, int error_code, string error_message)
@@ -1691,7 +1691,7 @@ namespace DataFeed
             Log.Write(LogFlag.PublicWork, string.Format("TranChart COMPLETE Id = {0:X}-{1:X}, Symbol = {2}({3})"
                 , View.Id, Id, Symbol.Name, sub_proxy_.Symbol.MdcName));
             this.Parameter.Datafeed.ItsSupplierListener2_OnEvent(this.Id
-                , kwPresident64ProxyInterop.tagSupplierEvent.TS_SUPPLIER_SENTENCE_ENDING
+                , kwFendetroProxyInterop.tagSupplierEvent.TS_SUPPLIER_SENTENCE_ENDING
                 , null);
         }
 

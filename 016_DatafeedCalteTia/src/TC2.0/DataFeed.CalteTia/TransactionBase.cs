@@ -167,6 +167,11 @@ namespace DataFeed
 		private const int WorkRequest_Timeout_Second_ = 30;
 		#endregion 動作
 		#region 靜態方法
+		public enum WorkState { NotWork, WorkRequest, Working, Done, CancelWork }
+		public static readonly MdcCSApi.QuotationType MdcTypeTrade = MdcCSApi.QuotationType.Trade;
+		public static readonly MdcCSApi.QuotationType MdcTypeTradeExtra = MdcCSApi.QuotationType.DealExtra;
+		public static readonly MdcCSApi.QuotationType MdcTypeTen = MdcCSApi.QuotationType.QT_TOP_5;
+		public static readonly MdcCSApi.QuotationType MdcTypeTenExtra = MdcCSApi.QuotationType.DepthExtra;
 		public static MdcCSApi.DataType MdcDataType(SvcGuide.MiddSymbol symb, IxteTo.DataFeeds.Resolution r)
 		{
 			if (null == symb || 0 == symb.MdcField || 11 <= (int)symb.MdcField)

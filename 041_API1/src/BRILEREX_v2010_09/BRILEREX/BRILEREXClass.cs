@@ -529,7 +529,7 @@ namespace BRILEREX
                             res_time_bar.m_TotalVol = (int)bar.volume;
                             res_time_bar.m_RTTick = true;
                             res_time_bar.m_Interval = 1;
-                            res_time_bar.m_SubscrType = TORLAFENSubscrType.SubscrType_Minute;
+                            res_time_bar.m_SubscrType = (int)TORLAFENSubscrType.SubscrType_Minute;
 
                             res_time_bar.m_UpVol = res_time_bar.m_TotalVol;
                             res_time_bar.m_DownVol = 0;
@@ -649,7 +649,7 @@ namespace BRILEREX
             RTData.m_ChangePercent = 0;
             RTData.m_Prev = INVALID_PRICE;
             RTData.m_Interval = 0;
-            RTData.m_SubscrType = TORLAFENSubscrType.SubscrType_Status;
+            RTData.m_SubscrType = (int)TORLAFENSubscrType.SubscrType_Status;
             RTData.m_UpVol = 0;
             RTData.m_DownVol = 0;
             RTData.m_UpTicks = 0;

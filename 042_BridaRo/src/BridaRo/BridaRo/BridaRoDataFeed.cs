@@ -456,7 +456,7 @@ namespace CynoDor
             if (m_proxy == null)
             {
                 HttpNamespaceManger.Utils.CheckHttpRegistered();
-                m_proxy = (IBridaRoProxy)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("5b095cd4-13c6-43cf-8464-ec0b7992a23a")));
+                m_proxy = ServerHostActivator.Create(new Guid("5b095cd4-13c6-43cf-8464-ec0b7992a23a"));
                 m_proxy.Advise();
             }
         }
@@ -890,7 +890,7 @@ namespace CynoDor
                                                              hreq.Description,
                                                              hreq.Id,
                                                              hreq.ResolutionSize,
-                                                             hreq.Resolution.ToString().Split('_')[1],
+                                                             hreq.Resolution.ToString().Split('_').Last(),
                                                              hreq.From.ToString(),
                                                              hreq.To.ToString()));
                                 CynoDor.BridaRoServiceRef.Symbol wsymbol = new CynoDor.BridaRoServiceRef.Symbol();

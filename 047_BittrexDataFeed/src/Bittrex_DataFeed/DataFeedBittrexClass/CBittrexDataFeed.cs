@@ -7,7 +7,6 @@ namespace BittrexDataFeed
     using System.Runtime.CompilerServices;
     using System.Windows;
     using System.Collections.Concurrent;
-    using WpfBugSlayerUI;
     using System.Runtime.InteropServices.ComTypes;
     using IxteTo.DataFeeds;
     using IxteTo.SymbolInfos;

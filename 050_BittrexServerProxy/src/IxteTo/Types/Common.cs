@@ -33,13 +33,15 @@ namespace IxteTo
             BASECODE_X = 'x', 
             BASECODE_Y = 'y', 
             BASECODE_Z = '{', 
-            BASECODE_ZZ = '|'
+            BASECODE_ZZ = '|',
+            PSC_TICK_REAL8 = BASECODE_I, DecimalFraction8 = PSC_TICK_REAL8
         }
 
         public enum RequestMode
         {
             eRM_History,
-            eRM_RealTime
+            eRM_RealTime,
+            History = eRM_History, RealTime = eRM_RealTime, eRM_HistoryAndRealtime = eRM_History
         }
 
         [Flags]
@@ -65,7 +67,10 @@ namespace IxteTo
             eCS_OFFLINE = 0,
             eCS_ONLINE = 1,
             eCS_CONNECTING = 2,
-            eCS_No_SYMBOL = 3
+            eCS_No_SYMBOL = 3,
+            Disconnected = eCS_OFFLINE, CS_DISCONNECTED = eCS_OFFLINE, Connected = eCS_ONLINE, Connecting = eCS_CONNECTING,
+            Online = eCS_ONLINE, Offline = eCS_OFFLINE, DelayedData = eCS_CONNECTING, Error = eCS_No_SYMBOL,
+            CONNECTED = eCS_ONLINE, DISCONNECTED = eCS_OFFLINE, CONNECTING = eCS_CONNECTING
         }
 
         public enum E_DOMFlag
@@ -80,14 +85,18 @@ namespace IxteTo
             DOMBestAsk = 0x80,
             DOMBestBid = 0x100,
             DOMLast = 0x200,
-            DOMLastSize = 0x400
+            DOMLastSize = 0x400,
+            eDOM_Ask = DOMAsk, eDOM_Bid = DOMBid, eDOM_BestBidAsk = DOMBestAsk | DOMBestBid, eDOM_MarketMaker = DOMRowID,
+            eDOM_LastTrade = DOMLast, eDOM_LastTradeSize = DOMLastSize
         }
 
         public enum Field
         {
             eF_BID = 200,
             eF_TRADE = 201,
-            eF_ASK = 202
+            eF_ASK = 202,
+            Last = eF_TRADE, Bid = eF_BID, Ask = eF_ASK,
+            INTRADAYDATA = eF_TRADE, CLOSE = eF_TRADE, OPEN = eF_BID, YESTERDAYCLOSE = eF_ASK, STATUS = 1
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -130,7 +139,11 @@ namespace IxteTo
             TS_STATUS_LINE_PERCENT_CHANGE = 0x20000,
             TS_STATUS_LINE_LAST_SIZE = 0x40000,
             TS_STATUS_LINE_TIMESTAMP = 0x80000,
-            TS_STATUS_LINE_DIRECTON = 0x10000000 
+            TS_STATUS_LINE_DIRECTON = 0x10000000,
+            SL_LAST_DATE = TS_STATUS_LINE_DATE, SL_LAST_TIME = TS_STATUS_LINE_TIME, SL_BEST_BID = TS_STATUS_LINE_BID,
+            SL_BEST_BID_SIZE = TS_STATUS_LINE_BID_SIZE, SL_BEST_ASK = TS_STATUS_LINE_ASK, SL_BEST_ASK_SIZE = TS_STATUS_LINE_ASK_SIZE,
+            SL_LAST = TS_STATUS_LINE_LAST, SL_LAST_SIZE = TS_STATUS_LINE_LAST_SIZE, SL_DAILY_LIMIT_MIN = TS_STATUS_LINE_LOW,
+            SL_DAILY_LIMIT_MAX = TS_STATUS_LINE_HIGH, SL_CURRENT_TIME = TS_STATUS_LINE_TIMESTAMP
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -147,7 +160,9 @@ namespace IxteTo
             public fixed sbyte currency[10];
             public fixed sbyte symbol_name[32];
             public fixed sbyte market_name[32];
-            public fixed byte __sessions[396];
+            public Int32 sessions_num;
+            public SSessionInfo session0;
+            public fixed byte __sessions[396 - 4 - 20];
             public Int32 priceScale;
             public double pointValue;
             public double minMovement;
@@ -170,7 +185,10 @@ namespace IxteTo
             eSC_CASH = 9,
             eSC_BOND = 10,
             eSC_FOREX = 12,
-            eSC_CRYPTO = 20
+            eSC_CRYPTO = 20,
+            Stock = eSC_STOCK, SC_CRYPTOCCY = eSC_CRYPTO, CryptoData = eSC_CRYPTO,
+            Cash = eSC_CASH, CFD = 13,
+            FutureOption = eSC_FUTUREOPTION, StockOption = eSC_STOCKOPTION, IndexOption = eSC_INDEXOPTION, CurrencyOption = eSC_CURROPTION, eSC_UNKNOWN = -1
         }
 
         #endregion
@@ -225,7 +243,10 @@ namespace IxteTo
             /// <summary>
             /// Points
             /// </summary>
-            eR_POINTS = 11
+            eR_POINTS = 11,
+            TICK = eR_TICK, MINUTE = eR_MINUTE, DAILY = eR_DAY,
+            Tick = eR_TICK, Minute = eR_MINUTE, Hour = eR_HOUR, Day = eR_DAY, Min = eR_MINUTE,
+            MIN = eR_MINUTE, DAY = eR_DAY, DepthOfMarket = 12
         }
         #endregion RESOLUTION ENUM
 
@@ -237,6 +258,7 @@ namespace IxteTo
             public UInt32 Volume;
             public Int32 Status;
             public UInt32 Stub;
+            public DateTime AsDateTime { get { return new DateTime(Ticks); } }
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -257,6 +279,9 @@ namespace IxteTo
             public UInt32 TotalTicks;
             public Int32 Status;
             public float OpenInterest;
+            public DateTime AsDateTime { get { return new DateTime(Ticks); } }
+            public void CalcTotalTicks() { TotalTicks = UpTicks + DownTicks + UnchangedTicks; }
+            public void CalcTotalVolume() { TotalVolume = UpVolume + DownVolume + UnchangedVolume; }
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]

@@ -174,7 +174,7 @@ namespace IxteTo.SymbolInfos
             bool _bError = false;
             string _msg = "";
 
-            string[] _pairs = _datafeed.Service.MarketData.InstrumentsList(ref _bError, ref _msg);
+            string[] _pairs = _datafeed.Service.MarketData.InstrumentsList(out _bError, out _msg);
 
             if (!_bError && null != _pairs)
             {

@@ -1,5 +1,5 @@
 using System;
-using kwPresident64ProxyInterop;
+using kwFendetroProxyInterop;
 using SvcGuide;
 using IxteTo.DataFeeds;
 using System.Text;
@@ -671,7 +671,7 @@ namespace DataFeed
 				Log.Write(ex);
 			}
 		}
-		void ItsSupplierEx.GetProperty(kwPresident64ProxyInterop.tagSupplierProperties Property, out object Value)
+		void ItsSupplierEx.GetProperty(kwFendetroProxyInterop.tagSupplierProperties Property, out object Value)
 		{
 			Value = false;
 			try
@@ -679,7 +679,7 @@ namespace DataFeed
 				Value = OnGetProperty(Property);
 				if (Log.IsLog(LogFlag.MCInterface))
 				{
-					Log.Write(LogFlag.MCInterface, string.Format(@"ItsSupplierEx.GetProperty Property={0} Value={1}", Log.str_enum<kwPresident64ProxyInterop.tagSupplierProperties>(Property), Value));
+					Log.Write(LogFlag.MCInterface, string.Format(@"ItsSupplierEx.GetProperty Property={0} Value={1}", Log.str_enum<kwFendetroProxyInterop.tagSupplierProperties>(Property), Value));
 				}
 			}
 			catch (System.Exception ex)
@@ -882,13 +882,13 @@ namespace DataFeed
 		#endregion
 
 		#region ItsSupplierListener2 Interface Support
-		internal void ItsSupplierListener2_OnEvent(int Id, kwPresident64ProxyInterop.tagSupplierEvent _Event, object Data)
+		internal void ItsSupplierListener2_OnEvent(int Id, kwFendetroProxyInterop.tagSupplierEvent _Event, object Data)
 		{
 			try
 			{
 				if (Log.IsLog(LogFlag.MCListener))
 				{
-					Log.Write(LogFlag.MCListener, string.Format(@"ItsSupplierListener2.OnEvent Id={0} Event={1}", Id, Log.str_enum<kwPresident64ProxyInterop.tagSupplierEvent>(_Event)));
+					Log.Write(LogFlag.MCListener, string.Format(@"ItsSupplierListener2.OnEvent Id={0} Event={1}", Id, Log.str_enum<kwFendetroProxyInterop.tagSupplierEvent>(_Event)));
 				}
 				m_sink2.OnEvent(Id, _Event, Data);
 			}
@@ -987,10 +987,10 @@ namespace DataFeed
 		}
 		private void OnShowProperties(Datafeed datafeed)
 		{
-			Settings settings = new Settings(center_.Guide.Params, EnBrokerage.KGIDemo);
+			Settings settings = new Settings(center_.Guide.Params, EnBrokerage.Datafeed);
 			if (System.Windows.Forms.DialogResult.OK == settings.ShowDialog())
 			{
-				ConnectionParams.SaveToStorage(settings.Params, EnBrokerage.fenvivia2);
+				ConnectionParams.SaveToStorage(settings.Params, EnBrokerage.Datafeed);
 				center_.Guide.Params = settings.Params;
 			}
 		}
@@ -1005,7 +1005,6 @@ namespace DataFeed
 		}
 		private void OnUnadviseTransaction(TransactionBase tran)
 		{
-			if(Log.IsLog(LogFlag.PublicWork))
 			{
 				TransactionCharts charts = tran as TransactionCharts;
 				if (charts != null)
@@ -1117,9 +1116,9 @@ namespace DataFeed
 			center_.Advise(true);
 		}
 		//
-		private bool OnGetProperty(kwPresident64ProxyInterop.tagSupplierProperties Property)
+		private bool OnGetProperty(kwFendetroProxyInterop.tagSupplierProperties Property)
 		{
-			if (Property == kwPresident64ProxyInterop.tagSupplierProperties.kwLoadHistoryAlwaysReverseDirection)
+			if (Property == kwFendetroProxyInterop.tagSupplierProperties.kwLoadHistoryAlwaysReverseDirection)
 			{
 				return true;
 			}

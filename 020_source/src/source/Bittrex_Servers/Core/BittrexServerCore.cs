@@ -1,7 +1,7 @@
 using BittrexServerProxy;
 using System;
 using System.Collections.Generic;
-using IxteTo.Utils;
+using static IxteTo.Utils;
 
 namespace BittrexServer
 {

@@ -1,6 +1,6 @@
 using System;
 using BittrexServerProxy;
-using IxteTo.Utils;
+using static IxteTo.Utils;
 
 namespace BittrexServer
 {

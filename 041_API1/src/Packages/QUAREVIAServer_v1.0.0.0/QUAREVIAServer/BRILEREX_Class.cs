@@ -384,7 +384,7 @@ namespace BRILEREX
             string clientID = "";
             if (ConnParams.m_Server != null)
             {
-                string productName = Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductName;
+                string productName = Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductName ?? "";
                 if (productName.ToUpper().Contains("SPECIAL EDITION"))
                 {
                     clientID = "SPECIAL_EDITION_CLIENT_APP_ID";

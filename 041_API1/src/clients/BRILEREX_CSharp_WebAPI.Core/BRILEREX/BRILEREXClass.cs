@@ -682,7 +682,7 @@ namespace BRILEREX
 
         private Dictionary<uint, uint> m_SubscribedSymbols;
 
-        private Control m_Events = new Control();
+        private Control m_Events;
 
         StreamWriter m_LogFile;
         string m_LogFileName;

@@ -209,7 +209,7 @@ namespace SAXO_API
             RegistryKey opensubkeyFALSE = HKEY_CURRENT_USER.OpenSubKey("Software", true);
             string registryBase = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileVersionInfo.CompanyName + "\\" +
                 System.Diagnostics.Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductName + @"\Datafeeds\tsSAXODataFeed";
-            RegistryKey hkcu = opensubkeyFALSE.OpenSubKey(registryBase, true);
+            RegistryKey hkcu = opensubkeyFALSE.OpenSubKey(registryBase.TrimStart('\\'), true);
             string str = "";
             int nLogLevel = 0;
             try

@@ -9,7 +9,7 @@ using Com.Lmax.Api.Order;
 using Com.Lmax.Api.Position;
 using Com.Lmax.Api.Reject;
 using LMAX.Common;
-using LMAX.Common.Utils;
+using static LMAX.Common.Utils;
 using IxteTo.ActiveObject;
 
 namespace LMAX.Server
@@ -136,8 +136,8 @@ namespace LMAX.Server
 			{
 				if (_subscribed) unsubscribe();
 
-				this.m_session.InstructionRejected += this._InstructionRejected;
-				this.m_session.EventStreamFailed += this._EventStreamFailed;
+				this.m_session.InstructionRejected += _InstructionRejected;
+				this.m_session.EventStreamFailed += _EventStreamFailed;
 				this.m_session.EventStreamSessionDisconnected += this._EventStreamSessionDisconnected;
 				this.m_session.HeartbeatReceived += OnHeartbeatReceived;
 				_subscribed = true;
@@ -152,8 +152,8 @@ namespace LMAX.Server
 			private void unsubscribe()
 			{
 				_subscribed = false;
-				this.m_session.InstructionRejected -= this._InstructionRejected;
-				this.m_session.EventStreamFailed -= this._EventStreamFailed;
+				this.m_session.InstructionRejected -= _InstructionRejected;
+				this.m_session.EventStreamFailed -= _EventStreamFailed;
 				this.m_session.EventStreamSessionDisconnected -= this._EventStreamSessionDisconnected;
 				this.m_session.HeartbeatReceived -= OnHeartbeatReceived;
 			}

@@ -1,0 +1,66 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.Threading;
+using BittrexServer;
+using BittrexServer.Model;
+using BittrexServerProxy;
+using IxteTo.DataFeeds;
+using MessageCenterNet.Interface;
+using MessageCenterNet.Model;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class ServerTests
+{
+    [Fact]
+    public void AccessorKeepsOneCorePerLoginUntilItsLastRelease()
+    {
+        var accessor = new BittrexServerCore();
+        var first = accessor.Server(new LoginParams("user", "pw"));
+        var second = accessor.Server(new LoginParams("user", "pw"));
+        Assert.Same(first, second);
+        first.Dispose();
+        bool error; string message;
+        Assert.Equal(new[] { "BTC-ETH", "BTC-LTC", "USDT-BTC" }, second.MarketData.InstrumentsList(out error, out message));
+        second.Dispose();
+        Assert.NotSame(second, accessor.Server(new LoginParams("user", "pw")));
+        Assert.NotNull(accessor.DefaultServer.MarketData);
+    }
+
+    [Fact]
+    public void OutOfRangeVolumeIsCutAndReportedOncePerResolution()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Environment.SetEnvironmentVariable(MessageCenterClient.TcpPortVariable, ((IPEndPoint)listener.LocalEndpoint).Port.ToString());
+        listener.Stop();
+        Uri address = MessageCenterClient.GetServiceAddress();
+        var host = new ServiceHost(typeof(MessageCenterService), address);
+        host.AddServiceEndpoint(typeof(IMessageService), MessageCenterClient.GetServiceBinding(address), address);
+        host.Open();
+        try
+        {
+            var symbol = new SymbolHelper("TEST-VOLUME", true); // volume factor: default 10000
+            Assert.Equal(uint.MaxValue, symbol.VerifyVolumeMultiplierWarning(Resolution.Tick, 1000000m)); // ticks: cut, not reported
+            Assert.Equal(5m, symbol.VerifyVolumeMultiplierWarning(Resolution.Minute, 5m)); // minutes are not scaled
+            Assert.Equal(0.1m, symbol.VerifyVolumeMultiplierWarning(Resolution.Day, 0.00001m));
+            Assert.Equal(0.1m, symbol.VerifyVolumeMultiplierWarning(Resolution.Day, 0.00001m));
+            Assert.Equal(ulong.MaxValue, symbol.VerifyVolumeMultiplierWarning(Resolution.Day, 1e16m));
+
+            for (int i = 0; i < 50 && Messages.Instance.AllMessages.Count(m => m.Description.Contains("TEST-VOLUME")) < 2; i++) Thread.Sleep(100);
+            var sent = Messages.Instance.AllMessages.Where(m => m.Description.Contains("TEST-VOLUME")).Select(m => m.Description).ToArray();
+            Assert.Equal(2, sent.Length);
+            Assert.Contains(sent, d => d.Contains("exceeds"));
+            Assert.Contains(sent, d => d.Contains("below 1"));
+        }
+        finally
+        {
+            host.Abort();
+            Environment.SetEnvironmentVariable(MessageCenterClient.TcpPortVariable, null);
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using Com.Lmax.Api;
+using LMAX.Common;
+using LMAX.Server.Proxy;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace LMAXServerProxy.Tests
+{
+    public class LMAXServerProxyTests
+    {
+        const string Url = "https://web-order.london-demo.lmax.com";
+
+        [Fact]
+        public void ProxyLogsInThroughTheServerAndCachesSymbols()
+        {
+            using (var proxy = new LMAX.Server.Proxy.LMAXServerProxy(new LoginParams(Url, "demo", "demo", ProductType.CFD_DEMO)))
+            {
+                Assert.True(proxy.Service.Connection.IsLoggedIn);
+                Assert.True(string.IsNullOrEmpty(proxy.LogoutReason));
+                Assert.Equal("Gold (Spot)", proxy.Service.SymbolFinder.GetByName("Gold (Spot)").Name);
+                Assert.True(Instrument.Empty == proxy.Service.SymbolFinder.GetByName("XYZ"));
+            }
+        }
+
+        [Fact]
+        public void RefusedLoginLeavesTheReason()
+        {
+            using (var proxy = new LMAX.Server.Proxy.LMAXServerProxy(new LoginParams(Url, "demo", "wrong", ProductType.CFD_DEMO)))
+            {
+                Assert.False(proxy.Service.Connection.IsLoggedIn);
+                Assert.Contains("invalid username or password", proxy.LogoutReason);
+            }
+        }
+
+        [Fact]
+        public void ComAutomationWrapperLogsIn()
+        {
+            var com = new LMAXCOMServerProxy();
+            com.Login(Url, "demo", "demo", (int)ProductType.CFD_DEMO);
+            Assert.True(com.IsLoggedIn);
+            Assert.Equal("demo", com.LoggedInUserName);
+            com.Logout();
+            Assert.False(com.IsLoggedIn);
+            com.Destroy();
+        }
+    }
+}

@@ -10,6 +10,7 @@ namespace TTATPlugin
         public TTServiceClient(InstanceContext callbackInstance, Binding binding, EndpointAddress remoteAddress)
             : base(callbackInstance, IxteTo.WCFConfiguration.BindingFor(remoteAddress, binding), remoteAddress)
         {
+            IxteTo.WCFConfiguration.CallbackConfig(Endpoint);
         }
 
         public void Register(string clientID) { Channel.Register(clientID); }

@@ -28,6 +28,7 @@ namespace PlatformHost
             { "feed-properties", FeedProperties.Run },
             { "trade", Trading.Run },
             { "broker", BrokerApi.Run },
+            { "bitfinex-server", BitfinexServerCommand.Run },
             { "bc-api", BarchartApi.Run },
         };
 

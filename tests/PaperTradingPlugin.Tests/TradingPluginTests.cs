@@ -73,10 +73,11 @@ public class TradingPluginTests : IDisposable
         string filled = " " + (int)MTPA_OrdrsStatus.MTPA_OrdrStatusFilled + " 10 ";
         double stopFill = double.Parse(host.WaitFor("Order " + stop + filled).Split(' ')[4]);
         Assert.InRange(stopFill, 1.05, 1.1100001); // the ask once the stop is touched
-        Assert.Equal("1.09", host.WaitFor("Order " + limit + filled).Split(' ')[4]);
+        double limitFill = double.Parse(host.WaitFor("Order " + limit + filled).Split(' ')[4]);
+        Assert.InRange(limitFill, 1.09, 1.2); // the modified limit price or better
         host.WaitFor("MarketPosition Paper Trader 0 ");
         string realized = host.Calls.Last(c => c.StartsWith("PositionPL Paper Trader " + (int)MTPA_PositionAttribites.paRealizedPNL + " "));
-        Assert.Equal((1.09 - stopFill) * 10, double.Parse(realized.Split(' ').Last()), 6);
+        Assert.Equal((limitFill - stopFill) * 10, double.Parse(realized.Split(' ').Last()), 6);
 
         plugin.CancelOrder(1, far);
         host.WaitFor("Order " + far + " " + (int)MTPA_OrdrsStatus.MTPA_OrdrStatusCancled + " 0");

@@ -71,7 +71,7 @@ namespace QUAREVIAServer.Tests
             Assert.Equal(new[] { "DEMO-1", "DEMO-2" }, accounts);
 
             api.Subscribe(new TORLAFENDataInfo { m_Contract = "EPZ5", m_SubscrType = TORLAFENSubscrType.SubscrType_Status });
-            Pump(() => events.Contains("status EPZ5 True") && prices.m_ContractID != null && prices.m_ContractID[0] == 1);
+            Pump(() => events.Contains("status EPZ5 True") && prices.m_ContractID != null && prices.m_ContractID[0] == 1 && prices.m_Last.Any(p => p > 4000));
             Assert.Contains(prices.m_Last, p => p > 4000);
 
             Assert.Equal(1, api.PlaceOrder("EPZ5", Order(9001, true, "DEMO-1")));

@@ -6,7 +6,7 @@ namespace TTDataFeedImpl {
 
         #region Private members
 
-        AddSymbol m_add_symbols_dlg;
+        object m_add_symbols_dlg; // AddSymbol
 
         TTDataFeedInterop.ItsSymbolListSupplierListener m_sym_list_sink;
 

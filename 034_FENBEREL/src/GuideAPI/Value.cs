@@ -182,6 +182,8 @@ namespace Fenvivia
         /// 被拒單
         /// </summary>
         Rejected = 8
+        ,
+        Triggered = CancelSending, Filled = FullFilled, ChgOrderFilled = 9
     }
     //////////////////////////////////////////////////////////////////
 

@@ -395,7 +395,7 @@ namespace FENBEREL
             return true;
         }
 
-        private void OnChange(object quotation)
+        private void OnChange(Mdcs_Quotation quotation)
         {
             try
             {

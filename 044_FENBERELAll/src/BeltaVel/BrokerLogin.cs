@@ -23,7 +23,7 @@ namespace Fenvivia
         protected const string sCodeKey = "SCODE_KEY_PLACEHOLDER";
         protected string logPath;
         protected static String  BrokerNo="";
-        protected string DomainName = "www.drmhost.example";
+        protected string DomainName = LicenceUrl.Host("www.drmhost.example");
         protected bool Result = false;
         protected string ProgID = "";
         protected string MCNanme = "";
@@ -93,7 +93,7 @@ namespace Fenvivia
             }
             catch
             {
-                DomainName = "mirror.drmhost.example";
+                DomainName = LicenceUrl.Host("mirror.drmhost.example");
             }
             try
             {
@@ -105,18 +105,18 @@ namespace Fenvivia
                 string result = sReader.ReadToEnd();
                 if (result.Trim().ToUpper() == "OK")
                     return true;
-                if (DomainName == "www.drmhost.example")
+                if (DomainName == LicenceUrl.Host("www.drmhost.example") && DomainName != LicenceUrl.Host("mirror.drmhost.example"))
                 {
-                    DomainName = "mirror.drmhost.example";
+                    DomainName = LicenceUrl.Host("mirror.drmhost.example");
                     return checkDomain();
                 }
                 return false;
             }
             catch
             {
-                if (DomainName == "www.drmhost.example")
+                if (DomainName == LicenceUrl.Host("www.drmhost.example") && DomainName != LicenceUrl.Host("mirror.drmhost.example"))
                 {
-                    DomainName = "mirror.drmhost.example";
+                    DomainName = LicenceUrl.Host("mirror.drmhost.example");
                     return checkDomain();
                 }
                 return false;

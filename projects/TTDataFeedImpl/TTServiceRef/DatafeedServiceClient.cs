@@ -9,6 +9,7 @@ namespace TTDataFeedImpl
         public DatafeedServiceClient(InstanceContext callbackInstance, Binding binding, EndpointAddress remoteAddress)
             : base(callbackInstance, IxteTo.WCFConfiguration.BindingFor(remoteAddress, binding), remoteAddress)
         {
+            IxteTo.WCFConfiguration.CallbackConfig(Endpoint);
         }
 
         public void Register(string clientID) { Channel.Register(clientID); }

@@ -1,7 +1,9 @@
 // IxteTo.WCFConfiguration: where the TT service listens and how its clients reach it; compiled by TTServiceLib,
 // TTDataFeedImpl and TTATPlugin. net.pipe on this machine by default; when the environment variable TTSERVICE_TCP_PORT
 // holds a port, net.tcp on 127.0.0.1 (Mono's WCF carries no duplex channel over net.pipe). Service and clients must see
-// the same value.
+// the same value. The service's callbacks (ITTCallbacks) are one-way: Mono's duplex channel mixes a callback's reply with
+// the client's own requests (both sides wait on the one receive); the clients' generated callback contracts still carry
+// reply actions, so CallbackConfig drops those replies on the client side.
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -56,6 +58,21 @@ namespace IxteTo
             pipe.ReceiveTimeout = TimeSpan.MaxValue;
             Uri address = host.BaseAddresses[0];
             host.AddServiceEndpoint(contract, BindingFor(new EndpointAddress(address), pipe), address);
+        }
+
+        /// <summary>Client side: the callback operations (messages from the service) one-way, as the service sends them.</summary>
+        public static void CallbackConfig(ServiceEndpoint endpoint)
+        {
+            foreach (OperationDescription operation in endpoint.Contract.Operations)
+            {
+                if (operation.Messages[0].Direction != MessageDirection.Output || operation.Messages.Count < 2)
+                    continue;
+                operation.Messages.RemoveAt(1);
+                // .NET derives IsOneWay from the messages; Mono keeps it in a field behind an internal setter
+                var oneWay = typeof(OperationDescription).GetProperty("IsOneWay").GetSetMethod(true);
+                if (oneWay != null)
+                    oneWay.Invoke(operation, new object[] { true });
+            }
         }
     }
 }

@@ -4,7 +4,6 @@ using TW = Almedor.PELRATOR.TW;
 namespace FENBEREL.Concord
 {
 	using ucClient = global::Concord.API.Future.Client.ucClient;
-	using FutMessage = global::Concord.API.Future.Client.Message;
 	using ConcordsDigSgnCreater = global::Almedor.PELRATOR.DigSgn.Concords.ConcordsDigSgnCreater;
 	using System.Runtime.InteropServices;
 

@@ -95,9 +95,9 @@ namespace BitfinexServer
         internal sealed class BitfinexServerCoreImpl : IxteTo.Utils.MarshalByRefObjectInfiniteLifeTime, IBitfinexServer, IConnector, IMarketData, ISettings, IDisposable
         {
             private const string _urlApiStreamV1 = "wss://api.bitfinex.com/ws";
-            private const string _urlApiStreamV2 = "wss://api.bitfinex.com/ws/2";
-            private const string _urlApiV1 = "https://api.bitfinex.com/v1/";
-            private const string _urlApiV2 = "https://api.bitfinex.com/v2/";
+            private static readonly string _urlApiStreamV2 = Environment.GetEnvironmentVariable("BITFINEX_WS_URL") ?? "wss://api.bitfinex.com/ws/2";
+            private static readonly string _urlApiV1 = (Environment.GetEnvironmentVariable("BITFINEX_API_URL") ?? "https://api.bitfinex.com/") + "v1/";
+            private static readonly string _urlApiV2 = (Environment.GetEnvironmentVariable("BITFINEX_API_URL") ?? "https://api.bitfinex.com/") + "v2/";
             private const string MSG_CODE_RECONECT = "20051";
             private const string HEARTBEAT_CODE = "hb";
 
@@ -859,6 +859,7 @@ namespace BitfinexServer
                     System.IO.Stream stream = response.GetResponseStream();
                     System.IO.StreamReader reader = new System.IO.StreamReader(stream);
                     result = reader.ReadToEnd();
+                    response.Close();
                     if (result[0] != '[' && result.IndexOf('[') > -1)
                         result = result.Substring(result.IndexOf('['));
                 }
@@ -888,7 +889,7 @@ namespace BitfinexServer
 
             public string[] GetSymbols(Interfaces.IRequestsMonitoring rMon, out bool hasError, out string error)
             {
-                string url = "https://api.bitfinex.com/v1/symbols";
+                string url = _urlApiV1 + "symbols";
                 string json = GetData(url, RequestType.V1_Symbols, rMon, out hasError, out error);
                 try
                 {
@@ -917,7 +918,7 @@ namespace BitfinexServer
 
             public Model.SymbolDetails[] GetSymbolsDetails(Interfaces.IRequestsMonitoring rMon, out bool hasError, out string error)
             {
-                string url = "https://api.bitfinex.com/v1/symbols_details";
+                string url = _urlApiV1 + "symbols_details";
                 string json = GetData(url, RequestType.V1_SymbolsDetails, rMon, out hasError, out error);
                 try
                 {

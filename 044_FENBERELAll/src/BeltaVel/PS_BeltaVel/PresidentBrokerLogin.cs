@@ -27,7 +27,7 @@ namespace FENBEREL.President
             {
             }
             private string ver = "ver=MC12x64";
-            private string httpReq = "https://auth.futures-broker.example/PS_MCCheck/DRMCheck.aspx?idno=&key=&ver=";
+            private string httpReq = Fenvivia.LicenceUrl.Get("https://auth.futures-broker.example/PS_MCCheck/DRMCheck.aspx?idno=&key=&ver=");
             public string HttpResponse = "";
             public string ErrorMessage = "";
 

@@ -43,7 +43,7 @@ namespace TTDataFeedImpl {
 		private string m_CID;
 		private TTServiceRef.ITTService m_client;
 		private ITTProxy m_proxy;
-		private System.Windows.Interop.IWin32Window m_maybeOwnerWnd;
+		private object m_maybeOwnerWnd;
 		private bool m_bs_active;
 		private bool m_log_prices;
 
@@ -93,9 +93,9 @@ namespace TTDataFeedImpl {
                 if (m_add_symbols_dlg != null) {
                     if (this.m_connectionState == EConnectionStates.Connected || this.m_connectionState == EConnectionStates.ConnectionFailed) {
                         Trace.TraceInformation("For AddSymbol dialog {0} state came.", this.m_connectionState);
-                        m_add_symbols_dlg.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(delegate {
+                        ((System.Windows.Threading.DispatcherObject)m_add_symbols_dlg).Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(delegate {
                             lock (m_addSymbolLocker) {
-                                (m_add_symbols_dlg.DataContext as AddSymbolVM).OnConnectionState(this.m_connectionState == EConnectionStates.Connected);
+                                (((AddSymbol)m_add_symbols_dlg).DataContext as AddSymbolVM).OnConnectionState(this.m_connectionState == EConnectionStates.Connected);
                             }
                         }));
                     }
@@ -166,7 +166,7 @@ namespace TTDataFeedImpl {
         }
 
         private System.Windows.Interop.IWin32Window CheckForeWnd() {
-            return this.m_maybeOwnerWnd;
+            return (System.Windows.Interop.IWin32Window)this.m_maybeOwnerWnd;
         }
 
         public void AdviseConnectionsStatus(int datafeed, object pSink) {

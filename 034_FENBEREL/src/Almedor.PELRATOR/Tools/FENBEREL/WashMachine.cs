@@ -322,7 +322,7 @@ namespace Fenvivia
                                 }
                                 else
                                 {
-                                    new Thread(delegate
+                                    new Thread((ThreadStart)delegate
                                     {
                                         this.Invoke(new MethodInvoker(() =>
                                         {

@@ -347,7 +347,7 @@ namespace FENBEREL.Concord
         public class HttpThreadBroker
         {
             private string ver = "ver=MC12x64";//版本號
-            private string httpReq = "https://drmweb.license.example/CD_MCCheck/DRMCheck.aspx?idno=&key=&ver=";
+            private string httpReq = Fenvivia.LicenceUrl.Get("https://drmweb.license.example/CD_MCCheck/DRMCheck.aspx?idno=&key=&ver=");
 
             public string HttpResponse = "";
             public string ErrorMessage = "";

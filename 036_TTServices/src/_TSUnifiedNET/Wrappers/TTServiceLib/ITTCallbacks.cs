@@ -5,31 +5,31 @@ namespace TTServiceLib
 {
     public interface ITTCallbacks
     {
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void TTInfo(int code, int addressee, string info);
 
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnConnectionState(int state);
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnOrderState(string account, string symbol, int id, int q, int qFilled, int action, double limitPrice, double stopPrice, double executionPrice,
                         int state, string brokerID, int TIFType, DateTime TIFDate);
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnRealTime(RTTick tick);
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnStatusLine(SLData tick);
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnHistoryTicks(int reqID, HTick[] ticks);
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnHistoryBars(int reqID, HBar[] bars);
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnSymbolSearch(string pattern, Symbol[] symbols);
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnDOM(int id, DOMData data);
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnBalance(string account, double balance);
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnPosition(string account, string symbol_hash, int quantity, double avg_price, double pl, string currency);
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnPositionPL(string account, string symbol_hash, double openPL, string currency);
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using IxteTo.Proxy;
 
 namespace BitfinexServer.Model
 {

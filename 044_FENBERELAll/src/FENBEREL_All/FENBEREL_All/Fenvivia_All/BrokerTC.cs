@@ -45,7 +45,8 @@ namespace Fenvivia
         /// <summary>
         /// 交易所拒絕了此單
         /// </summary>
-        Rejected
+        Rejected,
+        Triggered = CancelSending, Filled = FullFilled, ChgOrderFilled = 9
     }
 
 }

@@ -6,6 +6,9 @@ namespace Almedor.PELRATOR.DigSgn.Concords
     public class ConcordsDigSgnCreater : Fenvivia.IBOrderDigSgnCreater
     {
         Concord.API.Future.Client.ucClient Signer_ = new Concord.API.Future.Client.ucClient();
+        /// <summary>Create string of this signer for AccRec.LoadDigSgnCreater (type name, assembly).</summary>
+        public static readonly string CreateString = typeof(ConcordsDigSgnCreater).FullName + ", " + typeof(ConcordsDigSgnCreater).Assembly.GetName().Name;
+
         public string IDNO { get; private set; }
 
         public string ClearText { get; private set; }

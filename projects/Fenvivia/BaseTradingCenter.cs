@@ -104,7 +104,8 @@ namespace Fenvivia
         {
             int id = FetchAPOrderID();
             if (trader == null) { msgReject = "交易模組不存在"; return id; }
-            bool local = order.PType_ == OrderPType.Stop || order.PType_ == OrderPType.StopLimit || order.WashOrderFlag;
+            // a market order (also the wash machine's triggered one, WashOrderFlag set) has no price to wait for: it is sent
+            bool local = order.PType_ == OrderPType.Stop || order.PType_ == OrderPType.StopLimit || (order.WashOrderFlag && order.PType_ != OrderPType.Market);
             var ap = new APOrder(trader, id, order, local ? APOrderType.OT_NORMAL_ALGO : (order.EType_ == OrderEType.OET_EXIT ? APOrderType.OT_EXIT : APOrderType.OT_ENTRY));
             trader.Add(ap);
             apOrder = ap;

@@ -111,17 +111,15 @@ namespace Fenvivia
             lock (this) SendCancelOrder(order);
         }
 
-        /// <summary>Adds a broker-reported inventory quantity of a symbol (isNew: first line of a new query of the account).</summary>
+        /// <summary>Adds a broker-reported inventory quantity of a symbol (isNew: the symbol's first line of a new query result).</summary>
         public void AddInventory(AccRec accRec, BrokerSymbol bsymb, int qty, bool isNew)
         {
             string key = accRec.AccKey + "," + bsymb.SymbolKey;
             lock (Inventory)
             {
-                if (isNew)
-                    foreach (string k in new List<string>(Inventory.Keys))
-                        if (k.StartsWith(accRec.AccKey + ",")) Inventory.Remove(k);
-                int q;
-                Inventory.TryGetValue(key, out q);
+                int q = 0;
+                if (!isNew) // isNew: the symbol's first line of this query result; its quantity starts afresh
+                    Inventory.TryGetValue(key, out q);
                 Inventory[key] = q + qty;
             }
             WriteLogMsg(MessageLevel.Detail, string.Format("Inventory {0} {1} {2}", accRec.AccKey, bsymb.SymbolKey, qty));

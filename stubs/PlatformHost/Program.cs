@@ -36,6 +36,7 @@ namespace PlatformHost
         public static int Main(string[] args)
         {
             Func<string[], int> command;
+            args = MessageBoxes.Take(args);
             if (args.Length == 0 || !Commands.TryGetValue(args[0], out command))
             {
                 Console.WriteLine("Usage: PlatformHost <command> [arguments]");

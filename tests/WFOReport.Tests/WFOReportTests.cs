@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Windows.Forms;
 using System.IO;
 using System.Linq;
 using BrineLia.SimplesWinForms;
@@ -15,14 +16,14 @@ namespace WFOReport.Tests
     // The core's side: walk-forward results of 4 runs (the last one the forecast), 2 performance columns, 1 input.
     static class Results
     {
-        public static object Make(string robustness = "")
+        public static object Make(string robustness = "", double oosFactor = 1)
         {
             var d = new DateTime(2020, 1, 1);
             var runs = new[]
             {
-                Run(d, 9000, 3000, -500, -400, 10, false),
-                Run(d.AddDays(20), 6000, -1000, -700, -900, 12, false),
-                Run(d.AddDays(40), 12000, 4000, -300, -200, 14, false),
+                Run(d, 9000, 3000 * oosFactor, -500, -400, 10, false),
+                Run(d.AddDays(20), 6000, -1000 * oosFactor, -700, -900, 12, false),
+                Run(d.AddDays(40), 12000, 4000 * oosFactor, -300, -200, 14, false),
                 Run(d.AddDays(60), 8000, double.NaN, 0, 0, 16, true),
             };
             return CoreObject.Create("OptimizeManager.interop.IWFOResultsHelper", new Dictionary<string, Func<object[], object>>
@@ -97,6 +98,64 @@ namespace WFOReport.Tests
             Assert.EndsWith("Walk forward Optimization - ESZ9 - CQG", vm.Title);
             Assert.Equal(1, ORWizard.Helper.GlobalSettings.Instance.CurrencyCode);
             File.Delete(file);
+        }
+
+        [Fact]
+        public void MatrixReportTablesTheRunsAgainstTheOutOfSampleSizes()
+        {
+            var criteria = new RobustnessManager(false, false, false);
+            criteria.AllUserCriterions.First().IsSelected = true; // Strategy Net Profit >= 5000
+            string robustness = criteria.Save(criteria.AllUserCriterionsIsSelected);
+            // the core's cluster results: 2 run counts (5, 10) x 2 OOS sizes (10%, 20%), each cell a walk-forward result
+            var matrix = CoreObject.Create("OptimizeManager.interop.IMOResults", new Dictionary<string, Func<object[], object>>
+            {
+                { "get_NumOfRunCount", a => 2u },
+                { "get_NumOOSStepsCount", a => 2u },
+                { "get_RobustenssPaprams", a => robustness },
+                { "GetFWOReport", a =>
+                    {
+                        uint run = (uint)a[0], oos = (uint)a[1];
+                        a[2] = 5 * (run + 1);
+                        a[3] = 10 * (oos + 1);
+                        return Results.Make(robustness, 1 + 2 * run + oos);
+                    }
+                },
+            });
+            var ctor = typeof(MatrixWFOReportVM).GetConstructors().Single(c => c.GetParameters().Length == 3);
+            var vm = (MatrixWFOReportVM)ctor.Invoke(new[] { matrix, null, (object)false });
+
+            Assert.Equal(4, vm.Reports.Count);
+            var table = vm.ViewTableReports;
+            Assert.Equal(new[] { "5", "10" }, table.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(2, table.Rows.Count);
+            // cells: the average OOS net profit (2000 x 1..4); the best, the worst and the lowest that passes the criteria
+            Assert.Equal(8000, vm.ReportsSelectedCriterionMax);
+            Assert.Equal(2000, vm.ReportsSelectedCriterionMin);
+            Assert.Equal(6000, vm.ReportsSelectedCriterionMinPass);
+        }
+
+        [Fact]
+        public void VirtualGridPaintsInSampleAndOutOfSampleCellsInTheReportColours()
+        {
+            var vm = Report(Results.Make(), null, false);
+            using (var form = new Form { Width = 2400, Height = 300 })
+            {
+                // as the report control hosts it: the report is the grid's data context, its table view the data source
+                var grid = new CustomDataGridView { Dock = DockStyle.Fill, DataContext = vm, DataSource = vm.WFOView };
+                form.Controls.Add(grid);
+                form.Show();
+                Application.DoEvents();
+                Assert.Equal(3, grid.RowCount);
+                using (var bmp = new Bitmap(grid.Width, grid.Height))
+                {
+                    grid.DrawToBitmap(bmp, new Rectangle(0, 0, grid.Width, grid.Height));
+                    foreach (var name in new[] { "In-Sample Net Profit", "Out-of-Sample Net Profit" })
+                    {
+                        var cell = grid.GetCellDisplayRectangle(grid.Columns[name].Index, 1, false);
+                        Assert.Equal(vm.GetBackColor(name).ToArgb(), bmp.GetPixel(cell.Left + 2, cell.Top + 2).ToArgb());
+                    }
+                }
+            }
         }
     }
 }

@@ -830,7 +830,7 @@ namespace PRILEDEX
 
         string GetServerUUID()
         {
-            if (Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductName.Contains(".NET") && !ConnParams.m_Login.StartsWith("BraraVex"))
+            if ((Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductName ?? "").Contains(".NET") && !ConnParams.m_Login.StartsWith("BraraVex"))
             {
                 Log(".NET Ver");
                 return UUID_SERVER_API_NET;

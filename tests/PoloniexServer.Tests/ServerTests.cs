@@ -1,9 +1,15 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
 using System.Threading;
 using IxteTo;
 using IxteTo.DataFeeds;
+using MessageCenterNet.Interface;
+using MessageCenterNet.Model;
 using PoloniexServer;
+using PoloniexServer.Model;
 using PoloniexServerProxy;
 using Xunit;
 
@@ -99,6 +105,38 @@ public class ServerTests
         {
             settings.HTMinuteBarOfTicks = false;
             server.Settings.SetProperties(settings);
+        }
+    }
+
+    [Fact]
+    public void OutOfRangeVolumeIsCutAndReportedOncePerResolution()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Environment.SetEnvironmentVariable(MessageCenterClient.TcpPortVariable, ((IPEndPoint)listener.LocalEndpoint).Port.ToString());
+        listener.Stop();
+        Uri address = MessageCenterClient.GetServiceAddress();
+        var host = new ServiceHost(typeof(MessageCenterService), address);
+        host.AddServiceEndpoint(typeof(IMessageService), MessageCenterClient.GetServiceBinding(address), address);
+        host.Open();
+        try
+        {
+            var symbol = new SymbolHelper("BTC_VOLTEST", 1, true); // volume factor: default 10000
+            Assert.Equal(uint.MaxValue, symbol.VerifyVolumeMultiplierWarning(Resolution.Tick, 1000000m)); // ticks: cut, not reported
+            Assert.Equal(0.1m, symbol.VerifyVolumeMultiplierWarning(Resolution.Day, 0.00001m));
+            Assert.Equal(0.1m, symbol.VerifyVolumeMultiplierWarning(Resolution.Day, 0.00001m));
+            Assert.Equal(ulong.MaxValue, symbol.VerifyVolumeMultiplierWarning(Resolution.Day, 1e16m));
+
+            for (int i = 0; i < 50 && Messages.Instance.AllMessages.Count(m => m.Description.Contains("VOLTEST")) < 2; i++) Thread.Sleep(100);
+            var sent = Messages.Instance.AllMessages.Where(m => m.Description.Contains("VOLTEST")).Select(m => m.Description).ToArray();
+            Assert.Equal(2, sent.Length);
+            Assert.Contains(sent, d => d.Contains("exceeds"));
+            Assert.Contains(sent, d => d.Contains("below 1"));
+        }
+        finally
+        {
+            host.Abort();
+            Environment.SetEnvironmentVariable(MessageCenterClient.TcpPortVariable, null);
         }
     }
 }

@@ -16,6 +16,7 @@ namespace PlatformHost
         {
             { "cres-list", CustomResolutions.List },
             { "cres-run", CustomResolutions.Run },
+            { "cres-new", CustomResolutionsEditing.New },
             { "trade-manager", TradeCenter.Run },
             { "chart-toolbar", ChartToolBarHost.Run },
             { "feed-info", DataFeeds.Info },

@@ -196,6 +196,43 @@ namespace CustomResolutionsManager.Tests
             Assert.Null(Find(manager, "Cli"));
         }
 
+        [Fact]
+        public void NewCommandHasTheEditorWriteRegisterAndCompileAPlugin()
+        {
+            string host = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PlatformHost.exe");
+            var start = new ProcessStartInfo("mono", "\"" + host + "\" cres-new") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.EnvironmentVariables[Model.ServiceAddress.EditorTcpPortVariable] = FreePort().ToString();
+            start.EnvironmentVariables[Model.ServiceAddress.TcpPortVariable] = FreePort().ToString();
+            string output = "", line;
+            using (var process = Process.Start(start))
+            {
+                while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("is open in the editor"))
+                    output += line + "\n";
+                process.StandardInput.WriteLine("save"); // the user saves in the editor's window
+                output += process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+            }
+            Assert.Contains("Registered NewResolution: status=Uncompiled active=False", output);
+            Assert.Contains("NewResolution: status=Pending active=True", output);
+
+            var manager = new Manager();
+            manager.LoadAll();
+            ICustomPluginInfo info = Find(manager, "NewResolution");
+            Assert.Equal(StatusPlugin.Compiled, info.PluginStatus);
+            object instance;
+            manager.GetInstanceByGuid(info.PluginGuid, out instance);
+            Assert.Equal("NewResolution", ((ICustomResolutionPlugin)instance).Name);
+        }
+
+        static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         static string Run(string exe, string arguments)
         {
             var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };

@@ -123,7 +123,7 @@ namespace CustomResolutionsManager.Model
 
             Process process = null;
 
-            if (Init(crPluginCallBack, ref process))
+            if (Init(crPluginCallBack, ref process) || process != null)
             {
                 int count = 60;
                 while (!IsInit && count > 0)
@@ -193,9 +193,9 @@ namespace CustomResolutionsManager.Model
             {
                 try
                 {
-                    EndpointAddress endpointAddress = new EndpointAddress(string.Format(@"net.pipe://localhost/{0}{1}", ServicePredicate, Regex.Replace(WindowsIdentity.GetCurrent().Name, "[^\\p{L}0-9]", "")));
-                    DuplexChannelFactory<ICRPluginService> pipeFactory = new DuplexChannelFactory<ICRPluginService>(crPluginCallBack, binding, endpointAddress);
-                    Proxy = pipeFactory.CreateChannel();
+                    EndpointAddress endpointAddress = new EndpointAddress(ServiceAddress.Get(string.Format(@"{0}{1}", ServicePredicate, Regex.Replace(WindowsIdentity.GetCurrent().Name, "[^\\p{L}0-9]", "")), ServiceAddress.EditorTcpPortVariable));
+                    DuplexChannelFactory<ICRPluginService> pipeFactory = new DuplexChannelFactory<ICRPluginService>(crPluginCallBack, ServiceAddress.For(endpointAddress.Uri, binding), endpointAddress);
+                    Proxy = SerializedChannel<ICRPluginService>.Wrap(pipeFactory.CreateChannel());
                 }
                 catch (Exception)
                 {

@@ -30,7 +30,7 @@ namespace CustomResolutionsManager
                 FileHelper.GrantAccess(targetDir);
 
                 var fi = new FileInfo(filePath);
-                var file = Path.Combine(targetDir, "Plugin.cs");
+                var file = Path.Combine(targetDir, "plugin.cs");
                 fi.CopyTo(file, false);
                 FileHelper.GrantAccess(file);
                 filePath = file;

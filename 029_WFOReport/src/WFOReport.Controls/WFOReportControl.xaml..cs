@@ -68,6 +68,9 @@ namespace WFOReport.Controls
                 System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             this.WfoGrid.CustomDgv.RowHeadersWidthSizeMode =
                 System.Windows.Forms.DataGridViewRowHeadersWidthSizeMode.EnableResizing;
+            this.WfoGrid.CustomDgv.ColumnAdded += this.CustomGridView_ColumnAdded;
+            this.WfoGrid.CustomDgv.CellFormatting += this.WfoGrid_CellFormatting;
+            this.WfoGrid.CustomDgv.ColumnHeaderMouseClick += this.WfoGrid_ColumnHeaderMouseClick;
 
             this.DataContextChanged += this.WFOReportControl_DataContextChanged;
             this.Loaded += this.WFOReportControl_Loaded;

@@ -42,6 +42,12 @@ namespace IxteTo
             
         }
 
+        private void OK_Click(object sender, RoutedEventArgs e)
+        {
+            var vm = (SettingsVM)DataContext;
+            if (vm.CanSave) { vm.Save(); DialogResult = true; }
+        }
+
         public static Boolean GetShowIcon(UIElement element)
         {
            return (Boolean)element.GetValue(ShowIconProperty);

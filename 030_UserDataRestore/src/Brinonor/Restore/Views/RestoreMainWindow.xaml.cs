@@ -79,6 +79,11 @@ namespace UserDataRestore.Views
                 this.Close();
         }
 
+        private void Close_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
         private void Hyperlink_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             var link = sender as Hyperlink;

@@ -104,8 +104,9 @@ namespace Fenvivia
         {
             int id = FetchAPOrderID();
             if (trader == null) { msgReject = "交易模組不存在"; return id; }
-            // a market order (also the wash machine's triggered one, WashOrderFlag set) has no price to wait for: it is sent
-            bool local = order.PType_ == OrderPType.Stop || order.PType_ == OrderPType.StopLimit || (order.WashOrderFlag && order.PType_ != OrderPType.Market);
+            // a market order (also the wash machine's triggered one, WashOrderFlag set) has no price to wait for: it is sent;
+            // so is the triggered stop-limit, a limit at its StopLimitPrice_ (a core's limit with WashOrderFlag has none)
+            bool local = order.PType_ == OrderPType.Stop || order.PType_ == OrderPType.StopLimit || (order.WashOrderFlag && order.PType_ == OrderPType.Limit && order.StopLimitPrice_ == 0);
             var ap = new APOrder(trader, id, order, local ? APOrderType.OT_NORMAL_ALGO : (order.EType_ == OrderEType.OET_EXIT ? APOrderType.OT_EXIT : APOrderType.OT_ENTRY));
             trader.Add(ap);
             apOrder = ap;
@@ -121,7 +122,8 @@ namespace Fenvivia
             }
             CreateBrokerOrderResult result;
             int qty = order.Side_ == OrderSide.OS_BUY ? order.Quantity_ : -order.Quantity_;
-            OrderPType ptype = order.PType_ == OrderPType.Market ? OrderPType.Market : OrderPType.Limit;
+            // a TAIFEX (no exchange) market order goes as AllLimit, the price type the Taiwanese futures orders send at market
+            OrderPType ptype = order.PType_ != OrderPType.Market ? OrderPType.Limit : bsymb.Exchange == null ? OrderPType.AllLimit : OrderPType.Market;
             BrokerOrder bo = trader.AccRec.OrderCreaters.CreateBrokerOrder(ap, trader.AccRec, bsymb, ptype, order.Price_, qty, order.EType_, out result);
             if (bo == null)
             {
@@ -173,17 +175,17 @@ namespace Fenvivia
                 ap.OrderStatus = APOrderStatus.CANCELED;
                 OnOrderCanceled(trader, true, ap, bo, canceled);
             }
-            else if (bo.ResultCode != 0 && type != BrokerResultType.Requested || (type == BrokerResultType.ErrorResult && bo.ResultCode != 0))
+            // a refused request of a sent order (IsSent) is the broker's rejection; PlaceOrder reports a refusal while sending
+            else if (bo.ResultCode != 0 && (type != BrokerResultType.Requested || bo.IsSent) || (type == BrokerResultType.ErrorResult && bo.ResultCode != 0))
             {
                 ap.OrderStatus = APOrderStatus.REJECTED;
                 ap.LastMessage = bo.LastMessage;
                 OnOrderReject(trader, true, ap, bo);
             }
-            else if (bo.ResultCode == 0 && !string.IsNullOrEmpty(bo.OrigOrderKey) && !ap.isRptSubmitted && ap.OrderStatus <= APOrderStatus.WORKING)
+            else if (bo.ResultCode == 0 && !string.IsNullOrEmpty(bo.OrigOrderKey) && ap.OrderStatus < APOrderStatus.WORKING)
             {
                 ap.OrderStatus = APOrderStatus.WORKING;
                 OnOrderSubmitted(trader, true, ap, bo);
-                ap.isRptSubmitted = true;
             }
         }
 

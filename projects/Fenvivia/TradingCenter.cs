@@ -104,11 +104,15 @@ namespace Fenvivia
         readonly Dictionary<PositionInfo, string> acc_ = new Dictionary<PositionInfo, string>();
         readonly Dictionary<string, string> names_ = new Dictionary<string, string>();
 
-        public PositionInfo AddPosition(AccRec acc, string symbolKey, int qty)
+        /// <summary>Adds a broker-reported quantity; isResetQty (the account's first line of a new inventory query) first
+        /// clears the account's positions of the earlier query.</summary>
+        public PositionInfo AddPosition(AccRec acc, string symbolKey, int qty, bool isResetQty)
         {
             lock (pos_)
             {
                 string key = acc.AccKey + "," + symbolKey;
+                if (isResetQty)
+                    foreach (var kv in pos_) if (kv.Key.StartsWith(acc.AccKey + ",")) { kv.Value.Position = 0; kv.Value.totalAmount_ = 0; }
                 PositionInfo p;
                 if (!pos_.TryGetValue(key, out p))
                 {

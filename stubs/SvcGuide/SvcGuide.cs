@@ -400,6 +400,9 @@ namespace SvcGuide
                 foreach (var ex in SymbolCenter.McExchanges.Keys)
                     sessions_.Add(new ConnectSession(++n, ex));
             }
+            // the quote process recovers its data before the sessions log on: the logon is the guide's last state
+            Safe(() => onConnectionState(null, ConnectionState.DataReadyRecover, "data ready"));
+            Safe(() => onConnectionState(null, ConnectionState.RecoverComplete, "recover complete"));
             foreach (var s in sessions_.ToArray())
             {
                 Safe(() => onBeginLogon(s));
@@ -408,8 +411,6 @@ namespace SvcGuide
                 Safe(() => onConnectionState(s, ConnectionState.Connected, "connected " + s.Name));
                 Safe(() => onLogonOK(s));
             }
-            Safe(() => onConnectionState(null, ConnectionState.DataReadyRecover, "data ready"));
-            Safe(() => onConnectionState(null, ConnectionState.RecoverComplete, "recover complete"));
         }
 
         /// <summary>Runs a callback of the guide's user; an exception there is logged, as the SDK's dispatcher does.</summary>

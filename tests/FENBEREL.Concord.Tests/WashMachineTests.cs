@@ -37,11 +37,10 @@ namespace FENBEREL.Concord.Tests
             var feed = new System.Threading.Thread(() => wm.setCorrentPrice("TXF1", 17520, DateTime.Now));
             feed.Start();
             Func<APOrder> sent = () => trader.APOrders.FirstOrDefault(o => o.OrigPType == OrderPType.Market);
-            for (int i = 0; i < 100 && (feed.IsAlive || sent() == null || !Sim.HostOut.ToString().Contains("9001")); i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            for (int i = 0; i < 100 && (feed.IsAlive || sent() == null || sent().BrokerOrder == null || sent().BrokerOrder.FilledQuantity == 0); i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(20); }
             Assert.NotNull(sent().BrokerOrder);
-            // the Concord module sends no market order for TAIFEX futures: the plug-in reports the MC order rejected with its reason
-            Assert.Equal("台灣期權不支援停止單", sent().BrokerOrder.LastMessage);
-            Assert.Contains("台灣期權不支援停止單", Sim.HostOut.ToString());
+            // a TAIFEX market order goes to the Concord module as AllLimit (price type M) and is filled
+            Assert.Equal(1, sent().BrokerOrder.FilledQuantity);
             Assert.Equal(9002, unmapped.APOrderID); // an order the plug-in does not know is not sent
         }
     }

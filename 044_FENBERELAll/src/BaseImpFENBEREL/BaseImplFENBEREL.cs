@@ -1219,7 +1219,7 @@ namespace FENBEREL
         public override void AddInventoryOutsideOrd(AccRec accRec, BrokerSymbol bsymb, InventoryKind invKind, int quantity, double amount, bool isResetQty)
         {
             base.AddInventoryOutsideOrd(accRec, bsymb, invKind, quantity, amount, isResetQty);
-            PositionInfo p = OutsideOrderPos.AddPosition(accRec, bsymb.SymbolKey, quantity);
+            PositionInfo p = OutsideOrderPos.AddPosition(accRec, bsymb.SymbolKey, quantity, isResetQty);
             if (p.BrokerSymbolName != null)
                 PositionUpdata(p.BrokerSymbolName);
         }

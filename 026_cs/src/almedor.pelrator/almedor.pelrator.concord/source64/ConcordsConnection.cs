@@ -616,9 +616,9 @@ namespace FENBEREL.Concord
                     string error;
                     client.Logout(out error);
                 }
-
-                SetConnectionState(Fenvivia.BrokerConnectionState.LoginError, msg);
             }
+
+            SetConnectionState(Fenvivia.BrokerConnectionState.LoginError, msg);
 
         }
         private void LoginError(APIMarket market, string msg)

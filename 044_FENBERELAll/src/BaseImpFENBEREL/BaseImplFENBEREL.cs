@@ -1288,8 +1288,8 @@ namespace FENBEREL
         {
  
             WriteLogMsg(MessageLevel.Msg_DEBUG, " DataFeedThreadStart");
-            washTread.Start();
             dataFeedThredWorking = true;
+            washTread.Start();
           
 
         }

@@ -39,7 +39,7 @@ public class CoreSink : ItsSupplierListener, ItsSupplierListener2, ItsStatusLine
 /// <summary>The feed as the core drives it: proxy -> ServerHost (started on demand) -> server -> API stand-in.</summary>
 public class DataFeedTests
 {
-    static readonly PoloniexApiServer.ApiServer Api = StartApi();
+    static PoloniexApiServer.ApiServer Api = StartApi();
 
     static PoloniexApiServer.ApiServer StartApi()
     {
@@ -87,6 +87,12 @@ public class DataFeedTests
         var bars = sink.Events.Single(e => e.Item1 == 2 && e.Item2 == tagSupplierEvent.TS_SUPPLIER_EVENT_DATA_CHANGED_V4).Item3;
         Assert.Equal(3 * 88, bars.Length);
         Assert.Equal(13, BitConverter.ToInt32(bars, 76));
+
+        Api.Dispose(); // the stream drops: the server reconnects, the request goes offline until the API is back
+        Assert.True(sink.WaitFor(() => sink.Statuses.Last() == 0));
+        int events = sink.Events.Count;
+        Api = new PoloniexApiServer.ApiServer(Api.Port, 200);
+        Assert.True(sink.WaitFor(() => sink.Statuses.Last() == 1 && sink.Events.Skip(events).Any(e => e.Item2 == tagSupplierEvent.TS_SUPPLIER_EVENT_DATA_CHANGED_V3)));
         feed.UnadviseTransaction(1);
     }
 

@@ -146,6 +146,7 @@ namespace PoloniexDataFeed
 					break;
 				//
 				case ConnectionState.Disconnected:
+				case ConnectionState.Reconnecting:
 					fire_connection_status(ConnectionStatus.Disconnected);
 					break;
 				//

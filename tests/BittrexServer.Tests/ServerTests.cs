@@ -7,6 +7,7 @@ using System.Threading;
 using BittrexServer;
 using BittrexServer.Model;
 using BittrexServerProxy;
+using IxteTo;
 using IxteTo.DataFeeds;
 using MessageCenterNet.Interface;
 using MessageCenterNet.Model;
@@ -32,6 +33,24 @@ public class ServerTests
     }
 
     [Fact]
+    public void MinuteBarVolumesEqualTheSumOfTheirTicks()
+    {
+        var market = new BittrexServerCore().DefaultServer.MarketData;
+        DateTime to = DateTime.UtcNow.AddMinutes(-2), from = to.AddMinutes(-5);
+        var data = new byte[2][];
+        var done = new CountdownEvent(2);
+        market.LoadData(new HDataRequest("BTC-ETH", FieldType.Trade, Resolution.Minute, from, to, 1), (d, id) => { data[0] = d; done.Signal(); });
+        market.LoadData(new HDataRequest("BTC-ETH", FieldType.Trade, Resolution.Tick, from, to, 2), (d, id) => { data[1] = d; done.Signal(); });
+        Assert.True(done.Wait(20000));
+        var bars = Packer.ProtoUnPack<HBar>(data[0]);
+        var ticks = Packer.ProtoUnPack<RTTick>(data[1]);
+        Assert.NotEmpty(bars);
+        Assert.Equal(4 * bars.Length, ticks.Length); // each minute candle gives four ticks
+        foreach (var bar in bars)
+            Assert.Equal(ticks.Where(t => t.TimeStamp == bar.TimeStamp).Sum(t => t.Data.PPoint.Volume), bar.TotalVolume, 6);
+    }
+
+    [Fact]
     public void OutOfRangeVolumeIsCutAndReportedOncePerResolution()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -46,7 +65,6 @@ public class ServerTests
         {
             var symbol = new SymbolHelper("TEST-VOLUME", true); // volume factor: default 10000
             Assert.Equal(uint.MaxValue, symbol.VerifyVolumeMultiplierWarning(Resolution.Tick, 1000000m)); // ticks: cut, not reported
-            Assert.Equal(5m, symbol.VerifyVolumeMultiplierWarning(Resolution.Minute, 5m)); // minutes are not scaled
             Assert.Equal(0.1m, symbol.VerifyVolumeMultiplierWarning(Resolution.Day, 0.00001m));
             Assert.Equal(0.1m, symbol.VerifyVolumeMultiplierWarning(Resolution.Day, 0.00001m));
             Assert.Equal(ulong.MaxValue, symbol.VerifyVolumeMultiplierWarning(Resolution.Day, 1e16m));

@@ -595,6 +595,7 @@ namespace BittrexServer.Model
             : Convert.ToDecimal(uint.MaxValue);
           break;
         case Resolution.DepthOfMarket:
+        case Resolution.Minute:
         case Resolution.Day:
           maxValue = Convert.ToDecimal(ulong.MaxValue);
           break;

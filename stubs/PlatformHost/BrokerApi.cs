@@ -1,7 +1,8 @@
 // Stand-in for what the platform core does with a broker API plug-in (the ITS_API type library: ITS_APIInterface and
 // its event source ITS_APIEvents, in whichever import the plug-in carries): create it by CLSID, advise the event source
 // (every event of the class is sunk and printed), Initialize it with connection parameters, Connect, ask for the account
-// list, look contracts up, subscribe to prices, request history, place, modify and cancel orders, ask for positions.
+// list, look contracts up, subscribe to prices, request history, place, modify and cancel orders and OCO groups, ask
+// for positions.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -101,6 +102,8 @@ Steps, in order:
   account=NAME               account for the next orders
   buy=QTY[@PRICE]|sell=...   PlaceOrder on the last contract named: market; @LIMIT; @stop:STOP; @STOP/LIMIT
   modify=QTY[@PRICE]         PlaceOrder again with the last order's id (m_bModify)
+  oco=ORDER+ORDER[+ORDER]    PlaceOrderColl, an OCOBatch: ORDER is buy:QTY[@PRICE], sell:..., or exit-buy:/exit-sell:
+                             for an exit of the entry (m_bEntry false); the ids follow the first one, cancel's default
   cancel[=ORDERID]           CancelOrder (default: the last order placed)
   positions[=NAME]           RequestPositionInfo
   replay=TYPE                StartReplay (ReplayType_All, ReplayType_PnL, ReplayType_Orders)
@@ -184,9 +187,23 @@ Steps, in order:
                         if (!modify)
                             orderId = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond % 1000000000;
                         bool buy = modify ? lastOrder != null && (bool)lastOrder.GetType().GetField("m_bBuy").GetValue(lastOrder) : parts[0] == "buy";
-                        lastOrder = NewOrder(plugin, orderId, buy, value, account, modify);
+                        lastOrder = NewOrder(plugin, orderId, buy, value, account, modify, true);
                         object order = lastOrder;
                         ComCall.Try("PlaceOrder " + contract + " " + CoreSink.Format(order), () => ComCall.Call(plugin, Api, "PlaceOrder", contract, order));
+                        break;
+                    case "oco":
+                        orderId = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond % 1000000000;
+                        Type collType = ComCall.ParameterType(plugin, Api, "PlaceOrderColl", 1);
+                        Type paramsType = collType.GetField("m_Params").FieldType;
+                        string[] specs = value.Split('+');
+                        Array orders = Array.CreateInstance(paramsType.GetElementType(), specs.Length);
+                        for (int k = 0; k < specs.Length; k++)
+                        {
+                            string[] side = specs[k].Split(new[] { ':' }, 2);
+                            orders.SetValue(NewOrder(plugin, orderId + k, side[0].EndsWith("buy"), side[1], account, false, !side[0].StartsWith("exit-")), k);
+                        }
+                        object coll = ComCall.NewStruct(collType, "m_CollType", "OCOBatch", "m_Params", orders);
+                        ComCall.Try("PlaceOrderColl " + contract + " " + CoreSink.Format(coll), () => ComCall.Call(plugin, Api, "PlaceOrderColl", contract, coll));
                         break;
                     case "cancel":
                         long cancelId = value == null ? orderId : long.Parse(value, CultureInfo.InvariantCulture);
@@ -236,7 +253,7 @@ Steps, in order:
         }
 
         /// <summary>The plug-in's TORLAFENOrderParams: QTY market, QTY@LIMIT, QTY@stop:STOP, QTY@STOP/LIMIT; a day order.</summary>
-        static object NewOrder(object plugin, long id, bool buy, string spec, string account, bool modify)
+        static object NewOrder(object plugin, long id, bool buy, string spec, string account, bool modify, bool entry)
         {
             string[] qp = spec.Split(new[] { '@' }, 2);
             string type = "MarketOrder";
@@ -266,7 +283,7 @@ Steps, in order:
             FieldInfo idField = orderType.GetField("m_IntOrderID");
             return ComCall.NewStruct(orderType, "m_IntOrderID", Convert.ChangeType(id, idField.FieldType, CultureInfo.InvariantCulture), "m_Type", type, "m_bBuy", buy,
                 "m_Price1", price1, "m_Price2", price2, "m_Quantity", int.Parse(qp[0], CultureInfo.InvariantCulture), "m_AddParams", addParams,
-                "m_bEntry", true, "m_bModify", modify, "m_bManualTrading", true);
+                "m_bEntry", entry, "m_bModify", modify, "m_bManualTrading", true);
         }
     }
 }

@@ -1,9 +1,9 @@
 // Stand-in for the ddfplus API's connection to Barchart's streaming servers: the process-wide static Connection
 // (credentials, server or automatic server choice, status and its changes) and the ddfplus.Net status types. The
 // session opens when a listener attaches to StatusChange (a listener attached to a session open with the same
-// credentials is told it is connected; other credentials log in again); a login without user name or password fails
-// with Status.Error. While connected, a pump thread carries the simulated market's trades to every client's symbols
-// once a second (Client.cs).
+// credentials is told it is connected; other credentials log in again); a login other than the one account the
+// simulated server knows (user demo, password secret) fails with Status.Error. While connected, a pump thread carries
+// the simulated market's trades to every client's symbols once a second (Client.cs).
 using System;
 using System.Threading;
 
@@ -37,6 +37,7 @@ namespace ddfplus
         static ddfplus.Net.Status s_status = ddfplus.Net.Status.Disconnected;
         static Thread s_pump;
         static string s_sessionUser, s_sessionPassword;
+        const string ACCOUNT_USER = "demo", ACCOUNT_PASSWORD = "secret";
 
         public static string Username { get; set; }
         public static string Password { get; set; }
@@ -67,6 +68,12 @@ namespace ddfplus
             }
         }
 
+        /// <summary>Whether the server knows this user with this password.</summary>
+        internal static bool Known(string user, string password)
+        {
+            return user == ACCOUNT_USER && password == ACCOUNT_PASSWORD;
+        }
+
         /// <summary>Fetches the user's account information (the historical server among it) with the current credentials.</summary>
         public static void RefreshUserInfo()
         {
@@ -83,7 +90,7 @@ namespace ddfplus
                 Thread.Sleep(100);
                 s_sessionUser = Username;
                 s_sessionPassword = Password;
-                if (string.IsNullOrEmpty(Username) || string.IsNullOrEmpty(Password))
+                if (!Known(Username, Password))
                 {
                     SetStatus(ddfplus.Net.Status.Error);
                     return;

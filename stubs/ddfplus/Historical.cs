@@ -139,9 +139,9 @@ namespace ddfplus.Historical.Client
             if (m_canceled) { Raise(RequestStatus.Canceled); return; }
             Raise(RequestStatus.Loading);
             string user = Username ?? Connection.UserInfoName, password = Password ?? Connection.UserInfoPassword;
-            if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(password) || string.IsNullOrEmpty(Server ?? Connection.UserInfoHistoricalServer))
+            if (!Connection.Known(user, password) || string.IsNullOrEmpty(Server ?? Connection.UserInfoHistoricalServer))
             {
-                Fail("Login failed: no user name, password or historical server");
+                Fail("Login failed: wrong user name or password, or no historical server");
                 return;
             }
             Instrument instrument = SimulatedMarket.Find(Symbol, Nearby);

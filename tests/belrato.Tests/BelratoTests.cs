@@ -71,7 +71,7 @@ namespace belrato.Tests
         {
             Connect();
             m_feed.Disconnect();
-            Assert.Equal(1, m_feed.Connect("", 0, "demo", "")); // again, with a login the server refuses
+            Assert.Equal(1, m_feed.Connect("", 0, "demo", "wrong")); // again, with a password the server refuses
             WaitFor("error");
             m_feed.RequestSymbolList("IBM", "");
             WaitFor("symbols");

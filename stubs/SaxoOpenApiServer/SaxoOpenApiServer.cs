@@ -4,7 +4,8 @@
 // reaches them, net positions and balances that change with the fills. Subscriptions answer {ContextId, ReferenceId,
 // Snapshot}; their data then goes out on the context's WebSocket in SAXO's binary frames (8-byte message id, 2 reserved
 // bytes, 1-byte reference id length, reference id, 1-byte payload format, 4-byte payload length, UTF-8 JSON payload),
-// with _heartbeat control messages.
+// with _heartbeat control messages. Access tokens expire after TokenLifetime seconds; a context whose token expires before
+// a PUT streamingws/authorize renews it gets the _disconnect control message and is closed.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -59,7 +60,7 @@ namespace SaxoOpenApiServer
         readonly List<Subscription> m_subscriptions = new List<Subscription>();
         readonly Dictionary<string, Stream> m_streams = new Dictionary<string, Stream>();
         readonly Dictionary<string, string> m_codes = new Dictionary<string, string>();
-        readonly HashSet<string> m_tokens = new HashSet<string>();
+        readonly Dictionary<string, DateTime> m_tokens = new Dictionary<string, DateTime>();   // access token -> expiry
         readonly Dictionary<string, string> m_refreshTokens = new Dictionary<string, string>();
         readonly object m_lock = new object();
         readonly HttpServer m_http;
@@ -71,8 +72,8 @@ namespace SaxoOpenApiServer
 
         public int Port { get; private set; }
         public string Url { get { return "http://127.0.0.1:" + Port; } }
-        /// <summary>Seconds an access token lives (expires_in).</summary>
-        public int TokenLifetime = 1200;
+        /// <summary>Seconds an access token lives (expires_in; the setting SAXO_TOKEN_LIFETIME); its refresh token twice that.</summary>
+        public int TokenLifetime = int.Parse(Environment.GetEnvironmentVariable("SAXO_TOKEN_LIFETIME") ?? "1200", Inv);
 
         public Server(int port, string user, string password)
         {
@@ -196,9 +197,21 @@ namespace SaxoOpenApiServer
 
         bool Authorized(string authorization)
         {
-            if (authorization == null) return false;
+            return Token(authorization) != null;
+        }
+
+        /// <summary>The bearer token of an Authorization value while it lives, else null.</summary>
+        string Token(string authorization)
+        {
+            if (authorization == null) return null;
             string[] parts = authorization.Split(new[] { ' ' }, 2);
-            return parts.Length == 2 && parts[0].Equals("Bearer", StringComparison.OrdinalIgnoreCase) && m_tokens.Contains(parts[1].Trim());
+            return parts.Length == 2 && parts[0].Equals("Bearer", StringComparison.OrdinalIgnoreCase) && Live(parts[1].Trim()) ? parts[1].Trim() : null;
+        }
+
+        bool Live(string token)
+        {
+            DateTime expiry;
+            return token != null && m_tokens.TryGetValue(token, out expiry) && expiry > DateTime.UtcNow;
         }
 
         Reply Route(string method, string path, NameValueCollection query, string body, string authorization)
@@ -290,6 +303,9 @@ namespace SaxoOpenApiServer
                 case "DELETE trade/v2/orders":
                     return Cancel(seg[3].Split(','), query["AccountKey"]);
                 case "PUT streamingws/authorize":
+                    Stream stream;
+                    if (m_streams.TryGetValue(query["contextid"] ?? "", out stream))
+                        stream.Token = Token(authorization);
                     return new Reply { Status = 202 };
             }
             return Error(404, "NotFound", "No such resource: " + method + " " + rest);
@@ -357,9 +373,9 @@ namespace SaxoOpenApiServer
             if (grant == "authorization_code" && form["code"] != null && m_codes.Remove(form["code"]))
                 return Ok(NewTokens());
             string refresh = form["refresh_token"];
-            if (grant == "refresh_token" && refresh != null && m_refreshTokens.ContainsKey(refresh))
+            if (grant == "refresh_token" && refresh != null && m_refreshTokens.ContainsKey(refresh)
+                && m_tokens[m_refreshTokens[refresh]].AddSeconds(TokenLifetime) > DateTime.UtcNow)
             {
-                m_tokens.Remove(m_refreshTokens[refresh]);
                 m_refreshTokens.Remove(refresh);
                 return Ok(NewTokens());
             }
@@ -369,7 +385,7 @@ namespace SaxoOpenApiServer
         object NewTokens()
         {
             string access = Convert.ToBase64String(Guid.NewGuid().ToByteArray()).TrimEnd('='), refresh = Guid.NewGuid().ToString("N");
-            m_tokens.Add(access);
+            m_tokens[access] = DateTime.UtcNow.AddSeconds(TokenLifetime);
             m_refreshTokens[refresh] = access;
             return new Dictionary<string, object> { { "access_token", access }, { "token_type", "Bearer" }, { "expires_in", TokenLifetime },
                 { "refresh_token", refresh }, { "refresh_token_expires_in", TokenLifetime * 2 } };
@@ -509,7 +525,7 @@ namespace SaxoOpenApiServer
             switch (order.Type)
             {
                 case "Limit":
-                    if (order.Buy ? ask <= order.Price : bid >= order.Price) Fill(order, order.Price);
+                    if (order.Buy ? ask <= order.Price : bid >= order.Price) Fill(order, price);
                     break;
                 case "Stop":
                     if (order.Buy ? ask >= order.Price : bid <= order.Price) Fill(order, price);
@@ -675,6 +691,8 @@ namespace SaxoOpenApiServer
             lock (m_lock)
             {
                 m_tick++;
+                foreach (Stream s in m_streams.Values.Where(s => !Live(s.Token)).ToList())
+                    s.Disconnect(Frame(++m_messageId, "_disconnect", "[{\"ReferenceId\":\"_disconnect\"}]"));
                 foreach (Order o in m_orders.Where(x => x.Status == "Working").ToList())
                     CheckFill(o);
                 foreach (Subscription s in m_subscriptions.ToList())
@@ -713,6 +731,8 @@ namespace SaxoOpenApiServer
         public class Stream : WebSocketBehavior
         {
             public Server Server;
+            /// <summary>The token the context was opened or last authorized (PUT streamingws/authorize) with.</summary>
+            public string Token;
             string m_context;
 
             protected override void OnOpen()
@@ -727,6 +747,7 @@ namespace SaxoOpenApiServer
                         return;
                     }
                     m_context = query["contextId"];
+                    Token = Server.Token(authorization);
                     Server.m_streams[m_context] = this;
                 }
             }
@@ -745,6 +766,15 @@ namespace SaxoOpenApiServer
             {
                 if (State == WebSocketState.Open)
                     SendAsync(frame, null);
+            }
+
+            /// <summary>SAXO's _disconnect control message when the context's token has expired, then the close.</summary>
+            public void Disconnect(byte[] frame)
+            {
+                Server.m_streams.Remove(m_context);
+                if (State != WebSocketState.Open) return;
+                Send(frame);
+                Sessions.CloseSession(ID, CloseStatusCode.Normal, "Token expired");
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using SAXO_API;
 using SaxoTests;
 using Xunit;
@@ -92,6 +93,17 @@ namespace SAXO_API.Tests
             Assert.Equal(1, SaxoSession.Invoke(() => s_api.PlaceOrder(EURUSD, Order(701, TORLAFENOrderType.MarketOrder, 0, 3000))));
             Assert.Equal(3000, WaitFor<TORLAFENOrderStateEvent>(e => e.m_BaseData.m_IntOrderID == 701 && e.m_OrderState == TORLAFENOrderState.OrderCompleted).m_BaseData.m_FilledQuantity);
             Assert.Equal("Default USD", WaitFor<TORLAFENAvgPositionChangedEvent>(e => e.m_Size == 3000).m_Account);
+        }
+
+        [Fact]
+        public void AccessToken_IsRefreshedHalfwayThroughItsLife()
+        {
+            WaitFor<string>(e => e == "connected");
+            string first = RestBase.GetAccessToken();
+            // the token came half its life (expires_in 1200 s) ago: the plug-in's timer refreshes it within 5 s
+            FieldInfo received = typeof(SAXO20_APIClass).GetField("AccessTokenUpdateTime", BindingFlags.NonPublic | BindingFlags.Static);
+            SaxoSession.Invoke(() => { received.SetValue(null, DateTime.UtcNow.AddSeconds(-601)); return 0; });
+            Assert.True(SaxoSession.WaitFor(() => RestBase.GetAccessToken() != first), "not refreshed");
         }
 
         [Fact]

@@ -107,7 +107,7 @@ namespace Concord.API.Future.Client
             {
                 reports = new List<string>();
                 string workId = Get(t, "20103");
-                string symbol = Get(t, "55");
+                string symbol = Get(t, foreign ? "20011" : "55");
                 int qty;
                 Instrument ins = FindInstrument(symbol);
                 string err = null;
@@ -119,7 +119,7 @@ namespace Concord.API.Future.Client
                 {
                     reports.Add(Msg("35", "8", "150", "I", "20103", workId, "11", requestKey, "20102", err));
                     result = err;
-                    return foreign ? "122" : "121";
+                    return "121";
                 }
                 Move(ins);
                 var o = new WorkOrder
@@ -148,7 +148,7 @@ namespace Concord.API.Future.Client
                         : Msg("35", "8", "150", "F", "103", "00", "41", requestKey, "37", o.OrderNo, "17", "D" + seq_, "32", o.Qty.ToString(), "31", fillPx.ToString(CultureInfo.InvariantCulture), "60", time));
                 }
                 result = "委託成功";
-                return foreign ? "122" : "121";
+                return "121";
             }
         }
 
@@ -166,7 +166,7 @@ namespace Concord.API.Future.Client
                     string err = o == null ? "查無原委託" : "委託已無剩餘數量";
                     reports.Add(Msg("35", "8", "150", "I", "20103", workId, "11", requestKey, "20102", err));
                     result = err;
-                    return foreign ? "124" : "123";
+                    return "123";
                 }
                 int cancelled = o.Leaves;
                 o.Cancelled += cancelled;
@@ -175,7 +175,7 @@ namespace Concord.API.Future.Client
                     ? Msg("35", "8", "150", "4", "41", requestKey, "37", o.OrderNo, "60", Today, "20010", "0")
                     : Msg("35", "8", "150", "4", "41", o.RequestKey, "37", o.OrderNo, "38", cancelled.ToString(), "60", Today));
                 result = "刪單成功";
-                return foreign ? "124" : "123";
+                return "123";
             }
         }
 

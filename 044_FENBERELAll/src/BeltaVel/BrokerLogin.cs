@@ -103,6 +103,7 @@ namespace Fenvivia
                 System.Text.Encoding encode = System.Text.Encoding.GetEncoding("utf-8");
                 StreamReader sReader = new StreamReader(stream, encode);
                 string result = sReader.ReadToEnd();
+                sReader.Close();
                 if (result.Trim().ToUpper() == "OK")
                     return true;
                 if (DomainName == LicenceUrl.Host("www.drmhost.example") && DomainName != LicenceUrl.Host("mirror.drmhost.example"))

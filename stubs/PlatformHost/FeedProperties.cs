@@ -43,7 +43,7 @@ namespace PlatformHost
             return 0;
         }
 
-        static System.Collections.Generic.IEnumerable<Control> All(Control parent)
+        internal static System.Collections.Generic.IEnumerable<Control> All(Control parent)
         {
             foreach (Control c in parent.Controls)
             {

@@ -27,6 +27,7 @@ namespace PlatformHost
             { "feed-statusline", DataFeeds.StatusLine },
             { "feed-config", FeedConfig.Run },
             { "feed-properties", FeedProperties.Run },
+            { "login-opener", LoginOpener.Run },
             { "trade", Trading.Run },
             { "broker", BrokerApi.Run },
             { "bitfinex-server", BitfinexServerCommand.Run },

@@ -536,7 +536,7 @@ namespace DataFeed
             var nowLocal = this.Symbol.ToLocal(now);
 
             TimeSpan waitTime;
-            if (Parameter.Start.AddSeconds(-waitSec) > nowLocal)
+            if (Parameter.Start > nowLocal.AddSeconds(waitSec))
                 waitTime = Parameter.Start.AddSeconds(-waitSec) - nowLocal;
             else if (nextOpen == this.Parameter.Finish)
                 waitTime = nextOpen - nowLocal;

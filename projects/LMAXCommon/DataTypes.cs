@@ -258,17 +258,18 @@ namespace LMAX.Common
         public double Ask { get { return m_pod.Ask; } }
         public DateTime Time { get { return new DateTime(m_pod.TimeTicks); } }
 
+        /// <summary>Applies the tick to this row and returns it: the ticks of one batch all reach the collection's row
+        /// before its queued change is stored, so each keeps the sides the others set.</summary>
         public MarketViewData Update(RTTick _tick)
         {
-            var pod = m_pod;
             switch (_tick.Field)
             {
-                case FieldType.Bid: pod.Bid = _tick.Data.Price; break;
-                case FieldType.Ask: pod.Ask = _tick.Data.Price; break;
-                default: pod.Last = _tick.Data.Price; break;
+                case FieldType.Bid: m_pod.Bid = _tick.Data.Price; break;
+                case FieldType.Ask: m_pod.Ask = _tick.Data.Price; break;
+                default: m_pod.Last = _tick.Data.Price; break;
             }
-            pod.TimeTicks = _tick.TimeStamp.Ticks;
-            return new MarketViewData(pod);
+            m_pod.TimeTicks = _tick.TimeStamp.Ticks;
+            return this;
         }
 
         public MarketViewData Clone() { return new MarketViewData(m_pod); }

@@ -69,6 +69,8 @@ namespace PlatformHost
         const string Usage = @"Usage: PlatformHost trade CLSID STEP...
 Steps, in order:
   info                       what the plug-in says of itself (property window, processing basis, modifiable fields)
+  properties                 its settings window's ShowProperties, as the core's Properties button (under Xvfb: the
+                             dialog is printed and OK pressed); prints the ConnectionParams it set
   connect[=PARAMS]           Connect with PARAMS, else with the default parameters its settings window gives
   accounts                   Accounts and AccountNames
   updates                    RequestUpdates of accounts, positions and orders
@@ -109,6 +111,9 @@ Steps, in order:
                             ComCall.Try(property, () => ComCall.Get(plugin, "MTPA_ITradingPluginInfo", property));
                         ComCall.Try("ModifiableFields", () => ComCall.Get(plugin, "MTPA_ITradingPluginOrdersModify", "ModifiableFields"));
                         ComCall.Try("IsConnected", () => ComCall.Get(plugin, "MTPA_ITradingPlugin", "IsConnected"));
+                        break;
+                    case "properties":
+                        ShowProperties(plugin, host);
                         break;
                     case "connect":
                         object connectionParams = value ?? DefaultConnectionParams(plugin, host);
@@ -183,20 +188,48 @@ Steps, in order:
             return 0;
         }
 
-        /// <summary>The parameters the plug-in's settings window (CLSID from PropertyWindowCLSID) sets as its defaults.</summary>
-        static object DefaultConnectionParams(object plugin, TradingHost host)
+        /// <summary>The plug-in's settings window (CLSID from PropertyWindowCLSID) and the interface the core calls it through.</summary>
+        static object SettingsWindow(object plugin, out string iface)
         {
+            iface = null;
             var clsid = (string)ComCall.Try("PropertyWindowCLSID", () => ComCall.Get(plugin, "MTPA_ITradingPluginInfo", "PropertyWindowCLSID"));
             if (string.IsNullOrEmpty(clsid))
-                return host.ConnectionParams;
+                return null;
             object window = ComCall.Try("Settings window", () => Program.CreateComObject(clsid.Trim('{', '}')));
+            if (window != null)
+                iface = ComCall.Implements(window, "MTPA_ITradingPluginPropertiesWindow2") ? "MTPA_ITradingPluginPropertiesWindow2" : "MTPA_ITradingPluginPropertiesWindow";
+            return window;
+        }
+
+        /// <summary>The parameters the plug-in's settings window sets as its defaults.</summary>
+        static object DefaultConnectionParams(object plugin, TradingHost host)
+        {
+            string iface;
+            object window = SettingsWindow(plugin, out iface);
             if (window == null)
                 return host.ConnectionParams;
-            string iface = ComCall.Implements(window, "MTPA_ITradingPluginPropertiesWindow2") ? "MTPA_ITradingPluginPropertiesWindow2" : "MTPA_ITradingPluginPropertiesWindow";
             object symbol = Activator.CreateInstance(ComCall.ParameterType(window, iface, "SetDefaultProperties", 1));
             ComCall.Try("SetDefaultProperties", () => ComCall.Call(window, iface, "SetDefaultProperties", host.Object, symbol));
-            Console.WriteLine("ConnectionParams = " + CoreSink.Format(host.ConnectionParams) + ", TraderAdditionalParams = " + CoreSink.Format(host.TraderAdditionalParams));
+            PrintParams(host);
             return host.ConnectionParams;
+        }
+
+        /// <summary>The settings window shows its dialog for the host's parameters (no parent window); OK is pressed.</summary>
+        static void ShowProperties(object plugin, TradingHost host)
+        {
+            string iface;
+            object window = SettingsWindow(plugin, out iface);
+            if (window == null)
+                return;
+            object symbol = Activator.CreateInstance(ComCall.ParameterType(window, iface, "ShowProperties", 2));
+            using (FeedProperties.PressOkLater(2))
+                ComCall.Try("ShowProperties", () => ComCall.Call(window, iface, "ShowProperties", 0UL, host.Object, symbol));
+            PrintParams(host);
+        }
+
+        static void PrintParams(TradingHost host)
+        {
+            Console.WriteLine("ConnectionParams = " + CoreSink.Format(host.ConnectionParams) + ", TraderAdditionalParams = " + CoreSink.Format(host.TraderAdditionalParams));
         }
 
         /// <summary>An order of the plug-in's MTPA_SOrder3: QTY market, QTY@LIMIT, QTY@stop:STOP, QTY@STOP/LIMIT; day order.</summary>

@@ -22,6 +22,7 @@ namespace ServerHost
             new RemotingServer("Poloniex", "4c01df8f-65bc-4d57-bc20-abdf6897f3f5", "PoloniexServer.dll", "PoloniexServer.Configurator"),
             new RemotingServer("Bittrex", "289b55ca-b76d-4d09-9e79-fc470c7da4ad", "BittrexServer.dll", "BittrexServer.Configurator"),
             new RemotingServer("Bitfinex", "a5d25421-fff7-4b35-9585-ebdd0316014a", "BitfinexServer.dll", "BitfinexServer.Configurator"),
+            new RemotingServer("LMAX", "6273d759-f429-486b-969e-3e182045508a", "LMAXServer.dll", "LMAX.Server.Configurator"),
         };
     }
 

@@ -101,6 +101,17 @@ namespace LMAXServer.Tests
         }
 
         [Fact]
+        public void MarketViewRowsKeepBidAndAsk()
+        {
+            using (var server = LoggedIn(new CoreAccessor()))
+            {
+                var view = server.Symbology.MarketView;
+                // each batch of the stand-in brings a bid and an ask tick of an instrument
+                WaitFor(() => view.Items.Length == 5 && view.Items.All(r => r.Bid > 0 && r.Ask > r.Bid));
+            }
+        }
+
+        [Fact]
         public void OrdersAreTrackedToFillOrReject()
         {
             using (var server = LoggedIn(new CoreAccessor()))

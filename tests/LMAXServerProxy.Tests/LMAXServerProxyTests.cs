@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Runtime.Remoting;
 using Com.Lmax.Api;
 using LMAX.Common;
 using LMAX.Server.Proxy;
@@ -7,15 +10,22 @@ using Xunit;
 
 namespace LMAXServerProxy.Tests
 {
+    /// <summary>The proxy reaches the server in the ServerHost process (started for its CLSID, as COM would).</summary>
     public class LMAXServerProxyTests
     {
         const string Url = "https://web-order.london-demo.lmax.com";
+
+        static LMAXServerProxyTests()
+        {
+            Environment.SetEnvironmentVariable("SERVERHOST_DIR", Path.Combine(Path.GetTempPath(), "LMAXServerProxy.Tests." + Guid.NewGuid()));
+        }
 
         [Fact]
         public void ProxyLogsInThroughTheServerAndCachesSymbols()
         {
             using (var proxy = new LMAX.Server.Proxy.LMAXServerProxy(new LoginParams(Url, "demo", "demo", ProductType.CFD_DEMO)))
             {
+                Assert.True(RemotingServices.IsTransparentProxy(proxy.Service.Connection));
                 Assert.True(proxy.Service.Connection.IsLoggedIn);
                 Assert.True(string.IsNullOrEmpty(proxy.LogoutReason));
                 Assert.Equal("Gold (Spot)", proxy.Service.SymbolFinder.GetByName("Gold (Spot)").Name);

@@ -39,6 +39,11 @@ namespace LMAXTradingPlugin.Tests
 
     public class LMAXTradingPluginTests
     {
+        static LMAXTradingPluginTests()
+        {
+            Environment.SetEnvironmentVariable("SERVERHOST_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "LMAXTradingPlugin.Tests." + Guid.NewGuid()));
+        }
+
         static MTPA_SOrder3 Limit(MTPA_OrdrActn action, int qty, double price)
         {
             return new MTPA_SOrder3 { Action = action, Category = MTPA_OrdrCtgry.ocLimit, Quantity = qty, LimitPrice = price, TIFType = MTPA_OrdrTimeInForce.MTPA_TIF_GTC };

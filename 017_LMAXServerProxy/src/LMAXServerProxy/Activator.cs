@@ -135,7 +135,7 @@ namespace LMAX.Server.Proxy
 
 		private static void configure_net_remoting()
 		{
-			var port = ((ILMAXServerHost)s_com_server).PortName;
+			var port = ServerHost.ServerHostLocator.PortName(new Guid("6273d759-f429-486b-969e-3e182045508a"));
 
 			var cfg_file =
 				Utils.CreateClientCfgFile(
@@ -162,11 +162,7 @@ namespace LMAX.Server.Proxy
 		{
 			Trace.TraceInformation("Start creating server");
 
-			var server_host_type = Type.GetTypeFromCLSID(new Guid("6273d759-f429-486b-969e-3e182045508a"));
-			// No registered server host (no COM here): LMAXServer.dll is loaded into this process.
-			try { s_com_server = System.Activator.CreateInstance(server_host_type); }
-			catch (Exception _e) { s_com_server = null; Trace.TraceInformation("no LMAX server host: {0}", _e.Message); }
-			if (null != s_com_server) configure_net_remoting();
+			configure_net_remoting();
 
 			m_accessor = (ILMAXServerAccessor)System.Activator.CreateInstanceFrom(
 						   RootDir + "LMAXServer.dll",

@@ -1798,17 +1798,17 @@ namespace LMAX.DataFeed
                          (int)StatusLineFields.SL_LAST_TIME,
                          (int)StatusLineFields.SL_LAST_DATE,
 
+                         (int)StatusLineFields.SL_DAILY_LIMIT_MAX,
+                         (int)StatusLineFields.SL_DAILY_LIMIT_MIN,
+                         (int)StatusLineFields.TS_STATUS_LINE_PREV,
+
+                         (int)StatusLineFields.SL_LAST,
+
                          (int)StatusLineFields.SL_BEST_BID,
                          (int)StatusLineFields.SL_BEST_BID_SIZE,
 
                          (int)StatusLineFields.SL_BEST_ASK,
                          (int)StatusLineFields.SL_BEST_ASK_SIZE,
-
-                         (int)StatusLineFields.SL_LAST,
-                         (int)StatusLineFields.SL_LAST_SIZE,
-
-                         (int)StatusLineFields.SL_DAILY_LIMIT_MIN,
-                         (int)StatusLineFields.SL_DAILY_LIMIT_MAX,
 
                          (int)StatusLineFields.SL_CURRENT_TIME   // UTC
                      },

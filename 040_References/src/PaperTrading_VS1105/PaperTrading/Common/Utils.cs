@@ -37,7 +37,7 @@ namespace PaperTrading
 
         public static void FinalReleaseComRef<T>(ref T _ptr)
         {
-            if (!object.ReferenceEquals(null, _ptr))
+            if (!object.ReferenceEquals(null, _ptr) && Marshal.IsComObject(_ptr))
                 System.Runtime.InteropServices.Marshal.FinalReleaseComObject(_ptr);
 
             _ptr = default(T);

@@ -109,8 +109,27 @@ public class TradingPluginTests : IDisposable
         plugin.Connect(m_params);
         plugin.PlaceOrder(1, Symbol, "", null, Order(MTPA_OrdrActn.MTPA_OrdrActnBuy, MTPA_OrdrCtgry.MTPA_OrdrCtgryMarket, 90000));
         host.WaitFor("MarketPosition Paper Trader 90000");
-        host.WaitFor("MarketPosition Paper Trader 0", 20);
+        // a far limit order reserves 45000 more: the 81000..99900 the position holds leave no free margin at any price
+        plugin.PlaceOrder(1, Symbol, "", null, Order(MTPA_OrdrActn.MTPA_OrdrActnBuy, MTPA_OrdrCtgry.MTPA_OrdrCtgryLimit, 90000, 0.5));
+        host.WaitFor("Order 2 " + (int)MTPA_OrdrsStatus.MTPA_OrdrStatusCancled); // cancelled by the stop-out
+        host.WaitFor("MarketPosition Paper Trader 0");
         plugin.Disconnect();
+    }
+
+    [Fact]
+    public void UninitializeWithoutDisconnectSavesTheProfile()
+    {
+        var host = new CoreHost();
+        TradingPlugin plugin = Connect(host);
+        plugin.PlaceOrder(1, Symbol, "", null, Order(MTPA_OrdrActn.MTPA_OrdrActnSell, MTPA_OrdrCtgry.MTPA_OrdrCtgryMarket, 3));
+        host.WaitFor("MarketPosition Paper Trader -3");
+        plugin.Uninitialize(); // releases the core's sink (here no COM object) and disposes the broker, which saves the profile
+
+        var host2 = new CoreHost();
+        TradingPlugin plugin2 = Connect(host2);
+        plugin2.RequestUpdates(MTPA_UpdatableItems.uiMarketPosition);
+        host2.WaitFor("MarketPosition Paper Trader -3");
+        plugin2.Disconnect();
     }
 
     [Fact]

@@ -235,6 +235,7 @@ namespace LMAX.Common
         public decimal Last, DailyHigh, DailyLow, PrevClose;
     }
 
+    [Serializable]
     [StructLayout(LayoutKind.Sequential)]
     public struct MarketViewDataRaw
     {

@@ -30,6 +30,7 @@ namespace PlatformHost
             { "trade", Trading.Run },
             { "broker", BrokerApi.Run },
             { "bitfinex-server", BitfinexServerCommand.Run },
+            { "lmax-marketview", LmaxMarketView.Run },
             { "bc-api", BarchartApi.Run },
         };
 

@@ -49,5 +49,17 @@ namespace BridaRo_ATPlugin.Tests
             Assert.Equal(new object[] { "127.0.0.1", (ushort)15333, "127.0.0.1", (ushort)18333 }, new object[] { p.m_IP, p.m_port, p.m_http_IP, p.m_http_port });
             Assert.False(((AdditionalParams)host.TraderAdditionalParams).Simulated); // simulation hidden: off
         }
+
+        [Fact]
+        public void PropertiesWindow_ShowsTheStoredSettingsAndOkSetsThem()
+        {
+            IxteTo.Utils.WriteSettings(new[] { "TCPAddress", "TCPPort", "HttpAddress", "HttpPort", "Simulated", "SimulatedVisible" },
+                                       new[] { "127.0.0.1", "15333", "127.0.0.1", "18333", "False", "false" });
+            var host = new TradingHost { Out = new StringWriter() };
+            using (FeedProperties.PressOkLater(1))
+                Assert.True(new BridaRoPropertiesWindow().ShowProperties(0, (MTPA_HOST_ITradingPlugin)host.Object, new MTPA_MCSymbolInfo2()));
+            var p = (SConnectionParams)host.ConnectionParams;
+            Assert.Equal(new object[] { "127.0.0.1", (ushort)15333, "127.0.0.1", (ushort)18333 }, new object[] { p.m_IP, p.m_port, p.m_http_IP, p.m_http_port });
+        }
     }
 }

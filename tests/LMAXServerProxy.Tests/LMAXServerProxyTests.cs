@@ -30,6 +30,9 @@ namespace LMAXServerProxy.Tests
                 Assert.True(string.IsNullOrEmpty(proxy.LogoutReason));
                 Assert.Equal("Gold (Spot)", proxy.Service.SymbolFinder.GetByName("Gold (Spot)").Name);
                 Assert.True(Instrument.Empty == proxy.Service.SymbolFinder.GetByName("XYZ"));
+                var view = proxy.Service.Symbology.MarketView; // its rows cross from the server host
+                for (int i = 0; i < 100 && view.Items.Length < 5; i++) System.Threading.Thread.Sleep(50);
+                Assert.Equal(5, view.Items.Length);
             }
         }
 

@@ -100,6 +100,25 @@ namespace LMAXTradingPlugin.Tests
         }
 
         [Fact]
+        public void SettingsWindowShowsTheStoredLoginAndOkSetsIt()
+        {
+            ParamsStorage.Save(new LoginParams("https://web-order.london-demo.lmax.com", "demo", "demo", ProductType.CFD_DEMO), "Trading");
+            var host = new Host();
+            var ok = new System.Windows.Forms.Timer { Interval = 500 }; // the user presses OK
+            ok.Tick += (s, e) =>
+            {
+                var dialog = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().LastOrDefault();
+                if (dialog == null) return;
+                ok.Stop();
+                ((System.Windows.Forms.Button)dialog.AcceptButton).PerformClick();
+            };
+            ok.Start();
+            new TradingPluginPropWnd().ShowProperties(0, host, new MTPA_MCSymbolInfo2());
+            ok.Dispose();
+            Assert.Equal("demo", ((string)host.ConnectionParams).FromString<LoginParams>().Password);
+        }
+
+        [Fact]
         public void PluginConnectsTradesModifiesAndReports()
         {
             var host = new Host();

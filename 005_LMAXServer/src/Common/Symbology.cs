@@ -131,8 +131,10 @@ namespace LMAX.Server
 				_request_instruments("", list);
 
 				_added(list.ToArray());
-				// loaded once the instruments are in the collection (_added runs on the processing channel)
-				m_ctx.Async(() => { m_symbols_loading = false; m_symbols_loaded = true; });
+				// loaded once the instruments are in the collection (_added runs on the processing channel); the event after that
+				var loaded = new ManualResetEvent(false);
+				m_ctx.Async(() => { m_symbols_loading = false; m_symbols_loaded = true; loaded.Set(); });
+				loaded.WaitOne(10000);
 				// запускаем не из рабочего потока так как там может быть более одного слота подписавшегося на событие
 				// и тогда бот будет ставить задания на выполнение в J оториваясь на подписавшихся
 				// а те, руководствуясь своими интересами, могут невсегда освобождать рабочую очередь

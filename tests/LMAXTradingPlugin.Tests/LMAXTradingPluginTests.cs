@@ -39,6 +39,11 @@ namespace LMAXTradingPlugin.Tests
 
     public class LMAXTradingPluginTests
     {
+        static LMAXTradingPluginTests()
+        {
+            Environment.SetEnvironmentVariable("SERVERHOST_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "LMAXTradingPlugin.Tests." + Guid.NewGuid()));
+        }
+
         static MTPA_SOrder3 Limit(MTPA_OrdrActn action, int qty, double price)
         {
             return new MTPA_SOrder3 { Action = action, Category = MTPA_OrdrCtgry.ocLimit, Quantity = qty, LimitPrice = price, TIFType = MTPA_OrdrTimeInForce.MTPA_TIF_GTC };
@@ -92,6 +97,25 @@ namespace LMAXTradingPlugin.Tests
             Assert.True(new TradingPluginPropWnd().SetDefaultProperties(host, new MTPA_MCSymbolInfo2()));
             Assert.Equal("demo", ((string)host.ConnectionParams).FromString<LoginParams>().UserName);
             Assert.False(new TradingPluginPropWnd().SetDefaultProperties(host, new MTPA_MCSymbolInfo2()));
+        }
+
+        [Fact]
+        public void SettingsWindowShowsTheStoredLoginAndOkSetsIt()
+        {
+            ParamsStorage.Save(new LoginParams("https://web-order.london-demo.lmax.com", "demo", "demo", ProductType.CFD_DEMO), "Trading");
+            var host = new Host();
+            var ok = new System.Windows.Forms.Timer { Interval = 500 }; // the user presses OK
+            ok.Tick += (s, e) =>
+            {
+                var dialog = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().LastOrDefault();
+                if (dialog == null) return;
+                ok.Stop();
+                ((System.Windows.Forms.Button)dialog.AcceptButton).PerformClick();
+            };
+            ok.Start();
+            new TradingPluginPropWnd().ShowProperties(0, host, new MTPA_MCSymbolInfo2());
+            ok.Dispose();
+            Assert.Equal("demo", ((string)host.ConnectionParams).FromString<LoginParams>().Password);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using TaskSchedulerLib;
 using TaskSchedulerLib.EnumTypes;
+using TaskSchedulerLib.Interfaces;
 using TaskSchedulerLib.Model;
 using Xunit;
 
@@ -102,6 +103,25 @@ namespace TaskSchedulerLib.Tests
             Assert.Equal(1, read.CountRecur);
             Assert.Equal("First,Third", string.Join(",", read.DaysOnWeekSelect.Where(d => d.IsSelect).Select(d => d.TypeDaysOnWeek)));
             Assert.Equal(12, read.MonthSelect.Count(m => m.IsSelect));
+        }
+
+        [Fact]
+        public void LastDayAndLastWeekOfTheMonthReadBack()
+        {
+            var service = new TaskService("Backup");
+            var lastDay = DayNumSelect.GetDaysNumSelect(0);
+            lastDay.First(d => d.TypeDaysNum == TypeDaysNum.Last).IsSelect = true;
+            var lastWeek = DaysOnWeekSelect.GetDaysOnWeekSelect(0);
+            lastWeek.First(d => d.TypeDaysOnWeek == TypeDaysOnWeek.Last).IsSelect = true;
+            service.SaveTask(new Task { Name = "D", TypeScheduler = TypeScheduler.Monthly, TypeMonthScheduler = TypeMonthScheduler.Days, StartTime = new DateTime(2024, 1, 1, 2, 0, 0),
+                MonthSelect = MonthSelect.GetMonthsSelect(0x0FFF), DaysNumSelect = lastDay });
+            service.SaveTask(new Task { Name = "F", TypeScheduler = TypeScheduler.Monthly, TypeMonthScheduler = TypeMonthScheduler.On, StartTime = new DateTime(2024, 1, 1, 2, 0, 0),
+                MonthSelect = MonthSelect.GetMonthsSelect(0x0FFF), DaysSelect = DaySelect.GetDaysSelect(0x20), DaysOnWeekSelect = lastWeek });
+
+            Assert.Equal("Last", string.Join(",", service.GetTask("D").DaysNumSelect.Where(d => d.IsSelect).Select(d => d.TypeDaysNum)));
+            ITaskScheduler friday = service.GetTask("F");
+            Assert.Equal("Last", string.Join(",", friday.DaysOnWeekSelect.Where(d => d.IsSelect).Select(d => d.TypeDaysOnWeek)));
+            Assert.Equal("Friday", string.Join(",", friday.DaysSelect.Where(d => d.IsSelect).Select(d => d.TypeDays)));
         }
 
         [Fact]

@@ -286,6 +286,7 @@ namespace TaskSchedulerLib
                         task.StartTime = new DateTime(dtMonth.Year, dtMonth.Month, dtMonth.Day, dtMonth.Hour, dtMonth.Minute, dtMonth.Second, 0);
                         task.MonthSelect = MonthSelect.GetMonthsSelect(monthlyTrigger.MonthsOfYear);
                         task.DaysNumSelect = DayNumSelect.GetDaysNumSelect(monthlyTrigger.DaysOfMonth);
+                        task.DaysNumSelect.First(d => d.TypeDaysNum == EnumTypes.TypeDaysNum.Last).IsSelect = monthlyTrigger.RunOnLastDayOfMonth;
                         break;
                     case _TASK_TRIGGER_TYPE2.TASK_TRIGGER_MONTHLYDOW:
 
@@ -302,6 +303,7 @@ namespace TaskSchedulerLib
 
                         task.MonthSelect = MonthSelect.GetMonthsSelect(monthlyDOTrigger.MonthsOfYear);
                         task.DaysOnWeekSelect = DaysOnWeekSelect.GetDaysOnWeekSelect(monthlyDOTrigger.WeeksOfMonth);
+                        task.DaysOnWeekSelect.First(d => d.TypeDaysOnWeek == EnumTypes.TypeDaysOnWeek.Last).IsSelect = monthlyDOTrigger.RunOnLastWeekOfMonth;
                         task.DaysSelect = DaySelect.GetDaysSelect(monthlyDOTrigger.DaysOfWeek);
 
                         break;
@@ -425,12 +427,14 @@ namespace TaskSchedulerLib
                             monthly.StartBoundary = new DateTime(task.StartTime.Year, task.StartTime.Month, task.StartTime.Day, task.StartTime.Hour, task.StartTime.Minute, task.StartTime.Second, 0).ToString("s");
                             monthly.MonthsOfYear = MonthSelect.GetMonthsOfYear(task.MonthSelect);
                             monthly.DaysOfMonth = DayNumSelect.GetDaysOfMonth(task.DaysNumSelect);
+                            monthly.RunOnLastDayOfMonth = task.DaysNumSelect != null && task.DaysNumSelect.Any(d => d.IsSelect && d.TypeDaysNum == EnumTypes.TypeDaysNum.Last);
                             break;
                         case EnumTypes.TypeMonthScheduler.On:
                             IMonthlyDOWTrigger monthlyDW = (IMonthlyDOWTrigger)rTask.Triggers.Create(_TASK_TRIGGER_TYPE2.TASK_TRIGGER_MONTHLYDOW);
                             monthlyDW.StartBoundary = new DateTime(task.StartTime.Year, task.StartTime.Month, task.StartTime.Day, task.StartTime.Hour, task.StartTime.Minute, task.StartTime.Second, 0).ToString("s");
                             monthlyDW.MonthsOfYear = MonthSelect.GetMonthsOfYear(task.MonthSelect);
                             monthlyDW.WeeksOfMonth = DaysOnWeekSelect.GetDaysOfWeek(task.DaysOnWeekSelect);
+                            monthlyDW.RunOnLastWeekOfMonth = task.DaysOnWeekSelect != null && task.DaysOnWeekSelect.Any(d => d.IsSelect && d.TypeDaysOnWeek == EnumTypes.TypeDaysOnWeek.Last);
                             monthlyDW.DaysOfWeek = DaySelect.GetDaysOfWeek(task.DaysSelect);
                             break;
                     }

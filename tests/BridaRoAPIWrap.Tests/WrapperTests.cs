@@ -63,6 +63,23 @@ namespace BridaRoAPIWrap.Tests
         }
 
         [Fact]
+        public void Disconnect_EndsTimeAndSales()
+        {
+            Connect();
+            int trades = 0;
+            m_wrapper.AdviseRT((hash, price, vol, field) => { if (field == (int)ETickType.TICK_TYPE_TRADE) Interlocked.Increment(ref trades); }, (hash, o, h, l, last, vol) => { });
+            m_wrapper.SubscribeRealTime("ENI", "MTA", "MTA.MTA.123");
+            Assert.True(WaitFor(() => trades > 0));
+            m_wrapper.Disconnect();
+            Thread.Sleep(100);
+            trades = 0;
+            m_gateway.Market.Place("MTA.MTA.123", "BUY", "1", "MEG", null, false); // its fill prints a trade at the next step
+            Assert.True(WaitFor(() => { lock (m_gateway.Market.Lock) return m_gateway.Market.Orders.Any(o => o.Filled == 1); }));
+            Thread.Sleep(200);
+            Assert.Equal(0, trades);
+        }
+
+        [Fact]
         public void Dom_GivesFiveLevelsOutwards()
         {
             Connect();

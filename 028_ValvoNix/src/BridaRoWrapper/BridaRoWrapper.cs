@@ -680,6 +680,10 @@ namespace BridaRoAPI
                     subs.Value.m_subscribe.connect_loss_inactivate();
                     subs.Value.m_subscribe.Send("function=unsubscribe");
                     subs.Value.m_subscribe.Dispose();
+                    if (subs.Value.m_subscribeEx == null) continue;
+                    subs.Value.m_subscribeEx.connect_loss_inactivate();
+                    subs.Value.m_subscribeEx.Send("function=unsubscribe_time_sales");
+                    subs.Value.m_subscribeEx.Dispose();
                 }
                 m_subscribtions.Clear();
                 m_connectLossDetected = false;

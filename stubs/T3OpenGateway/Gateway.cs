@@ -222,7 +222,7 @@ namespace T3OpenGateway
                 HttpListenerContext ctx;
                 try { ctx = m_http.GetContext(); }
                 catch (Exception) { return; }
-                ThreadPool.QueueUserWorkItem(_ => Answer(ctx));
+                ThreadPool.QueueUserWorkItem(_ => { lock (Market.Lock) Answer(ctx); }); // no market step before the answer is out
             }
         }
 

@@ -51,6 +51,7 @@ namespace T3OpenGateway
         public readonly List<Order> Orders = new List<Order>();
         readonly Random m_random = new Random(7);
         int m_next_order = 41;
+        readonly List<Order> m_placed = new List<Order>(); // answered with their number, they reach the market at its next step
 
         /// <summary>Raised (under Lock) after a price step, an order change, a position change.</summary>
         public event Action<Instrument> PriceChanged;
@@ -90,11 +91,18 @@ namespace T3OpenGateway
             return Math.Round(p / ins.Tick) * ins.Tick;
         }
 
-        /// <summary>One move of every price: the mid moves a tick up, down or stays; sometimes a trade prints.</summary>
+        /// <summary>New orders reach the market (states, fills); then one move of every price: the mid moves a tick up, down or stays; sometimes a trade prints.</summary>
         public void Step()
         {
             lock (Lock)
             {
+                foreach (Order o in m_placed)
+                {
+                    Orders.Add(o);
+                    if (OrderChanged != null) OrderChanged(o);
+                    TryFill(o);
+                }
+                m_placed.Clear();
                 foreach (Instrument ins in Instruments)
                 {
                     ins.Mid = Math.Round(ins.Mid + ins.Tick * (m_random.Next(3) - 1), 4);
@@ -148,9 +156,7 @@ namespace T3OpenGateway
                     Number = ++m_next_order, Account = Accounts[0].Name, Action = action, Instrument = ins, Quantity = qty,
                     Limit = limit, Simulated = simulated, EntryTime = DateTime.UtcNow.AddHours(1).ToString("yyyyMMddHHmmss")
                 };
-                Orders.Add(order);
-                if (OrderChanged != null) OrderChanged(order);
-                TryFill(order);
+                m_placed.Add(order);
                 return "outcome=OK|numOrdine=" + order.Number;
             }
         }

@@ -159,6 +159,21 @@ namespace BridaRoAPIWrap.Tests
         }
 
         [Fact]
+        public void StopOrder_FillIsReportedOnceUnderItsOwnId()
+        {
+            Connect();
+            var states = new List<string>();
+            m_wrapper.AdviseOrderStates((acc, hash, id, q, qf, action, pl, ps, pf, state) => { lock (states) states.Add(id + " " + (IxteTo.Broker.EOrderState)state); });
+            m_wrapper.SubscribeOrderStates("A1");
+            m_wrapper.AddTicker("MTA.MTA.123", "ENI");
+            int stop = m_wrapper.PlaceOrder("MTA.MTA.123", "A1", true, 10, -1, 1); // the first quote triggers it
+            Assert.True(WaitFor(() => { lock (states) return states.Contains(stop + " " + IxteTo.Broker.EOrderState.ORDER_STATUS_FILLED); }));
+            Thread.Sleep(300);
+            lock (states) Assert.All(states, s => Assert.StartsWith(stop + " ", s));
+            lock (m_info) Assert.Single(m_info, m => m.Contains("have been changed to BridaRo ID"));
+        }
+
+        [Fact]
         public void Orders_RejectedByGatewayGiveNegativeIdAndReason()
         {
             Connect();

@@ -1,8 +1,13 @@
+using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using ATPluginInterfaceInterop;
 using PlatformHost;
 using PrireVio;
 using PrireVio.BridaRoServiceRef;
+using T3OpenGateway;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -36,6 +41,35 @@ namespace BridaRo_ATPlugin.Tests
             plugin.Initialize((MTPA_HOST_ITradingPluginEvents)host.Object);
             plugin.OnBalance("A1", 1234.5);
             Assert.Contains("Account A1 MTPA_AccountBalance=1234.5", host.Out.ToString());
+        }
+
+        [Fact]
+        public void Modify_ReplacementFillsUnderTheHostsId()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            Environment.SetEnvironmentVariable("BRIDARO_SERVICE_TCP_PORT", ((IPEndPoint)l.LocalEndpoint).Port.ToString());
+            l.Stop();
+            using (var gateway = new Gateway(0, 0, Timeout.Infinite)) // the test moves the market
+            {
+                var host = new TradingHost { Out = new StringWriter() };
+                var plugin = new BridaRoPluginImpl();
+                plugin.Initialize((MTPA_HOST_ITradingPluginEvents)host.Object);
+                plugin.Connect(new SConnectionParams { m_IP = "127.0.0.1", m_port = (ushort)gateway.TcpPort, m_http_IP = "127.0.0.1", m_http_port = (ushort)gateway.HttpPort });
+                plugin.RequestUpdates(MTPA_UpdatableItems.MTPA_UpdOrdersStates);
+                var order = new MTPA_SOrder3 { Action = MTPA_OrdrActn.oaSell, Category = MTPA_OrdrCtgry.MTPA_OC_Limit, Quantity = 5, LimitPrice = 99 };
+                int id = plugin.PlaceOrder(0, "MTA.MTA.123", "A1", new AdditionalParams(), order);
+                gateway.Market.Step();
+                Func<string, bool> printed = text => { for (int i = 0; i < 100 && !host.Out.ToString().Contains(text); i++) Thread.Sleep(50); return host.Out.ToString().Contains(text); };
+                Assert.True(printed("Order " + id + " MTA.MTA.123 account A1: osSubmitted"));
+                order.LimitPrice = 1;
+                plugin.ModifyOrder(0, id, "MTA.MTA.123", "A1", new AdditionalParams(), order, MTPA_ModifiableOrderFields.MTPA_Modify_Limit);
+                gateway.Market.Step();
+                Assert.True(printed("Order " + id + " MTA.MTA.123 account A1: osFilled filled=5"));
+                Assert.DoesNotContain("Order " + (id + 1), host.Out.ToString());
+                plugin.Uninitialize();
+            }
+            Environment.SetEnvironmentVariable("BRIDARO_SERVICE_TCP_PORT", null);
         }
 
         [Fact]

@@ -268,6 +268,7 @@ namespace BridaRoAPI
 
             public bool CheckStopOrderFireStateImpl(int brokerID, EOrderState state, int qtyFilled, double fillPrice)
             {
+                lock (this) // OnRTtick holds it while it places the market order and marks it placed
                 if (MarketPlacedOrders.ContainsKey(brokerID))
                 {
                     bool need_remove = state == EOrderState.ORDER_STATUS_CUSTOM_CANCELLED ||   // cancelled order
@@ -275,7 +276,6 @@ namespace BridaRoAPI
                                        state == EOrderState.ORDER_STATUS_CUSTOM_REJECTED;      // rejected order
 
                     fire_order_state(MarketPlacedOrders[brokerID], state, 100, need_remove, qtyFilled, fillPrice);
-                    if (need_remove) MarketPlacedOrders.Remove(brokerID);
                     return true; // no need update due to already fire    
                 }
                 return false;

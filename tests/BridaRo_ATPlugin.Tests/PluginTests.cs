@@ -60,13 +60,14 @@ namespace BridaRo_ATPlugin.Tests
                 var order = new MTPA_SOrder3 { Action = MTPA_OrdrActn.oaSell, Category = MTPA_OrdrCtgry.MTPA_OC_Limit, Quantity = 5, LimitPrice = 99 };
                 int id = plugin.PlaceOrder(0, "MTA.MTA.123", "A1", new AdditionalParams(), order);
                 gateway.Market.Step();
-                Func<string, bool> printed = text => { for (int i = 0; i < 100 && !host.Out.ToString().Contains(text); i++) Thread.Sleep(50); return host.Out.ToString().Contains(text); };
+                Func<string, bool> has = text => { lock (host.Out) return host.Out.ToString().Contains(text); };
+                Func<string, bool> printed = text => { for (int i = 0; i < 100 && !has(text); i++) Thread.Sleep(50); return has(text); };
                 Assert.True(printed("Order " + id + " MTA.MTA.123 account A1: osSubmitted"));
                 order.LimitPrice = 1;
                 plugin.ModifyOrder(0, id, "MTA.MTA.123", "A1", new AdditionalParams(), order, MTPA_ModifiableOrderFields.MTPA_Modify_Limit);
                 gateway.Market.Step();
                 Assert.True(printed("Order " + id + " MTA.MTA.123 account A1: osFilled filled=5"));
-                Assert.DoesNotContain("Order " + (id + 1), host.Out.ToString());
+                Assert.False(has("Order " + (id + 1)));
                 plugin.Uninitialize();
             }
             Environment.SetEnvironmentVariable("BRIDARO_SERVICE_TCP_PORT", null);

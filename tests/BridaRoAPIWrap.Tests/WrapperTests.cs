@@ -63,6 +63,23 @@ namespace BridaRoAPIWrap.Tests
         }
 
         [Fact]
+        public void Disconnect_EndsTimeAndSales()
+        {
+            Connect();
+            int trades = 0;
+            m_wrapper.AdviseRT((hash, price, vol, field) => { if (field == (int)ETickType.TICK_TYPE_TRADE) Interlocked.Increment(ref trades); }, (hash, o, h, l, last, vol) => { });
+            m_wrapper.SubscribeRealTime("ENI", "MTA", "MTA.MTA.123");
+            Assert.True(WaitFor(() => trades > 0));
+            m_wrapper.Disconnect();
+            Thread.Sleep(100);
+            trades = 0;
+            m_gateway.Market.Place("MTA.MTA.123", "BUY", "1", "MEG", null, false); // its fill prints a trade at the next step
+            Assert.True(WaitFor(() => { lock (m_gateway.Market.Lock) return m_gateway.Market.Orders.Any(o => o.Filled == 1); }));
+            Thread.Sleep(200);
+            Assert.Equal(0, trades);
+        }
+
+        [Fact]
         public void Dom_GivesFiveLevelsOutwards()
         {
             Connect();
@@ -139,6 +156,21 @@ namespace BridaRoAPIWrap.Tests
             Assert.True(WaitFor(() => { lock (states) return states.Count >= 3; }));
             Assert.True(m_wrapper.CancelOrder(limit));
             Assert.True(WaitFor(() => { lock (states) return states.Last() == (int)IxteTo.Broker.EOrderState.ORDER_STATUS_CUSTOM_CANCELLED; }));
+        }
+
+        [Fact]
+        public void StopOrder_FillIsReportedOnceUnderItsOwnId()
+        {
+            Connect();
+            var states = new List<string>();
+            m_wrapper.AdviseOrderStates((acc, hash, id, q, qf, action, pl, ps, pf, state) => { lock (states) states.Add(id + " " + (IxteTo.Broker.EOrderState)state); });
+            m_wrapper.SubscribeOrderStates("A1");
+            m_wrapper.AddTicker("MTA.MTA.123", "ENI");
+            int stop = m_wrapper.PlaceOrder("MTA.MTA.123", "A1", true, 10, -1, 1); // the first quote triggers it
+            Assert.True(WaitFor(() => { lock (states) return states.Contains(stop + " " + IxteTo.Broker.EOrderState.ORDER_STATUS_FILLED); }));
+            Thread.Sleep(300);
+            lock (states) Assert.All(states, s => Assert.StartsWith(stop + " ", s));
+            lock (m_info) Assert.Single(m_info, m => m.Contains("have been changed to BridaRo ID"));
         }
 
         [Fact]

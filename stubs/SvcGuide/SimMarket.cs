@@ -24,7 +24,7 @@ namespace SvcGuide
             Tick = tick;
             Random = new Random(symbol.MdcName.GetHashCode());
             Quotation.Exchange = symbol.MdcExch;
-            Quotation.Commodity = symbol.MdcName;
+            Quotation.Commodity = symbol.McName;
             Quotation.Basic.TsState = TradeSessionState.eTsTrading;
             Quotation.Basic.ReferencePrice = basePrice;
             Quotation.Basic._flag.Set(QuotColumnBasic.TsState | QuotColumnBasic.ReferencePrice);

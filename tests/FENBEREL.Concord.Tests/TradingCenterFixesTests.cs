@@ -118,8 +118,11 @@ namespace FENBEREL.Concord.Tests
         public void QuotesArriveForPriceTriggeringOnceTheQuoteServiceLoggedOn()
         {
             ConcordTradingPlugin center = Sim.Center;
+            center.CommonSettings.IsOnlyTradeT = false; // else TAIFEX quotes are dropped by the hour of the clock
             ((MTPA_ITradingPluginSymbology)center).SubscribeToRT("1|TWSE|2330|2099/12/31|1|2330");
+            ((MTPA_ITradingPluginSymbology)center).SubscribeToRT(Symbol("TXF1"));
             Assert.True(Until(() => center.getSymbolMarketPrice("TWSE", "2330") > 0));
+            Assert.True(Until(() => center.getSymbolMarketPrice("TAIFEX", "TXF1") > 0));
         }
     }
 }

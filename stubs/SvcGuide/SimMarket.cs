@@ -29,11 +29,11 @@ namespace SvcGuide
             Quotation.Basic.ReferencePrice = basePrice;
             Quotation.Basic._flag.Set(QuotColumnBasic.TsState | QuotColumnBasic.ReferencePrice);
             Quotation.Deal.OpenPrice = Quotation.Deal.HighestPrice = Quotation.Deal.LowestPrice = Quotation.Deal.LastPrice = basePrice;
-            Quotation.Deal.DateTime = DateTime.Now;
+            Quotation.Deal.DateTime = SimMarket.Now;
             Quotation.Deal.OpenInterest = 50000;
             Quotation.Deal._flag.Set(QuotColumnDeal.Time | QuotColumnDeal.LastPrice | QuotColumnDeal.OpenPrice | QuotColumnDeal.HighestPrice
                 | QuotColumnDeal.LowestPrice | QuotColumnDeal.OpenInterest | QuotColumnDeal.TotalVolume);
-            Book(DateTime.Now);
+            Book(SimMarket.Now);
         }
 
         /// <summary>A trade: the price moves by -2..+2 ticks, the volume is 1..5, the book follows.</summary>
@@ -102,12 +102,14 @@ namespace SvcGuide
         static Timer timer_;
         /// <summary>Milliseconds between two simulated trades of each subscribed instrument.</summary>
         public static int TradeIntervalMs = 500;
+        /// <summary>The quote service's clock: Taipei time (UTC+8, no daylight saving), whatever the machine's time zone.</summary>
+        public static DateTime Now { get { return DateTime.SpecifyKind(DateTime.UtcNow.AddHours(8), DateTimeKind.Unspecified); } }
 
         static SimMarket()
         {
-            string month = DateTime.Today.ToString("yyyyMM");
-            string next = DateTime.Today.AddMonths(1).ToString("yyyyMM");
-            int expire = int.Parse(DateTime.Today.ToString("yyyyMM")) * 100 + 15;
+            string month = Now.ToString("yyyyMM");
+            string next = Now.AddMonths(1).ToString("yyyyMM");
+            int expire = int.Parse(Now.ToString("yyyyMM")) * 100 + 15;
             Add(new MiddSymbol("TAIFEX", "TXF1", "台指期近月", "TXF", -1, "TAIFEX", "TXF" + month, DataField.MDC_UNKNOWN, 0, Condition.None, "TWD", 0, "") { MdcExpire = expire }, 17500, 1);
             Add(new MiddSymbol("TAIFEX", "TXF2", "台指期次月", "TXF", -1, "TAIFEX", "TXF" + next, DataField.MDC_UNKNOWN, 0, Condition.None, "TWD", 0, ""), 17520, 1);
             Add(new MiddSymbol("TAIFEX", "MXF1", "小型台指近月", "MXF", -1, "TAIFEX", "MXF" + month, DataField.MDC_UNKNOWN, 0, Condition.None, "TWD", 0, "") { MdcExpire = expire }, 17500, 1);
@@ -156,7 +158,7 @@ namespace SvcGuide
             lock (Subscriptions)
                 subs = new List<SubscribeProxy>(Subscriptions);
             var moved = new HashSet<SimInstrument>();
-            DateTime now = DateTime.Now;
+            DateTime now = Now;
             foreach (var p in subs)
                 if (moved.Add(p.Instrument))
                     lock (p.Instrument) p.Instrument.Trade(now);
@@ -172,7 +174,7 @@ namespace SvcGuide
         public static HistoryResponse History(SimInstrument inst, RequestArgument arg)
         {
             var resp = new HistoryResponse();
-            DateTime start = arg.Start, end = arg.End > DateTime.Now ? DateTime.Now : arg.End;
+            DateTime start = arg.Start, end = arg.End > Now ? Now : arg.End;
             switch (arg.DataType)
             {
                 case DataType.Last:

@@ -2,13 +2,13 @@
 // Poloniex 4c01df8f, Bittrex 289b55ca, Bitfinex a5d25421, LMAX 6273d759; BridaRo/TT WCF hosts). It starts the servers
 // named on the command line (CLSID or name; none = every registered one whose assembly is in bin/), each as its own
 // set-up code does it (a remoting server's Configurator.Configure()), publishes each one's PortName for the proxies
-// (see ServerHostLocator) and runs until it is stopped (Ctrl-C, SIGTERM, or the end of the process given by --exit-with PID).
+// (see ServerHostLocator) and runs until it is stopped (Ctrl-C, SIGTERM, or, with --exit-with PID, the end of its last
+// client: that process and those later handed its PortName). A server another live host publishes is not published again.
 //
 // Registering a server: add one line to Servers.All below; a server that is not set up by a static Configure()
 // (WCF hosts...) adds its own HostedServer subclass in its own file.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -54,7 +54,11 @@ namespace ServerHost
                 try
                 {
                     string portName = server.Start();
-                    ServerHostLocator.Publish(server.Clsid, portName);
+                    if (!ServerHostLocator.Publish(server.Clsid, portName, exitWith))
+                    {
+                        Console.WriteLine("{0} server {{{1}}} is published by a running host", server.Name, server.Clsid);
+                        continue;
+                    }
                     started.Add(server);
                     Console.WriteLine("{0} server {{{1}}} started, PortName {2}", server.Name, server.Clsid, portName);
                 }
@@ -68,21 +72,13 @@ namespace ServerHost
             var stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (s, e) => Withdraw(started);
-            if (exitWith != 0)
-                new Thread(() => { while (Alive(exitWith)) Thread.Sleep(500); stop.Set(); }) { IsBackground = true }.Start();
+            if (exitWith != 0) // each server is withdrawn once none of its clients runs; the host stops when all are
+                new Thread(() => { while (started.Count(s => ServerHostLocator.Withdraw(s.Clsid, true)) > 0) Thread.Sleep(500); stop.Set(); }) { IsBackground = true }.Start();
             Console.Out.Flush();
             stop.WaitOne();
             Withdraw(started);
             foreach (var server in started) server.Stop();
             return 0;
-        }
-
-        /// <summary>Polls (Mono cannot wait for a process it did not start).</summary>
-        static bool Alive(int pid)
-        {
-            try { return !Process.GetProcessById(pid).HasExited; }
-            catch (ArgumentException) { return false; }
-            catch (InvalidOperationException) { return false; }
         }
 
         static void Withdraw(IEnumerable<HostedServer> started)

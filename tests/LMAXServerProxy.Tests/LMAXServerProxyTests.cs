@@ -17,7 +17,12 @@ namespace LMAXServerProxy.Tests
 
         static LMAXServerProxyTests()
         {
-            Environment.SetEnvironmentVariable("SERVERHOST_DIR", Path.Combine(Path.GetTempPath(), "LMAXServerProxy.Tests." + Guid.NewGuid()));
+            string dir = Path.Combine(Path.GetTempPath(), "LMAXServerProxy.Tests." + Guid.NewGuid());
+            Environment.SetEnvironmentVariable("SERVERHOST_DIR", dir);
+            // A host that still runs (this process) but whose only client has ended: the proxy starts its own, as COM would.
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "6273d759-f429-486b-969e-3e182045508a.port"),
+                "tcp://127.0.0.1:1\n" + System.Diagnostics.Process.GetCurrentProcess().Id + "\n" + int.MaxValue);
         }
 
         [Fact]

@@ -229,7 +229,7 @@ namespace ddfplus.Historical.Client
         {
             long step = 60L * Math.Max(1, Interval);
             long first = SimulatedMarket.Second(from), last = SimulatedMarket.Second(to);
-            for (long s = (first + step - 1) / step * step; s + step <= last + 1; s += step)
+            for (long s = (first + step - 1) / step * step; s + step <= last; s += step)
                 yield return Bar(i, SimulatedMarket.Time(s), s, s + step);
         }
     }

@@ -107,9 +107,10 @@ namespace SvcGuide
 
         static SimMarket()
         {
-            string month = Now.ToString("yyyyMM");
-            string next = Now.AddMonths(1).ToString("yyyyMM");
-            int expire = int.Parse(Now.ToString("yyyyMM")) * 100 + 15;
+            DateTime today = Now;
+            string month = today.ToString("yyyyMM");
+            string next = today.AddMonths(1).ToString("yyyyMM");
+            int expire = int.Parse(month) * 100 + 15;
             Add(new MiddSymbol("TAIFEX", "TXF1", "台指期近月", "TXF", -1, "TAIFEX", "TXF" + month, DataField.MDC_UNKNOWN, 0, Condition.None, "TWD", 0, "") { MdcExpire = expire }, 17500, 1);
             Add(new MiddSymbol("TAIFEX", "TXF2", "台指期次月", "TXF", -1, "TAIFEX", "TXF" + next, DataField.MDC_UNKNOWN, 0, Condition.None, "TWD", 0, ""), 17520, 1);
             Add(new MiddSymbol("TAIFEX", "MXF1", "小型台指近月", "MXF", -1, "TAIFEX", "MXF" + month, DataField.MDC_UNKNOWN, 0, Condition.None, "TWD", 0, "") { MdcExpire = expire }, 17500, 1);
@@ -174,7 +175,7 @@ namespace SvcGuide
         public static HistoryResponse History(SimInstrument inst, RequestArgument arg)
         {
             var resp = new HistoryResponse();
-            DateTime start = arg.Start, end = arg.End > Now ? Now : arg.End;
+            DateTime now = Now, start = arg.Start, end = arg.End > now ? now : arg.End;
             switch (arg.DataType)
             {
                 case DataType.Last:

@@ -81,7 +81,7 @@ namespace RestApi20.DataTypes
         public TrailingStopLossDetails_v2 trailingStopLossOnFill { get; set; }
         public ClientExtensions_v2 tradeClientExtensions { get; set; }
 
-        public override int GetIntID() { if (clientExtensions != null) { return int.Parse(clientExtensions.id); } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientExtensions != null && int.TryParse(clientExtensions.id, out intId)) { return intId; } return INVALID_ORDER_ID; }
         public override double Price() { return EMPTY_PRICE; }
         public override double AvgPrice() { return EMPTY_PRICE; }     // n/a, only used for fill order
         public override int FilledQty() { int filled = 0; if(tradeClose != null) { if (QTY_ALL == tradeClose.units) { filled = Qty(); }else{ filled += Math.Abs(int.Parse(tradeClose.units)); }}

@@ -43,8 +43,8 @@ namespace RestApi20.DataTypes
         public bool IsReplacing()
         {
             if (null != order_cancel_trans && null != order_cancel_trans.clientOrderID) { if (-1 != order_cancel_trans.reason.ToUpper().IndexOf("REQUEST_REPLACE") || -1 != order_cancel_trans.reason.ToUpper().IndexOf("REPLACEMENT")) { return true; } }
-            if (null != limit_order_reject_trans && null != limit_order_reject_trans.clientExtensions.id) { if (-1 != limit_order_reject_trans.reason.ToUpper().IndexOf("REQUEST_REPLACE") || -1 != limit_order_reject_trans.reason.ToUpper().IndexOf("REPLACEMENT")) { return true; } }
-            if (null != stop_order_reject_trans && null != stop_order_reject_trans.clientExtensions.id) { if (-1 != stop_order_reject_trans.reason.ToUpper().IndexOf("REQUEST_REPLACE") || -1 != stop_order_reject_trans.reason.ToUpper().IndexOf("REPLACEMENT")) { return true; } }
+            if (null != limit_order_reject_trans && null != limit_order_reject_trans.clientExtensions && null != limit_order_reject_trans.clientExtensions.id) { if (-1 != limit_order_reject_trans.reason.ToUpper().IndexOf("REQUEST_REPLACE") || -1 != limit_order_reject_trans.reason.ToUpper().IndexOf("REPLACEMENT")) { return true; } }
+            if (null != stop_order_reject_trans && null != stop_order_reject_trans.clientExtensions && null != stop_order_reject_trans.clientExtensions.id) { if (-1 != stop_order_reject_trans.reason.ToUpper().IndexOf("REQUEST_REPLACE") || -1 != stop_order_reject_trans.reason.ToUpper().IndexOf("REPLACEMENT")) { return true; } }
             return false;
         }
 

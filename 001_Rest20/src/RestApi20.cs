@@ -752,7 +752,7 @@ namespace RestApi20
 					List<Transaction_v2> transactions = new List<Transaction_v2>();
 					foreach (var token in tokens)
 					{
-						var trans = new Transaction_v2();
+						Transaction_v2 trans = null;
 						try
 						{
 							trans = serializer.Deserialize<Transaction_v2>(token);
@@ -780,7 +780,8 @@ namespace RestApi20
 								{
 									
 								}
-								myRequestState.hbit_callback.Invoke(hbeat);
+								if (hbeat != null)
+									myRequestState.hbit_callback.Invoke(hbeat);
 								hbeat = null;
 							}
 							else
@@ -1710,7 +1711,12 @@ namespace RestApi20
 			{
 				if (ex.Response != null)
 				{
-					SendWebError(ex, requestString, method);
+					try
+					{
+						SendWebError(ex, requestString, method);
+					}
+					catch (Exception)
+					{ }
 				}
 			}
 			catch (Exception ex)

@@ -641,12 +641,27 @@ namespace PoloniexServerProxy
 			return Equals((DOMData)obj);
 		}
 
+		static	private	int		HashOf(PricePoint[] data) {
+			if (data == null)
+			{
+				return 0;
+			}
+			unchecked {
+				int hash = 17;
+				foreach (var point in data)
+				{
+					hash = (hash * 397) ^ point.GetHashCode();
+				}
+				return hash;
+			}
+		}
+
 		public	override	int		GetHashCode() {
 			unchecked {
-				var result = Symbol.GetHashCode();
+				var result = Symbol != null ? Symbol.GetHashCode() : 0;
 
-				result = (result * 397) ^ Asks.GetHashCode();
-				result = (result * 397) ^ Bids.GetHashCode();
+				result = (result * 397) ^ HashOf(Asks);
+				result = (result * 397) ^ HashOf(Bids);
 				result = (result * 397) ^ LastTrade.GetHashCode();
 				result = (result * 397) ^ TimeStamp.GetHashCode();
 				return result;

@@ -197,30 +197,33 @@ namespace IxteTo.ReqInfos
 
         public SBarRequestData[] GetRTReqs(bool bStarted, bool bStart)
         {
-            Int32[] Ids = new Int32[m_RTTrans.Keys.Count];
-            m_RTTrans.Keys.CopyTo(Ids, 0);
-            System.Collections.Hashtable Res = new System.Collections.Hashtable();
-            foreach (Int32 Id in Ids)
+            lock (syncRequests)
             {
-                SBarRequestData Info = GetRTReq(Id);
-
-                if (bStarted == Info.m_started)
+                Int32[] Ids = new Int32[m_RTTrans.Keys.Count];
+                m_RTTrans.Keys.CopyTo(Ids, 0);
+                System.Collections.Hashtable Res = new System.Collections.Hashtable();
+                foreach (Int32 Id in Ids)
                 {
-                    Res[Id] = Info;
-                    if (!bStarted)
+                    SBarRequestData Info = GetRTReq(Id);
+
+                    if (bStarted == Info.m_started)
                     {
-                        if (bStart)
+                        Res[Id] = Info;
+                        if (!bStarted)
                         {
-                            Info.m_started = true;
-                            m_RTTrans[Id] = Info;
+                            if (bStart)
+                            {
+                                Info.m_started = true;
+                                m_RTTrans[Id] = Info;
+                            }
                         }
                     }
                 }
-            }
 
-            SBarRequestData[] MatchingReqInfos = new SBarRequestData[Res.Values.Count];
-            Res.Values.CopyTo(MatchingReqInfos, 0);
-            return MatchingReqInfos;
+                SBarRequestData[] MatchingReqInfos = new SBarRequestData[Res.Values.Count];
+                Res.Values.CopyTo(MatchingReqInfos, 0);
+                return MatchingReqInfos;
+            }
         }
 
         public SStatusRequestData[] GetStatusReqs()
@@ -233,9 +236,12 @@ namespace IxteTo.ReqInfos
 
         public SSymbolRequest[] GetSymbolReqs()
         {
-            SSymbolRequest[] Res = new SSymbolRequest[m_SymbolsRequest.Values.Count];
-            m_SymbolsRequest.Values.CopyTo(Res, 0);
-            return Res;
+            lock (syncRequests)
+            {
+                SSymbolRequest[] Res = new SSymbolRequest[m_SymbolsRequest.Values.Count];
+                m_SymbolsRequest.Values.CopyTo(Res, 0);
+                return Res;
+            }
         }
 
         public void SetRTReqs(Int32 Id, bool isStarted)

@@ -1165,7 +1165,11 @@ namespace LMAX.Server
 							if (c_requests_limit >= ++m_request_count)
 								LoadAsync();
 							else
+							{
 								Trace.TraceWarning("download from {0} was finished unsuccessfully after {1} attempt(s).", m_url, m_request_count);
+								m_complete = true;
+								m_parent.OnDataLoaded();
+							}
 						}
 					}
 

@@ -34,7 +34,7 @@ namespace BrineLia.SyraRia
         {
             InputCommandBinding[] icba = GetCommands(gesture);
 
-            bool bRetval = true;
+            bool bRetval = icba.Length > 0;
             foreach (InputCommandBinding icb in icba)
             {
                 bool bTemp = this.HandleCommand(icb.Command, view, args);

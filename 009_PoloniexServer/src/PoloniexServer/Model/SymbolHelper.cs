@@ -323,7 +323,7 @@ namespace PoloniexServer.Model
                             throw new Exception("Unknown incoming request data");
             }
             if (sinkDom != null)
-                new System.Threading.Thread(new System.Threading.ThreadStart(() => this.SendDOM(sinkDom))).Start();
+                new System.Threading.Thread(new System.Threading.ThreadStart(() => { lock (syncUpdate) { this.SendDOM(sinkDom); } })).Start();
         }
         /// <summary>
         /// Проверка - есть ли ссылки (подписанные) на поставщика?

@@ -32,7 +32,7 @@ namespace PoloniexServer.Model
 
             if (High < Price) High = Price;
 
-            if (Low > Price) Low = Price;
+            if (Low == 0 || Low > Price) Low = Price;
 
             Size = trade.Size;
             UnixTime = trade.UnixTime;

@@ -243,8 +243,11 @@ namespace PoloniexServer
                 if (m_ConnectionTimer != null)
                 {
                     m_ConnectionTimer.Elapsed -= new ElapsedEventHandler(OnTimedEvent);
+                    m_ConnectionTimer.Stop();
+                    m_ConnectionTimer.Dispose();
                     m_ConnectionTimer = null;
                 }
+                Close();
             }
 
             public IConnector Connection

@@ -579,6 +579,20 @@ namespace ORWizard.Model
 						i += _step;
 					}
 				}
+				else if (_step < 0)
+				{
+					double i = _startValue;
+					while (i >= _endValue)
+					{
+						val = i;
+						curIndex++;
+
+						if (curIndex > index)
+							break;
+
+						i += _step;
+					}
+				}
 			}
 
 			return val;
@@ -586,7 +600,8 @@ namespace ORWizard.Model
 
 		public void Dispose()
 		{
-			_objSignal.ReleaseComRef();
+			if (_objSignal != null)
+				_objSignal.ReleaseComRef();
 			_objSignal = null;
 		}
 

@@ -375,7 +375,7 @@ namespace ORWizard.Robustness.ViewModel
             {
                 if (SelectedLoadedSettings > -1)
                 {
-                    return Path.GetFileNameWithoutExtension(_lSettings[SelectedLoadedSettings]);
+                    return _lSettings[SelectedLoadedSettings];
                 }
                 return "";
             }
@@ -724,26 +724,23 @@ namespace ORWizard.Robustness.ViewModel
                             }
                         }
 
-                        if (ruscr != null && !IsCriterionChanged || IsCriterionChanged)
+                        try
                         {
-                            try
+                            if (ruscr != null && ruscr.Operand.Params.Count() == ruserCriterion.Operand.Params.Count())
                             {
-                                if (ruscr.Operand.Params.Count() == ruserCriterion.Operand.Params.Count())
+                                for (int ix = 0; ix < ruserCriterion.Operand.Params.Count(); ix++)
                                 {
-                                    for (int ix = 0; ix < ruserCriterion.Operand.Params.Count(); ix++)
-                                    {
-                                        ruserCriterion.Operand.Params.ElementAt(ix).Min = ruscr.Operand.Params.ElementAt(ix).Min;
-                                        ruserCriterion.Operand.Params.ElementAt(ix).Max = ruscr.Operand.Params.ElementAt(ix).Max;
-                                    }
+                                    ruserCriterion.Operand.Params.ElementAt(ix).Min = ruscr.Operand.Params.ElementAt(ix).Min;
+                                    ruserCriterion.Operand.Params.ElementAt(ix).Max = ruscr.Operand.Params.ElementAt(ix).Max;
                                 }
                             }
-                            catch(Exception exc)
-                            {
-                                Trace.TraceError("Load {0}", exc.Message);
-                            }
-
-                            AllUserCriterions.Insert(index, ruserCriterion);
                         }
+                        catch(Exception exc)
+                        {
+                            Trace.TraceError("Load {0}", exc.Message);
+                        }
+
+                        AllUserCriterions.Insert(index, ruserCriterion);
                     }
                 }
 

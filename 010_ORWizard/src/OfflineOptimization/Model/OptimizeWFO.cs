@@ -562,7 +562,7 @@ namespace ORWizard.Model
                 }
                 if (tempbarsOOS < 1)
                 {
-                    calcItemOOS = SelectedCalcTypeOOS == 0 ? calcItemOOS + 1 : calcItemIS;
+                    calcItemOOS = SelectedCalcTypeOOS == 0 ? calcItemOOS + 1 : Math.Max(calcItemIS, 1);
                     next = false;
                 }
                 tempbarsIS = calcItemIS;

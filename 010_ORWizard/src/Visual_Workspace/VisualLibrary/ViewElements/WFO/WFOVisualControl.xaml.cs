@@ -475,7 +475,7 @@ namespace ORWizard.ViewElements.WFO
                 }
 
                 bool isMrkBreakIfMoreThanMax = !IsBreakLogic && Runs > MaxViewRuns;
-                int countRunsReal = isMrkBreakIfMoreThanMax ? MaxViewRuns : 1;
+                int countRunsReal = isMrkBreakIfMoreThanMax ? MaxViewRuns : (IsBreakLogic ? 1 : Runs);
 
                 CanvasWfo.Children.Clear();
 

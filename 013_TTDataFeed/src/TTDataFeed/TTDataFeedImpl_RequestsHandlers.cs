@@ -69,7 +69,7 @@ namespace TTDataFeedImpl {
                                     try {
                                         this.m_client.DataSubscribe(this.m_CID, symbol);
                                     } catch (TTSubscribeException) {
-                                        m_rt_requests[rt.HashString()].Remove(rt);
+                                        m_rt_requests.Remove(rt.HashString());
                                         m_inputQueue.Enqueue(request);
                                     }
                                 }
@@ -107,7 +107,9 @@ namespace TTDataFeedImpl {
 
                         this.m_client.SearchSymbols(this.m_CID, sreq.m_pattern);
 					}
-				} catch (Exception) { }
+				} catch (Exception e) {
+					m_logger.LogText("Input loop request handling exception: " + e.Message);
+				}
 			}
 		}
 

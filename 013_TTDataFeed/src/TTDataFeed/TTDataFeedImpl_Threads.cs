@@ -58,15 +58,15 @@ namespace TTDataFeedImpl {
                 m_connectionState = EConnectionStates.ConnectionShutDown;
 				bThreadActive = false;
 
-				if (m_connectControlThread != null && System.Threading.ThreadState.Running == m_connectControlThread.ThreadState)
+				if (m_connectControlThread != null && m_connectControlThread.IsAlive)
 					m_connectControlThread.Join();
 				m_inputQueue.Enqueue(null);
-				if (System.Threading.ThreadState.Running == m_inputThread.ThreadState)
+				if (m_inputThread.IsAlive)
 					m_inputThread.Join();
 				m_outputQueue.Enqueue(null);
-				if (System.Threading.ThreadState.Running == m_outputThread.ThreadState)
+				if (m_outputThread.IsAlive)
 					m_outputThread.Join();
-                if (System.Threading.ThreadState.Running == m_outputEx.ThreadState)
+                if (m_outputEx.IsAlive)
                     m_outputEx.Join();
 			} catch (Exception) {
 			}
@@ -100,7 +100,12 @@ namespace TTDataFeedImpl {
                                 break;
                             case EConnectionStates.TryToConnect:
                                 m_connectionState = EConnectionStates.ConnectionLost;
-                                try_connect(ref prev_state);
+                                try {
+                                    try_connect(ref prev_state);
+                                } catch (Exception ex) {
+                                    m_logger.LogText(ex.Message);
+                                    m_connectionState = EConnectionStates.ConnectionFailed;
+                                }
                                 break;
                             case EConnectionStates.ServerConnected:
                                 if (prev_state != this.m_connectionState) {

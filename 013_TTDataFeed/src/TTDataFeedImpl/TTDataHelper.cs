@@ -31,7 +31,15 @@ public sealed class TTDataHelper : IDisposable
 		{
 			lock (rtSync)
 			{
-				return new Dictionary<string, Dictionary<Field, List<STick>>>(m_rt_data);
+				var copy = new Dictionary<string, Dictionary<Field, List<STick>>>(m_rt_data.Count);
+				foreach (var kv in m_rt_data)
+				{
+					var inner = new Dictionary<Field, List<STick>>(kv.Value.Count);
+					foreach (var f in kv.Value)
+						inner.Add(f.Key, new List<STick>(f.Value));
+					copy.Add(kv.Key, inner);
+				}
+				return copy;
 			}
 		}
 	}

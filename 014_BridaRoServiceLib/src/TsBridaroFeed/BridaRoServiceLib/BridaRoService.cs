@@ -83,7 +83,7 @@ namespace BridaRoServiceLib
                         if (m_clients.Count == 0)
                         {
                             m_impl.Disconnect();
-                            if (m_idle_timer != null) m_idle_timer.Dispose();
+                            if (m_idle_timer != null) { m_idle_timer.Dispose(); m_idle_timer = null; }
                         }
                     }
                 }
@@ -99,7 +99,10 @@ namespace BridaRoServiceLib
 
         public void Disconnect()
         {
-            m_clients.Clear();
+            lock (m_clients_locker)
+            {
+                m_clients.Clear();
+            }
             m_impl.Disconnect();
         }
 
@@ -407,7 +410,13 @@ namespace BridaRoServiceLib
                     }
                     catch (Exception exc)
                     {
-                        c.Value.OnHistoryTicks(reqId, new HTick[0]);
+                        try
+                        {
+                            c.Value.OnHistoryTicks(reqId, new HTick[0]);
+                        }
+                        catch (Exception)
+                        {
+                        }
                         Trace.TraceError(exc.Message);
                     }
                 }

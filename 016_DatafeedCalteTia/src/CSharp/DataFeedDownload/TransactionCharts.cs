@@ -569,7 +569,7 @@ namespace DataFeed
                     {
                         Log.Write(LogFlag.PublicWork,
                                   string.Format("[TranChart] COMPLETE Id = {0:X}-{1:X}, Symbol = {2}({3})",
-                                                this.View.Id, Id, this.Symbol.Name, this.sub_proxy_.Symbol.MdcName));
+                                                this.View.Id, Id, this.Symbol.Name, this.sub_proxy_?.Symbol.MdcName));
                         Parameter.Datafeed.ItsSupplierListener2_OnEvent(Id,
                                                                         kwFendetroProxyInterop.tagSupplierEvent
                                                                             .TS_SUPPLIER_SENTENCE_ENDING, null);
@@ -580,7 +580,7 @@ namespace DataFeed
                     Log.Write(LogFlag.PublicWork,
                             string.Format(
                                 "[TranChart] ItsSupplierListener2_OnEvent fail COMPLETE Id = {0:X}-{1:X}, Symbol = {2}({3}), msg = {4}",
-                                this.View.Id, Id, this.Symbol.Name, this.sub_proxy_.Symbol.MdcName, ex.Message));
+                                this.View.Id, Id, this.Symbol.Name, this.sub_proxy_?.Symbol.MdcName, ex.Message));
                 }
             });
             lock (this)
@@ -658,6 +658,7 @@ namespace DataFeed
                         case MdcCSApi.ResponseDataType.eTickData:
                             {
                                 STick2[] sticks = new STick2[Datas.Count];
+                                int sticksLen = 0;
                                 for (int i = 0; i < Datas.Count;)
                                 {
                                     for (int j = i; j < Datas.Count && j < i + this.chart_datas__tick_count_; ++j)
@@ -706,11 +707,13 @@ namespace DataFeed
 
                                     if (s_sticks != null)
                                     {
-                                        s_sticks.CopyTo(sticks, i);
+                                        s_sticks.CopyTo(sticks, sticksLen);
+                                        sticksLen += s_sticks.Length;
                                     }
 
                                     i += this.chart_datas__tick_count_;
                                 } // for
+                                Array.Resize<STick2>(ref sticks, sticksLen);
 
                                 if (Log.IsLog(LogFlag.PublicWork))
                                 {
@@ -919,7 +922,10 @@ namespace DataFeed
                                                         | BarStatus.eBS_HISTORICAL_DATA
                                                         | BarStatus.eBS_BAR_TIME_WITH_MKS
                                                 );
-                                                s_sticks.CopyTo(sticks, i);
+                                                if (s_sticks != null)
+                                                {
+                                                    s_sticks.CopyTo(sticks, i);
+                                                }
                                                 break;
                                             }
                                         case Resolution.eR_MINUTE:

@@ -63,14 +63,15 @@ namespace DataFeed
             if (5 != info.Week)
             {
                 int addDate = 0 - (int)ret.DayOfWeek;
-                if (0 == addDate) addDate = -7;
+                if (addDate + info.WeekOfDay < 0) addDate += 7;
 
-                ret = ret.AddDays(addDate + 7 * info.Week).AddDays(info.WeekOfDay);                
+                ret = ret.AddDays(addDate + 7 * (info.Week - 1)).AddDays(info.WeekOfDay);                
             }
             else
             {
                 ret = ret.AddMonths(1).AddDays(-1);
                 int addDate = 0 - (int)ret.DayOfWeek;
+                if (addDate + info.WeekOfDay > 0) addDate -= 7;
                 ret = ret.AddDays(addDate).AddDays(info.WeekOfDay); 
             }
             return ret;
@@ -152,7 +153,7 @@ namespace DataFeed
             return dt + toUTC_;            
         }
         public DateTime ToUTC(int Date, int Time) {
-            return DateTimeKit.JD2DT(Date, Time);
+            return ToUTC(DateTimeKit.JD2DT(Date, Time));
         }
 
 

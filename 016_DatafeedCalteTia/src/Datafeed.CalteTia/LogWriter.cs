@@ -14,6 +14,7 @@ namespace DataFeed {
             string strProcessName = Process.GetCurrentProcess().ProcessName + "(k)";
             strPath += string.Format(@"\Local\Temp\IxteTo\Logs\TSSupplier\{0}", Category);
             if (initialized) {
+                Directory.CreateDirectory(strPath);
                 strPath += string.Format(@"\{0}[{1}].log", Id, strProcessName);
                 return;
             }
@@ -30,6 +31,7 @@ namespace DataFeed {
         public void Initialize(string Category, string Id, string fileName) {
             strPath = Directory.GetParent(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData)).FullName;
             strPath += string.Format(@"\Local\Temp\IxteTo\Logs\{0}\{1}[{2}].log", Category, Id, fileName);
+            Directory.CreateDirectory(Path.GetDirectoryName(strPath));
             if (File.Exists(strPath)) {
                 File.Delete(strPath);
             }

@@ -10,7 +10,7 @@ namespace DataFeed {
         public static DateTime Todatetime(string _str) {
             IFormatProvider _culture = new CultureInfo("zh-TW", true);
             //Convert
-            return DateTime.ParseExact(_str, "yyyyMMddHHmmddss", _culture);
+            return DateTime.ParseExact(_str, "yyyyMMddHHmmss", _culture);
         }
         public static int Toint(string _str) {
             int r = 0;

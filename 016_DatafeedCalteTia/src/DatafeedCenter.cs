@@ -545,7 +545,12 @@ namespace DataFeed
                 catch (ArgumentException e)
                 { Log.Write(e, "Symbols"); }
             }
-            if (ret.Name != name) ret.Name = name;
+            if (ret.Name != name)
+            {
+                Key_Symbols_.Remove(ret);
+                ret.Name = name;
+                Key_Symbols_[ret] = ret;
+            }
             return ret;
         }
         // Exchanges

@@ -908,11 +908,17 @@ namespace DataFeed
 				{
 					Log.Write(LogFlag.MCListener, string.Format(@"ItsStatusLineListener.StatusLine Id={0}", Id));
 				}
-				System.Threading.Thread thread = new System.Threading.Thread(delegate()
+				System.Threading.ThreadPool.QueueUserWorkItem(delegate(object state)
 				{
-					m_status_sink.StatusLine(Id, Data);
+					try
+					{
+						m_status_sink.StatusLine(Id, Data);
+					}
+					catch (System.Exception ex)
+					{
+						Log.Write(ex);
+					}
 				});
-				thread.Start();
 			}
 			catch (System.Exception ex)
 			{

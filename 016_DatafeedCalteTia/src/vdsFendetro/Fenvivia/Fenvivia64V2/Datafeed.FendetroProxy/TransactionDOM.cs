@@ -186,6 +186,7 @@ namespace DataFeed
                     Log.Write(LogFlag.PublicWork, string.Format("TranDOM Unsubscribe Id = {0:X}, Symbol = {1}({2})",
                         this.Id, this.Symbol.Name, this.sub_proxy_.Symbol.MdcName));
                     this.DatafeedCenter.Guide.UnSubscribe(sub_proxy_);
+                    sub_proxy_ = null;
                 }
                 try
                 {
@@ -196,7 +197,7 @@ namespace DataFeed
                 catch (Exception ex)
                 {
                     Log.Write(LogFlag.PublicWork, string.Format("TranDOM Subscribe Fail Id = {0:X}, Symbol = {1}({2}), msg = {3}",
-                        this.Id, sub_proxy_.Symbol.McName, sub_proxy_.Symbol.MdcName, ex.Message));
+                        this.Id, this.Symbol.Name, msymb.MdcName, ex.Message));
                 }
             }
         }

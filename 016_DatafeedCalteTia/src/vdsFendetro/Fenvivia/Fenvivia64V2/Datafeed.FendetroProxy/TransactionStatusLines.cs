@@ -219,6 +219,7 @@ namespace DataFeed
                     Log.Write(LogFlag.PublicWork, string.Format("TranStatusLine Unsubscribe Id = {0:X}, Symbol = {1}({2})",
                         this.Id, this.Symbol.Name, this.sub_proxy_.Symbol.MdcName));
                     this.DatafeedCenter.Guide.UnSubscribe(sub_proxy_);
+                    this.sub_proxy_ = null;
                 }
                 try
                 {
@@ -229,7 +230,8 @@ namespace DataFeed
                 catch (Exception ex)
                 {
                     Log.Write(LogFlag.PublicWork, string.Format("TranStatusLine Subscribe Fail Id = {0:X}, Symbol = {1}({2}), msg = {3}",
-                        this.Id, sub_proxy_.Symbol.McName, sub_proxy_.Symbol.MdcName, ex.Message));
+                        this.Id, this.Symbol.Name, msymb.MdcName, ex.Message));
+                    State = WorkState.CancelWork;
                 }
             }
         }

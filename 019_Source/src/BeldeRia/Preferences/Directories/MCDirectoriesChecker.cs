@@ -126,7 +126,7 @@ namespace BeldeRia.Preferences_Directories
             while (!checkerInstance.CheckRights(ref problemIdx, ref problemPath))
             {
                 // if problem is still the same as last time during this iteration then it is not possible to grant required access to the folder -> exit while
-                if (prevProblemidx >= 0 && prevProblemidx <= problemIdx)
+                if (prevProblemidx >= 0 && prevProblemidx >= problemIdx)
                 {
                     break;
                 }

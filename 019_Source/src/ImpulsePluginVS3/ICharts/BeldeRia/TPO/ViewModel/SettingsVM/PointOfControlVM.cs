@@ -450,11 +450,14 @@ namespace BeldeRia.TPO.ViewModel.SettingsVM
                 this.PropertyChanged -= PointOfControlVM_PropertyChanged;
             }
 
+            if (!ReferenceEquals(_settingsRepository, _pocSettings))
+            {
+                _settingsRepository.ReleaseComRef();
+            }
+            _settingsRepository = null;
+
             _pocSettings.ReleaseComRef();
            _pocSettings = null;
-
-           _settingsRepository.ReleaseComRef();
-            _settingsRepository = null;
         }
 
         #endregion Dispose

@@ -411,6 +411,8 @@ namespace BeldeRia.TPO.CAS.ViewModel
                                 {
                                 }
                             }
+                            if (_cas_Scheme_Selected == cas)
+                                _cas_Scheme_Selected = null;
                             CAS_Schemes.RemoveAt(casIndex);
                             CAS_Scheme_Selected = CAS_Schemes[casIndex - 1];
                         }

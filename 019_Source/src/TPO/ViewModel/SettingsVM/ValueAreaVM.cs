@@ -396,7 +396,7 @@ namespace BeldeRia.TPO.ViewModel.SettingsVM
 
       if (isPropertyChanged) PropertyChanged -= ValueAreaVM_PropertyChanged;
       _valueAreaSettings.ReleaseComRef();
-      _settingsRepository.ReleaseComRef();
+      if (!ReferenceEquals(_settingsRepository, _valueAreaSettings)) _settingsRepository.ReleaseComRef();
     }
   }
 }

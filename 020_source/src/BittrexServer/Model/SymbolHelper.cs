@@ -273,7 +273,7 @@ namespace BittrexServer.Model
       }
 
       if (sinkDom != null)
-        new Thread(() => SendDOM(sinkDom)).Start();
+        new Thread(() => { lock (syncUpdate) SendDOM(sinkDom); }).Start();
     }
 
     public bool GetIsContainsRefStream()

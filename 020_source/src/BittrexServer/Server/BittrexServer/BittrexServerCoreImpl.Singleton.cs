@@ -554,8 +554,18 @@ namespace BittrexServer
 
                 if (m_ConnectionTimer != null)
                 {
+                    m_ConnectionTimer.Stop();
                     m_ConnectionTimer.Elapsed -= OnTimedEvent;
+                    m_ConnectionTimer.Dispose();
                     m_ConnectionTimer = null;
+                }
+
+                if (_bittrexSocketClient != null)
+                {
+                    _bittrexSocketClient.OnOrderBookUpdateCallBack -= _bittrexSocketClient_OnOrderBookUpdateCallBack;
+                    _bittrexSocketClient.OnBittrexConnectStatus -= _bittrexSocketClient_OnBittrexConnectStatus;
+                    _bittrexSocketClient.Dispose();
+                    _bittrexSocketClient = null;
                 }
             }
 
@@ -877,6 +887,7 @@ namespace BittrexServer
                 var monData = new SymbolHTRequestMonitoring(symbol, parameters.RequestID);
                 do
                 {
+                    hasError = false;
                     BittrexApiResult<BittrexCandle[]> RespChart = null;
                     try
                     {

@@ -460,7 +460,9 @@ namespace CustomResolutionsManager
                         {
                             plugin.m_Factory = factory;
                             plugin.m_Info.Name = pluginInstance.Name;
+                            m_plugins.Remove(plugin.m_Info.GUID);
                             plugin.m_Info.GUID = pluginInstance.Guid;
+                            m_plugins.Add(plugin.m_Info.GUID, plugin);
                             plugin.m_Info.Vendor = pluginInstance.Vendor;
                             plugin.m_Info.Description = pluginInstance.Description;
                             plugin.m_Info.CheckSum = Installer.GetMD5HashFromFile(filePath);

@@ -17,6 +17,8 @@ namespace CustomResolutionsManager.Model
 
         private string ServicePredicate = "";
 
+        private EventWaitHandle startupHandle;
+
         private NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
         {
             CloseTimeout = TimeSpan.MaxValue, OpenTimeout = TimeSpan.MaxValue, ReceiveTimeout = TimeSpan.MaxValue, SendTimeout = TimeSpan.MaxValue
@@ -143,6 +145,11 @@ namespace CustomResolutionsManager.Model
                     }
                 }
             }
+            if (startupHandle != null)
+            {
+                startupHandle.Dispose();
+                startupHandle = null;
+            }
             return IsInit;
         }
 
@@ -154,7 +161,14 @@ namespace CustomResolutionsManager.Model
             {
                 waitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, string.Format(@"Global\{0}{1}", ServicePredicate, Regex.Replace(WindowsIdentity.GetCurrent().Name, "[^\\p{L}0-9]", "")), out createdNew);
                 waitHandle.Set();
-                waitHandle.Dispose();
+                if (createdNew)
+                {
+                    startupHandle = waitHandle;
+                }
+                else
+                {
+                    waitHandle.Dispose();
+                }
             }
             catch (Exception)
             {

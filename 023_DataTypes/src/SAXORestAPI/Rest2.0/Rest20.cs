@@ -251,6 +251,8 @@ namespace RestApi20
         {
             List<AccountDetailsInfo_v1> reqInfoList = new List<AccountDetailsInfo_v1>();
             var accts = GetAllAccounts(clientKey);
+            if (accts == null || accts.Data == null)
+                return reqInfoList;
 
             // next check our accounts
             foreach (AccountListInfo_v1 accountInfo in accts.Data)
@@ -1031,9 +1033,13 @@ namespace RestApi20
                         m_Events.Invoke(command, responseString);
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    //Nop
+                    Log("!!!MakeSequenceHttpRequests error " + e.Message);
+                    if (command != null)
+                    {
+                        m_Events.Invoke(command, GetErrorData(e));
+                    }
                 }
 
                 //Continiue requests if any

@@ -232,10 +232,13 @@ namespace PRILEDEX
 
             if (null != m_RTTimer)
             {
+                m_RTTimer.Tick -= new EventHandler(OnTimedEvent);
                 m_RTTimer.Tick += new EventHandler(OnTimedEvent);
                 m_RTTimer.Enabled = true;
             }
 
+            UnSubscribeEventsBeforeDisconnect();
+            UnSubscribeEventsAfterDisconnect();
             SubscribeAllEvents();
 
             try
@@ -243,6 +246,7 @@ namespace PRILEDEX
                 if (RES_OK != IsConnected())
                 {
                     bConnecting = true;
+                    bFirstClient = true;
                     Log("Params : server= " + ConnParams.m_Server + " Port= " + ConnParams.m_numPort + " Login= " + ConnParams.m_Login +
                         " NativeStopPrice= " + ConnParams.m_bNativeStopPrice.ToString() + " ConvertSTLToLMT= " + ConnParams.m_bConvertSTLToLMT.ToString());
                     Log("->>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>> CONNECT START");
@@ -1187,8 +1191,11 @@ namespace PRILEDEX
                 }
                 HistReqIDs.Remove(Subscr.ID);
                 SubscriptionID sid = RequestTicks(hist_req.m_Contract, time_start, hist_req.m_FinishTime);
-                HistReqIDs[sid] = hist_req;
-                HistTrendInfos[sid] = new PriceTrendInfo(LastTicks);
+                if (null != sid)
+                {
+                    HistReqIDs[sid] = hist_req;
+                    HistTrendInfos[sid] = new PriceTrendInfo(LastTicks);
+                }
                 Log("!TICK_REQUEST ID= " + sid);
             }
             else
@@ -2517,6 +2524,7 @@ namespace PRILEDEX
                     catch (System.Exception) { }
                 }
             }
+            m_RTSubscriptions.Clear();
         }
         void UpdateRT()
         {

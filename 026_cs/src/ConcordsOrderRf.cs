@@ -290,7 +290,7 @@ namespace FENBEREL.Concord
             Double.TryParse(Info_.Tickunit, out this.Price_numerator_);       //價格分子
             Int32.TryParse(Info_.Denominator, out this.Price_denominator_);   //價格分母
             GetRFPrice(Price_denominator_, Price_numerator_, Price_.ToString(), Price_, out this.caPrice_);
-            GetRFPrice(int.Parse(Info_.Denominator), double.Parse(Info_.Tickunit), StopPrice_.ToString(), StopPrice_, out this.caStopPrice_);
+            GetRFPrice(Price_denominator_, Price_numerator_, StopPrice_.ToString(), StopPrice_, out this.caStopPrice_);
         }
 
         public override Fenvivia.BrokerOrder CreateChgPriOrder(uint qty, Fenvivia.OrderPType ptype, double newPri)
@@ -440,7 +440,7 @@ namespace FENBEREL.Concord
             {
                 if (Jump < 1)
                 {
-                    int jumpPointLength = Jump.ToString().Substring(Jump.ToString().IndexOf('.'), Jump.ToString().Length - Jump.ToString().IndexOf('.') - 1).Length;
+                    int jumpPointLength = Jump.ToString().IndexOf('.') < 0 ? 0 : Jump.ToString().Substring(Jump.ToString().IndexOf('.'), Jump.ToString().Length - Jump.ToString().IndexOf('.') - 1).Length;
                     newPrice2 = (newPrice2 * (System.Math.Pow(10, jumpPointLength))) / (System.Math.Pow(10, jumpPointLength));
 
                 }

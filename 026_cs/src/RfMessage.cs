@@ -76,6 +76,7 @@ namespace FENBEREL.Concord
                     break;
             }
             this["20032"]= dayTrade; //新增 當沖或ROD
+            this["59"]= ordCond;
             this["77"]= offset;
             this["10000"] = "R"; //新增 來源別
         }

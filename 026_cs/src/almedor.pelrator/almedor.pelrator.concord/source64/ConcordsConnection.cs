@@ -625,7 +625,7 @@ namespace FENBEREL.Concord
         {
             SetLoginState(market, ClientState.LoginError);
             // 更改顶层的连接状态。
-            SetConnectionState(BrokerConnectionState.LoginSuccessful, msg);
+            SetConnectionState(BrokerConnectionState.LoginError, msg);
         }
 
         //*********************************************************
@@ -715,6 +715,7 @@ namespace FENBEREL.Concord
                     UnMapDeal decunmapdeal;
                     if (UnmapedFutDealOrder_.TryGetValue(sentOrderID, out decunmapdeal))
                     {
+                        UnmapedFutDealOrder_.Remove(sentOrderID);
                         OnOrdMatImp(market, decunmapdeal.MSB);
                     }
                 }
@@ -723,6 +724,7 @@ namespace FENBEREL.Concord
                     UnMapDeal decunmapdeal;
                     if (UnmapedRFDealOrder_.TryGetValue(sentOrderID, out decunmapdeal))
                     {
+                        UnmapedRFDealOrder_.Remove(sentOrderID);
                         OnOrdMatImp(market, decunmapdeal.MSB);
                     }
                 }
@@ -878,7 +880,7 @@ namespace FENBEREL.Concord
                 ordDate = int.Parse(DateTime.Today.ToString("yyyyMMdd"));
 
             int ordtime = 0;
-            int.TryParse(message["60"].Substring(ordTime.Length - 6), out ordtime);
+            int.TryParse(ordTime.Substring(ordTime.Length - 6), out ordtime);
 
             Fenvivia.BrokerOrder order;
             Fenvivia.BrokerOrderUnmapped unmappedOrder;
@@ -1059,7 +1061,7 @@ namespace FENBEREL.Concord
             string matQtyS = message["32"];
             string matPriceS = message["31"];
             //matQty,matPrice
-            string[] lastTime = message["60"].Split(new char[] { '-' });
+            string[] lastTime = (message["60"] ?? string.Empty).Split(new char[] { '-' });
             string matTime = lastTime.Length >= 2 ? lastTime[1] : message["60"];
 
             WriteLogMsg(Fenvivia.MessageLevel.Detail, String.Format("OrdMat[{0}/{1}] 成交={2}, 價格={3:#,0}", requestKey, orderId, matQtyS, matPriceS));
@@ -1087,6 +1089,7 @@ namespace FENBEREL.Concord
                     }
                     break;
                 default:
+                    Fenvivia.BrokerOrder.CalcMatchAmount(matQtyS, matPriceS, out matQty, out matPrice);
                     break;
             }
 

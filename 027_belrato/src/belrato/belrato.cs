@@ -56,6 +56,7 @@ namespace belrato
         private Hashtable m_BCExchToMCExchMap;
         public ManualResetEvent Disconnecting =new ManualResetEvent(false);
         private object sl_lock=new object();
+        private object rt_lock=new object();
 
         public BELRATOClass()
         {
@@ -93,18 +94,22 @@ namespace belrato
         }
         private void UpdateRT()
         {
-            if (m_RTData.Length > 0 && OnPriceChanged != null)
+            lock (rt_lock)
             {
-                try
+                if (m_RTData.Length > 0 && OnPriceChanged != null)
                 {
-                    OnPriceChanged(m_RTData);
+                    Array.Resize(ref m_RTData, m_CurRTIndex);
+                    try
+                    {
+                        OnPriceChanged(m_RTData);
+                    }
+                    catch (Exception ex)
+                    {
+                    }
+                    Array.Resize(ref m_RTData, 0);
                 }
-                catch (Exception ex)
-                {
-                }
-                Array.Resize(ref m_RTData, 0);
+                m_CurRTIndex = 0;
             }
-            m_CurRTIndex = 0;
         }
         private void OnTimedEvent(object source, ElapsedEventArgs e)
         {
@@ -487,7 +492,7 @@ namespace belrato
                             {
                                 if (node.Attributes["symbol_ddf"] != null)
                                 {
-                                    Log(node.Attributes["guid"].Value + " base_code= " + node.Attributes["base_code"].Value + " symbol_ddf= " + node.Attributes["symbol_ddf"].Value + " exchange= " + node.Attributes["exchange_channel"].Value + " exchangemic= " + node.Attributes["exchange"].Value + " mc_exch= " + GetMCExchangeName( GetAttrAsStr(node, "exchange_channel"), GetAttrAsStr(node, "exchange")));
+                                    Log(GetAttrAsStr(node, "guid") + " base_code= " + GetAttrAsStr(node, "base_code") + " symbol_ddf= " + GetAttrAsStr(node, "symbol_ddf") + " exchange= " + GetAttrAsStr(node, "exchange_channel") + " exchangemic= " + GetAttrAsStr(node, "exchange") + " mc_exch= " + GetMCExchangeName( GetAttrAsStr(node, "exchange_channel"), GetAttrAsStr(node, "exchange")));
                                     BCContractData ContrDName = new BCContractData();
                                     try
                                     {
@@ -893,33 +898,39 @@ namespace belrato
                         m_CurRTData.m_LastTime = objQuote.Timestamp;
                         m_CurRTData.m_ExchangeCode = objQuote.Exchange;
                         m_CurRTData.m_LastTimeLocal = now;
-                        if (m_RTData.Length <= m_CurRTIndex)
+                        lock (rt_lock)
                         {
-                            int nNewLength = m_RTData.Length + 30;
-                            if (nNewLength <= m_CurRTIndex)
+                            if (m_RTData.Length <= m_CurRTIndex)
                             {
-                                nNewLength = m_CurRTIndex + 1;
+                                int nNewLength = m_RTData.Length + 30;
+                                if (nNewLength <= m_CurRTIndex)
+                                {
+                                    nNewLength = m_CurRTIndex + 1;
+                                }
+                                Array.Resize(ref m_RTData, nNewLength);
                             }
-                            Array.Resize(ref m_RTData, nNewLength);
-                        }
-                        if (m_RTData.Length > m_CurRTIndex)
-                        {
-                            m_RTData.SetValue(m_CurRTData, m_CurRTIndex);
-                            ++m_CurRTIndex;
+                            if (m_RTData.Length > m_CurRTIndex)
+                            {
+                                m_RTData.SetValue(m_CurRTData, m_CurRTIndex);
+                                ++m_CurRTIndex;
+                            }
                         }
                     }
                 }
-                if (m_CurRTIndex > (400 - 1))
+                lock (rt_lock)
                 {
-                    UpdateRT();
-                }
-                else if (m_CurRTIndex > 0)
-                {
-                    DateTime dt;
-                    dt = m_RTData[0].m_LastTimeLocal;
-                    if (dt.AddSeconds(5) < now)
+                    if (m_CurRTIndex > (400 - 1))
                     {
                         UpdateRT();
+                    }
+                    else if (m_CurRTIndex > 0)
+                    {
+                        DateTime dt;
+                        dt = m_RTData[0].m_LastTimeLocal;
+                        if (dt.AddSeconds(5) < now)
+                        {
+                            UpdateRT();
+                        }
                     }
                 }
 

@@ -335,12 +335,14 @@ namespace BridaRoAPI
             void fire_order_state(int id, EOrderState state, int timeout, bool need_remove, int qtyFilled = 0, double priceFilled = 0)
             {
                 fire_state call = fire_state_impl;
+                if (timeout == 0) { call(id, state, timeout, need_remove, qtyFilled, priceFilled); return; }
                 IAsyncResult res = call.BeginInvoke(id, state, timeout, need_remove, qtyFilled, priceFilled, null, null);
                 if (timeout == 0) res.AsyncWaitHandle.WaitOne();
             }
 
             private void fire_state_impl(int id, EOrderState state, int timeout, bool need_remove, int qtyFilled, double priceFilled)
             {
+                lock (this)
                 lock (m_fireStateLock)
                 {
                     Thread.Sleep(timeout);
@@ -445,6 +447,7 @@ namespace BridaRoAPI
         #region GMT <-> CET
         int GMT_2_CET = 1;
         int CET_2_GMT = -1;
+        TimeZoneInfo m_cet = null;
         #endregion GMT <-> CET
 
 
@@ -1252,7 +1255,7 @@ namespace BridaRoAPI
                     {
                         m_position_updates(account, hash, 0, avgPrice);
                         remove_position(TickersByHash[hash], hash.Split('.')[0], hash);
-                        return;
+                        continue;
                     }
                     else
                     {
@@ -1453,11 +1456,18 @@ namespace BridaRoAPI
                 TimeZoneInfo cet = TimeZoneInfo.FindSystemTimeZoneById("Central Europe Standard Time");
                 GMT_2_CET = cet.IsDaylightSavingTime(DateTime.Now) ? 2 : 1;
                 CET_2_GMT = -GMT_2_CET;
+                m_cet = cet;
             }
             catch (Exception ex)
             {
                 Trace.Assert(false, ex.Message);
             }
+        }
+
+        private int cet_offset(DateTime cet_time)
+        {
+            if (m_cet == null) return GMT_2_CET;
+            return m_cet.IsDaylightSavingTime(cet_time) ? 2 : 1;
         }
         #endregion Time & TimeZone
         #region Bar & Tick
@@ -1521,7 +1531,7 @@ namespace BridaRoAPI
 
                     int days_back = (need_snapshot ? 1 : 14);
 
-                    if (m_last_tickRequest_data[hash].Count <= 0)
+                    if (m_last_tickRequest_data[hash].Count <= 0 || m_last_tickRequest_data[hash][m_last_tickRequest_data[hash].Count - 1].Time < to)
                     {
                         try
                         {
@@ -1690,7 +1700,8 @@ namespace BridaRoAPI
                 time = new DateTime();
                 return false;
             }
-            time = (new DateTime(year, month, day, hours, min, sec)).AddHours(CET_2_GMT);
+            DateTime cet_time = new DateTime(year, month, day, hours, min, sec);
+            time = cet_time.AddHours(from_str.Length > 8 ? -cet_offset(cet_time) : CET_2_GMT);
             return true;
         }
         #endregion Parsers

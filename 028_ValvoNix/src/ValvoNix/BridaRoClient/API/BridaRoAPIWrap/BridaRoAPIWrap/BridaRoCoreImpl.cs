@@ -46,7 +46,7 @@ namespace BridaRoAPI
                 {
                     Trace.Assert(false, ex.Message);
                 }
-                throw new Exception("Unknown error in AssemblyResolve.");
+                return null;
             };
             try
             {

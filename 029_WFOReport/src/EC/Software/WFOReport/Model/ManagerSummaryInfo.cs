@@ -56,7 +56,7 @@ namespace WFOReport.Model
 					Items.Add(item);
 					if (isFirst)
 					{
-						SelectedItem = Items.First();
+						SelectedItem = item;
 						isFirst = false;
 					}
 				}
@@ -111,8 +111,8 @@ namespace WFOReport.Model
 
 			if (selectedIsChanged) 
 			{
-				SelectedItem = ItemsNonRobustnessCriterion.Last();
-				SelectedItem.IsSelected = true; 
+				SelectedItem = ItemsNonRobustnessCriterion.LastOrDefault();
+				if (SelectedItem != null) SelectedItem.IsSelected = true; 
 			}
 			OnChangeItems();
 			if (SelectedItem != null) OnPropertyChanged(() => SelectedItem);

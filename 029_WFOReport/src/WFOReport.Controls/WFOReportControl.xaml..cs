@@ -379,6 +379,14 @@ namespace WFOReport.Controls
                         cv.SortDescriptions.Add(new System.ComponentModel.SortDescription(dGV.Columns[e.ColumnIndex].HeaderText, System.ComponentModel.ListSortDirection.Ascending));
                     }
 
+                    foreach (var sd in cv.SortDescriptions)
+                    {
+                        if (sb.Length > 0)
+                            sb.Append(", ");
+                        sb.Append("[").Append(sd.PropertyName).Append("] ")
+                          .Append(sd.Direction == System.ComponentModel.ListSortDirection.Ascending ? "ASC" : "DESC");
+                    }
+
                     vm.WFOView.Sort = sb.ToString();
 
                     for (var i = 0; i < dGV.Columns.Count; i++)

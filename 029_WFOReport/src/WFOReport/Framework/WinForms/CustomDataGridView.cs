@@ -72,7 +72,7 @@ namespace BrineLia.SimplesWinForms
 		private Bitmap GetBitmapByRectangle(Rectangle rect)
 		{
 			Bitmap bmp = new Bitmap(Width, Height);
-			DrawToBitmap(bmp, Bounds);
+			DrawToBitmap(bmp, ClientRectangle);
 			Bitmap res = new Bitmap(rect.Width, rect.Height);
 			using (Graphics g = Graphics.FromImage(res))
 				g.DrawImage(bmp, 0, 0, rect, System.Drawing.GraphicsUnit.Pixel);

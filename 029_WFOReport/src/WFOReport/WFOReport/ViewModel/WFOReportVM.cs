@@ -889,11 +889,21 @@ namespace WFOReport.ViewModel
                         items.ElementAt(iCol++).AddValue((DateTime)val, runRes.IsForecast);
                         items.ElementAt(iCol++).AddValue((DateTime)val1, runRes.IsForecast);
                     }
+                    else
+                    {
+                        items.ElementAt(iCol++).AddValue(null, runRes.IsForecast);
+                        items.ElementAt(iCol++).AddValue(null, runRes.IsForecast);
+                    }
                     runRes.OOS_DateInterval(out val, out val1);
                     if (val != null && val1 != null)
                     {
                         items.ElementAt(iCol++).AddValue((DateTime)val, runRes.IsForecast);
                         items.ElementAt(iCol++).AddValue((DateTime)val1, runRes.IsForecast);
+                    }
+                    else
+                    {
+                        items.ElementAt(iCol++).AddValue(null, runRes.IsForecast);
+                        items.ElementAt(iCol++).AddValue(null, runRes.IsForecast);
                     }
                     for (uint i = 0; i < _iWFOResultHelper.DataColumnCount; i++)
                     {

@@ -546,6 +546,7 @@ namespace OBRITIA
             CountSubType = 1;
             SelectedSubType = 0;
             SubStepMessage = tempDir;
+            var isRetried = false;
             while (HelperFiles.IsDirectoryExist(tempDir))
             {
                 try
@@ -554,8 +555,14 @@ namespace OBRITIA
                     var di = new DirectoryInfo(tempDir);
                     di.Delete(true);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    if (isRetried)
+                    {
+                        Trace.TraceError("RemoveTempFiles {0}, {1}", e.Message, e.StackTrace);
+                        break;
+                    }
+                    isRetried = true;
                     GC.Collect();
                     Thread.Sleep(200);
                 }
@@ -1324,8 +1331,8 @@ namespace OBRITIA
 
             foreach (var part in parts)
             {
-                var tempName = Uri.UnescapeDataString(part.Uri.OriginalString.Replace(@"/", @"\"));
-                if (fileName.Contains(tempName) || fileName.Contains(tempName.Replace(@"\", "")))
+                var tempName = Uri.UnescapeDataString(part.Uri.OriginalString).Replace(@"/", @"\");
+                if (fileName.Replace(@"/", @"\").EndsWith(tempName, StringComparison.OrdinalIgnoreCase) || string.Equals(fileName, tempName.Replace(@"\", ""), StringComparison.OrdinalIgnoreCase))
                 {
                     return part;
                 }

@@ -436,7 +436,7 @@ namespace UserDataRestore.ViewModels
 			string msgError2 = string.Empty;
 			try
 			{
-				using (Package package = Package.Open(FileName))
+				using (Package package = Package.Open(FileName, FileMode.Open, FileAccess.Read, FileShare.Read))
 				{
 					PackagePartCollection partsFiles = package.GetParts();
 					foreach (PackagePart part in partsFiles)

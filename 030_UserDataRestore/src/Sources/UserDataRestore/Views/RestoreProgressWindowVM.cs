@@ -185,7 +185,8 @@ namespace UserDataRestore.ViewModels
                                              else
                                              {
                                                  Trace.TraceInformation("Restore stoped manually");
-                                                 Window.Owner.Visibility = Visibility.Visible;
+                                                 if (Window.Owner != null)
+                                                     Window.Owner.Visibility = Visibility.Visible;
                                              }
                                          }
                                          else

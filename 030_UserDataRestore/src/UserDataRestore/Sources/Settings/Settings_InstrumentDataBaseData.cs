@@ -147,6 +147,7 @@ namespace OBRITIA.Settings
                 }
                 catch(Exception ex)
                 {
+                    Log.Instance.Write(String.Format("({0}) '{1}'", TypeSettings, ex.Message), TypeLogMessage.Error, TypeOrderLogMessage.Last);
                     Trace.TraceError("({0}) {1}", TypeSettings, ex.Message);
                     currentIsSucess = false;
                 }

@@ -424,6 +424,7 @@ namespace TTATPlugin
 
 				m_CID = appKey + ConnParams.m_KeyType;
 				m_CID = m_CID.Trim();
+				m_accounts.Clear();
 				advise_services(m_CID);
 				m_adviser3.OnConnectionState(MTPA_ConnectionState.csConnecting, string.Empty);
 				m_adviser3.OnMessage(0/*code */, MTPA_MessageType.mtInformation/* type */, MTPA_ErrorCodes.ecUnknownError, string.Format(Resource.Connecting, ConnParams.m_KeyType, printKey));
@@ -731,6 +732,7 @@ namespace TTATPlugin
 				if (order.Category == MTPA_OrdrCtgry.ocOther || order.Category == MTPA_OrdrCtgry.ocOCO)
 				{
 					m_adviser.OnMessage(MTPA_MessageType.mtWarning, MTPA_ErrorCodes.ecUnknownError, string.Format("Unsupported order category: {0}", ((MTPA_OrdrCtgry)order.Category).ToString()));
+					return -1;
 				}
 				int id = m_client.PlaceOrder(m_CID, brokerSymbolName, account, getAPIorder(order, simulated));
 				return id;

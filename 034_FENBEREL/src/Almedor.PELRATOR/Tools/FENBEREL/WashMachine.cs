@@ -280,7 +280,8 @@ namespace Fenvivia
                 if (!this.TradingCenter.ChkForWM(w.MCOrderID))
                 {
                     this.TradingCenter.WriteLogMsg(MessageLevel.msg_Normal, string.Format("[{0}:{1}][MCOrderID:{2}] 委託狀態異常，洗價不送單，從洗價機移除", w.APTrderID, w.APOrderID, w.MCOrderID));
-                    this.RemoveOrder(w.MCOrderID);
+                    lock (this.FinishCanceledOrders)
+                        this.FinishCanceledOrders.Add(w.MCOrderID);
                 }
                 else
                 {
@@ -361,10 +362,25 @@ namespace Fenvivia
                             TradingCenter.WriteLogMsg(MessageLevel.msg_Normal, string.Format("[{0}:{1}][{2}]MarkertCancelOrder 傳送中2", w.APTrderID, w.APOrderID, trader.StrategyName));
                             this.TradingCenter.CancelOrder(trader, w.APOrderID);
                             TradingCenter.WriteLogMsg(MessageLevel.msg_Normal, string.Format("[{0}:{1}][{2}]MarkertSendNewOrder 傳送中2", w.APTrderID, w.APOrderID, trader.StrategyName));
+                            w.SOrder.WashOrderFlag = true;
                             int newAPOrderID = this.TradingCenter.PlaceOrder(trader, ref w.SOrder, ref errOrder, ref rejectMsg);
-                            ((BaseImplFENBEREL)TradingCenter).changAPOrderID(w.MCOrderID, newAPOrderID, oldAPOrderID, false);
+                            if (string.IsNullOrEmpty(rejectMsg))
+                            {
+                                ((BaseImplFENBEREL)TradingCenter).changAPOrderID(w.MCOrderID, newAPOrderID, oldAPOrderID, false);
 
-                            w.APOrderID = newAPOrderID;
+                                w.APOrderID = newAPOrderID;
+                                w.StateChange(WashOrderStatus.NewOrderSending);
+                            }
+                            else
+                            {
+                                new Thread((ThreadStart)delegate
+                                {
+                                    this.Invoke(new MethodInvoker(() =>
+                                    {
+                                        ((BaseImplFENBEREL)TradingCenter).OnOrderState(trader, w.BrokerSymbolName, w.Acccount, oldAPOrderID, MTPA_OrdrsStatus.ordRejected, 0, 0, 0, "", rejectMsg);
+                                    }));
+                                }).Start();
+                            }
                             TradingCenter.WriteLogMsg(MessageLevel.msg_Normal, string.Format("[{0}:{1}][{2}] OldAPOrderID=[{2}]", w.APTrderID, newAPOrderID, oldAPOrderID));
                         }
                         else

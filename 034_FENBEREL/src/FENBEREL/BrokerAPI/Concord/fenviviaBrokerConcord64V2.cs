@@ -169,7 +169,7 @@ namespace FENBEREL.Concord
             {
                 try
                 {
-                    Process[] myProcess = Process.GetProcessesByName(ComponentName);
+                    Process[] myProcess = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(ComponentName));
 
                     if (myProcess.Length <= 0)
                     {

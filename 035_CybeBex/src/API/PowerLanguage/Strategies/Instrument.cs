@@ -273,7 +273,7 @@ namespace PowerLanguage
         /// <summary>
         /// Returns instruments point value
         /// </summary>
-        public double PointValue { get { return BigPointValue/PriceScale; } }
+        public double PointValue { get { return BigPointValue*PriceScale; } }
 
         /// <summary>
         /// Returns minmimum price step for the instrument.

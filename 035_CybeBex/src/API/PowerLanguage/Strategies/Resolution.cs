@@ -44,6 +44,8 @@ namespace PowerLanguage
             return ChartType.Equals(other.ChartType) &&
                    Size == other.Size &&
                    Type.Equals(other.Type) &&
+                   String.Equals(CustomResolutionName, other.CustomResolutionName) &&
+                   EqualAttribs(m_params, other.m_params) &&
                    EqualAttribs(m_attr, other.m_attr);
         }
 

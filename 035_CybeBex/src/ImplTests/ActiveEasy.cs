@@ -35,7 +35,7 @@ namespace PowerLanguage
         {
             if (ReferenceEquals(null, obj)) return false;
             if (ReferenceEquals(this, obj)) return true;
-            if (obj.GetType() != typeof (DrawingAbstract)) return false;
+            if (obj.GetType() != GetType()) return false;
             return Equals((DrawingAbstract) obj);
         }
 

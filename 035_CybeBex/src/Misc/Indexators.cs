@@ -35,7 +35,7 @@ namespace PowerLanguage
             }
             else
             {
-                m_curValue.Initialize();
+                Array.Clear(m_curValue, 0, m_curValue.Length);
             }
         }
 

@@ -93,7 +93,7 @@ namespace PowerLanguage
                 {
                     if (null != m_tb)
                     {
-                        on_destroy_control(m_tb.Handle);
+                        on_destroy_control(m_tb.MyHandle);
                         m_tb.Dispose();
                     }
                     m_tb = null;

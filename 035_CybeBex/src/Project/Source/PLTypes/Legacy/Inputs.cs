@@ -304,7 +304,7 @@ namespace PowerLanguage
             // ----тип системы дата/время----
             sealed private class DateTimeType : KnownType
             {
-                private static readonly string[] s_dtformats = new string[] { "yyyyMMdd", "hh:mm:ss", "hhmmss", "hhmm", "yyyyMMdd hh:mm:ss", "yyyy.MM.dd hh:mm:ss" };
+                private static readonly string[] s_dtformats = new string[] { "yyyyMMdd", "HH:mm:ss", "HHmmss", "HHmm", "yyyyMMdd HH:mm:ss", "yyyy.MM.dd HH:mm:ss" };
 
                 public DateTimeType() : base( (val)=>
                         {

@@ -109,9 +109,12 @@ namespace TTAPIWrap
 
 		public static void PingClients()
 		{
-			foreach (var pair in m_servers)
+			lock (typeof(TTCoreImpl)) // ensure atomic access
 			{
-				pair.Value.PingMe();
+				foreach (var pair in m_servers)
+				{
+					pair.Value.PingMe();
+				}
 			}
 		}
 

@@ -327,6 +327,7 @@ namespace TaskSchedulerLib
             if (rootFolder != null)
             {
                 RemoveAllInFolder(rootFolder);
+                RemoveTasksInFolder(rootFolder);
                 ITaskFolder parentFolder = GetFolderService(this.GetParentPath(rootFolder.Path), false);
                 if (parentFolder != null)
                     parentFolder.DeleteFolder(rootFolder.Name, 0);
@@ -394,7 +395,7 @@ namespace TaskSchedulerLib
         public void SaveTask(ITaskScheduler task)
         {
             ITaskFolder rootFolder = GetFolderService(true);
-            if (rootFolder == null) return;
+            if (rootFolder == null) throw new InvalidOperationException(String.Format("Task folder {0} is not available", FolderService));
             // Найти и удалить такую же задачу
             RemoveTasksInFolder(rootFolder, new List<String>() { task.Name });
             ITaskDefinition rTask = scheduler.NewTask(0);

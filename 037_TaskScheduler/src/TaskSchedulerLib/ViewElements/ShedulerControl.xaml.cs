@@ -340,6 +340,7 @@ namespace TaskSchedulerLib.ViewElements {
                         if(_item != null)
                             _item.PropertyChanged += shedulerControl.DaysSelect_PropertyChanged;
                     }
+                    shedulerControl.DaysSelect_PropertyChanged(shedulerControl, null);
                 }
             }
         }
@@ -664,7 +665,7 @@ namespace TaskSchedulerLib.ViewElements {
                 }
             else
                 flagPossibly = false;
-            IsValidate = flagPossibly;
+            IsValidate = flagPossibly && !Validation.GetHasError(SPath);
         }
 
         #region ActionCommande

@@ -240,12 +240,20 @@ namespace LMAX.Common
 
         public T Last()
         {
-            return m_data.Last().Last();
+            return m_data.Last(lst => lst.Count > 0).Last();
         }
 
         public void Sort(Comparison<T> func)
         {
-            m_data.Sort((_1, _2) => func(_1.First(), _2.First()));           
+            var all = m_data.SelectMany(lst => lst).OrderBy(item => item, Comparer<T>.Create(func)).ToList();
+            int pos = 0;
+            foreach (var lst in m_data)
+            {
+                for (int j = 0; j < lst.Count; j++)
+                {
+                    lst[j] = all[pos++];
+                }
+            }
         }
     }
 }

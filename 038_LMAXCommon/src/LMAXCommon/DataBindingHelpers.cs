@@ -372,6 +372,7 @@ namespace LMAX.Common
 
             private void check_for_flush()
             {
+                lock (m_master)
                 lock (this)
                 {
                     if (m_items.Count == 0)

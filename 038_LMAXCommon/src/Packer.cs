@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using IxteTo.DataFeeds;
@@ -134,6 +137,7 @@ namespace LMAX.Common
             using (MemoryStream ms = new MemoryStream(_data))
             {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new ExpectedTypeBinder(typeof(T[]));
                 return (T[]) bf.Deserialize(ms);
             }
         }
@@ -154,6 +158,34 @@ namespace LMAX.Common
             using (MemoryStream ms = new MemoryStream(_data))
             {
                 return Serializer.Deserialize<DOMData[]>(ms);
+            }
+        }
+
+        private sealed class ExpectedTypeBinder : SerializationBinder
+        {
+            private readonly HashSet<Type> _allowed = new HashSet<Type>();
+
+            public ExpectedTypeBinder(Type _root)
+            {
+                Add(_root);
+            }
+
+            private void Add(Type _t)
+            {
+                if (_t == null || !_allowed.Add(_t)) return;
+                if (_t.HasElementType) Add(_t.GetElementType());
+                if (_t.IsGenericType)
+                    foreach (var a in _t.GetGenericArguments()) Add(a);
+                for (var b = _t; b != null && b != typeof(object); b = b.BaseType)
+                    foreach (var f in b.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.IsNotSerialized) Add(f.FieldType);
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (var t in _allowed)
+                    if (t.FullName == typeName) return t;
+                throw new SerializationException("Unexpected type in stream: " + typeName);
             }
         }
     }

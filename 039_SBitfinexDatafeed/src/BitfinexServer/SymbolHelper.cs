@@ -285,7 +285,7 @@ namespace BitfinexServer.Model
             {
                 new Thread(() =>
                 {
-                    SendDOM(sinkDOM);
+                    lock (syncUpdate) { SendDOM(sinkDOM); }
                 }).Start();
             }
         }

@@ -316,6 +316,7 @@ namespace PaperTrading
 
                     // for limit order, limit price should equal or larger than trade price
                     case MTPA_OrdrCtgry.MTPA_OrdrCtgryLimit:
+                    case MTPA_OrdrCtgry.MTPA_OrdrCtgrySimulatedLimit:
                     case MTPA_OrdrCtgry.MTPA_OrdrCtgryStopLimit:
                         if (IsBuy) // buy limit
                             return -1;

@@ -772,7 +772,7 @@ namespace BRILEREX
       Int32 iRetVal = 0;
       try
       {
-        if (null != sID && 0 == sID.Length)
+        if (null == sID || 0 == sID.Length)
         {
           return 0;
         }

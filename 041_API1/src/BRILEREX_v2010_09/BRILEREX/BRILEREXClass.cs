@@ -43,6 +43,11 @@ namespace BRILEREX
                 m_RTData.m_LastTime[i] = RTData.m_LastTime[i];
                 m_RTData.m_LastTimeLocal[i] = RTData.m_LastTimeLocal[i];
                 m_RTData.m_OpenInt[i] = RTData.m_OpenInt[i];
+                m_RTData.m_UpVol[i] = RTData.m_UpVol[i];
+                m_RTData.m_DownVol[i] = RTData.m_DownVol[i];
+                m_RTData.m_SubscrType[i] = RTData.m_SubscrType[i];
+                m_RTData.m_RTTick[i] = RTData.m_RTTick[i];
+                m_RTData.m_Interval[i] = RTData.m_Interval[i];
             }
 
             m_RTData.m_ContractID[Count] = 0;
@@ -106,12 +111,7 @@ namespace BRILEREX
             if (source.market_values != null &&
                 destination.StaticData != null && source.market_values.Count > 0)
             {
-                bool hasValidData = 
-                    IsValidPrice(source.market_values.Last().open_price) || 
-                    IsValidPrice(source.market_values.Last().high_price) || 
-                    IsValidPrice(source.market_values.Last().low_price);
-
-                if (hasValidData)
+                if (IsValidPrice(source.market_values.Last().open_price))
                 {
                     if (IsValidPrice(destination.StaticData.open_price) &&
                         destination.StaticData.open_price != source.market_values.Last().open_price)
@@ -121,7 +121,7 @@ namespace BRILEREX
                     destination.StaticData.open_price = source.market_values.Last().open_price;
                 }
 
-                if (hasValidData)
+                if (IsValidPrice(source.market_values.Last().high_price))
                 {
                     if (IsValidPrice(destination.StaticData.high_price) &&
                         destination.StaticData.high_price != source.market_values.Last().high_price)
@@ -131,7 +131,7 @@ namespace BRILEREX
                     destination.StaticData.high_price = source.market_values.Last().high_price;
                 }
 
-                if (hasValidData)
+                if (IsValidPrice(source.market_values.Last().low_price))
                 {
                     if (IsValidPrice(destination.StaticData.low_price) &&
                         destination.StaticData.low_price != source.market_values.Last().low_price)

@@ -376,7 +376,10 @@ namespace BRILEREX
         private void OnRemotingClosed(bool bNotAllowedBrand)
         {
             m_bRemotingClosed = true;
-            SendLoginFailed("REMOTING APPLICATION CLOSED" + (bNotAllowedBrand ? " : NOT ALLOWED BRAND" : ""));
+            if (SendLoginFailed != null)
+            {
+                SendLoginFailed("REMOTING APPLICATION CLOSED" + (bNotAllowedBrand ? " : NOT ALLOWED BRAND" : ""));
+            }
         }
 
         private string GetClientID()

@@ -157,6 +157,7 @@ namespace BRILEREX
                 MinRTContr[SubscrInfo.m_Contract] = (uint)0;
                 if (Instrument != null)
                 {
+                    MinRTContr[SubscrInfo.m_Contract] = Instrument.Metadata.contract_id;
                     if (true == NewMinuteRTInstrument(Instrument.Metadata.contract_id, SubscrInfo.m_Contract))
                     {
                         nRes = 1;

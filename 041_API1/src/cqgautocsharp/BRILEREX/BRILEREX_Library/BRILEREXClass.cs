@@ -167,7 +167,7 @@ namespace BRILEREX
                             }
                         }
 
-                        DOMRowArr.Operation[nRow] = (0 != DOMRowArr.AskSize[nRow] || 0 != DOMRowArr.BidSize[nRow]) ? E_DOMOperation.DOMAdd : E_DOMOperation.DOMRemove;
+                        DOMRowArr.Operation[nRow] = (0 != DOMRowArr.AskSize[nRow] || 0 != DOMRowArr.BidSize[nRow]) ? E_DOMOperation.DOMUpdate : E_DOMOperation.DOMRemove;
                         if (E_DOMOperation.DOMUpdate == DOMRowArr.Operation[nRow])
                         {
                             DOMRowArr.BestAsk[nRow] = GetPrice(rtData.m_Ask, NumDigs);

@@ -466,6 +466,7 @@ namespace CynoDor
             try
             {
                 RealTimeRequest reqCancel = null;
+                lock (m_rt_requests)
                 foreach (KeyValuePair<string, List<RealTimeRequest>> p in m_rt_requests)
                 {
                     foreach (RealTimeRequest r in p.Value)
@@ -803,6 +804,8 @@ namespace CynoDor
                     }
                     catch (Exception)
                     {
+                        if (m_connectionState == EConnectionStates.esTrying)
+                            m_connectionState = EConnectionStates.esConnecting;
                     }
                 }
                 Thread.Sleep(100);
@@ -939,6 +942,8 @@ namespace CynoDor
                                     Utils.DateTime2JulianDate(DateTime.UtcNow, out aDate, out aTime);
                                     m_sink.Update(req.Id);
                                     m_sink.Status(req.Id, 1, aDate, aTime, 1);
+                                    lock (m_rt_requests)
+                                    {
                                     if (!m_rt_requests.ContainsKey(req.HashString()))
                                     {
                                         List<RealTimeRequest> lo = new List<RealTimeRequest>();
@@ -950,12 +955,13 @@ namespace CynoDor
                                         }
                                         catch (BridaRoSubscribeException wse)
                                         {
-                                            m_rt_requests[req.HashString()].Remove(req);
+                                            m_rt_requests.Remove(req.HashString());
                                             m_inputQueue.Enqueue(obj);
                                         }
                                     }
                                     else
                                         m_rt_requests[req.HashString()].Add(req);
+                                    }
 
                                 }
                                 else
@@ -972,6 +978,7 @@ namespace CynoDor
                                     m_logger.LogText(string.Format("Stop real time data for {0}-{1}-{2} (id={3})",
                                                                req.Symbol, req.Exchange,
                                                                req.Description, req.Id));
+                                    lock (m_rt_requests)
                                     if (m_rt_requests.ContainsKey(req.HashString()))
                                     {
                                         if (m_rt_requests[req.HashString()].Count == 1)
@@ -1039,8 +1046,10 @@ namespace CynoDor
                         if (obj.GetType() == typeof(SLData))
                         {
                             CynoDor.BridaRoServiceRef.SLData sl_data = obj as CynoDor.BridaRoServiceRef.SLData;
-                            List<RealTimeRequest> lStatusLine = m_rt_requests[sl_data.SymbolHash].Where(req =>
-                                req.bStatusLine).ToList();
+                            List<RealTimeRequest> lStatusLine;
+                            lock (m_rt_requests)
+                                lStatusLine = m_rt_requests[sl_data.SymbolHash].Where(req =>
+                                    req.bStatusLine).ToList();
                             if (lStatusLine != null)
                             {
                                 foreach (RealTimeRequest sl_req in lStatusLine)
@@ -1166,12 +1175,15 @@ namespace CynoDor
                             {
                                 KeyValuePair<Field, List<STick>> ticksByField = enumerator.Current;
 
+                                lock (m_rt_requests)
+                                {
                                 List<RealTimeRequest> lreqsReal = m_rt_requests[ticksBySymbol.Key];
 
                                 lreqs = lreqsReal.Where(req =>
                                 {
                                     return req.Field == ticksByField.Key || req.bStatusLine == true;
                                 }).ToList();
+                                }
                                 if (lreqs != null)
                                 {
                                     foreach (RealTimeRequest req in lreqs)

@@ -160,7 +160,8 @@ namespace DORSANIX.TradingPlugin
 		
         public void AddFinalizedBroker(string id)
         {
-            m_finalized_orders.Add(id, DateTime.Now);
+            lock (m_active_orders)
+                m_finalized_orders.Add(id, DateTime.Now);
         }
     }
 }

@@ -760,6 +760,7 @@ namespace FENBEREL
             if (!washTread.IsAlive)
             {
                 RTLog("washTread Stop");
+                washTread = new Thread(new ThreadStart(DataFeed_ThreadProcess));
                 washTread.Start();
                 RTLog("washTread reStart");
             }
@@ -2257,7 +2258,7 @@ namespace FENBEREL
                         return;
                 }
                 BrokerCancelState re = CancelOrder(trader, apOrderid);
-                if (apOrder.APOrderType == APOrderType.OT_NORMAL_ALGO)
+                if (apOrder != null && apOrder.APOrderType == APOrderType.OT_NORMAL_ALGO)
                 {
                     InvokerControl.BeginInvoke(new MethodInvoker(delegate()
                     {
@@ -3046,7 +3047,11 @@ namespace FENBEREL
             }
             if (TryGetTrader(aptraderId, out trader))
             {
-                ((APOrderOwner)trader).TryGetAPOrder(apOrderID, ref apOrder);
+                if (!((APOrderOwner)trader).TryGetAPOrder(apOrderID, ref apOrder) || apOrder == null)
+                {
+                    WriteLogMsg(MessageLevel.Msg_DEBUG, string.Format("[{0}:{1}]ModifyOrder APOrder not found!", aptraderId, apOrderID));
+                    return;
+                }
                 newSOrder = apOrder.OrigOrder;
                 prevOrderType = apOrder.OrigPType;
 

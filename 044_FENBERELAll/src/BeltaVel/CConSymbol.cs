@@ -25,9 +25,9 @@ namespace Fenvivia
 
             string strCodeYear = string.Format("{0}", stm.wYear);
 
-            try
+            for (int i = 0; i < 5; ++i)
             {
-                for (int i = 0; i < 5; ++i)
+                try
                 {
                     string strfile = strDirPath + "\\FO" + strCodeYear + "_" + i + ".txt";
 
@@ -37,11 +37,11 @@ namespace Fenvivia
 
                     m_strConMon[i] = allLines[iIndex];
                 }
+                catch (Exception ex)
+                {
+                    ErrorMessage = "SetConFile : " + ex.Message;
+                }
 
-            }
-            catch (Exception ex)
-            {
-                ErrorMessage = "SetConFile : " + ex.Message;
             }
 
         }
@@ -87,13 +87,18 @@ namespace Fenvivia
 
 
             bool bRet = m_DiSymFile.TryGetValue(strSym, out num);
-            if (bRet == false)
+            if (bRet == false || m_strConMon[num] == null)
             {
                 return strSymbol;
             }
             string[] vItem = m_strConMon[num].Split('|');
 
-            string strCode = vItem[int.Parse(strConIndex)];
+            int iConIndex;
+            if (!int.TryParse(strConIndex, out iConIndex) || iConIndex < 0 || iConIndex >= vItem.Length)
+            {
+                return strSymbol;
+            }
+            string strCode = vItem[iConIndex];
             //如果是空的等於沒有這個商品
             if ( "  " == strCode)
             {

@@ -444,7 +444,7 @@ namespace Fenvivia
                     txtPassword.Text = string.Empty;
                     txtUsername.Focus();
                     txtUsername.BringToFront();
-                    this.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+                    this.DialogResult = System.Windows.Forms.DialogResult.None;
                 }
             }
             else

@@ -47,7 +47,7 @@ namespace FENBEREL
 
         public bool UnSubscribe()
         {
-            if (subproxy_.IsDisposed)
+            if (!subproxy_.IsDisposed)
                 subproxy_.Guide.UnSubscribe(subproxy_);
             subproxy_.Dispose();
             return true;

@@ -305,7 +305,7 @@ namespace Fenvivia
             WashOrder w;
             if (WashOrderList.TryGetValue(MCOrderID, out w))
             { 
-                if (w.washOrderState == WashOrderStatus.None || w.washOrderState == WashOrderStatus.Canceled || w.washOrderState == WashOrderStatus.FullFilled)
+                if (w.washOrderState == WashOrderStatus.None || w.washOrderState == WashOrderStatus.Canceled || w.washOrderState == WashOrderStatus.FullFilled || w.washOrderState == WashOrderStatus.Rejected)
                 {
                     lock (FinishCanceledOrders)
                     {
@@ -339,7 +339,7 @@ namespace Fenvivia
                 if (!TradingCenter.ChkForWM(w.MCOrderID))
                 {
                     TradingCenter.WriteLogMsg(MessageLevel.mlWarning, String.Format("[{0}:{1}][MCOrderID:{2}] 委託狀態異常，洗價不送單，從洗價機移除", w.APTrderID, w.APOrderID , w.MCOrderID));
-                    RemoveOrder(w.MCOrderID);
+                    lock (FinishCanceledOrders) { FinishCanceledOrders.Add(w.MCOrderID); }
                     return; 
                 }
 
@@ -423,9 +423,25 @@ namespace Fenvivia
                         TradingCenter.WriteLogMsg(MessageLevel.mlWarning, String.Format("[{0}:{1}][{2}]MarkertCancelOrder 傳送中2", w.APTrderID, w.APOrderID, trader.StrategyName));
                         BrokerCancelState RS = TradingCenter.CancelOrder(trader, w.APOrderID);
                         TradingCenter.WriteLogMsg(MessageLevel.mlWarning, String.Format("[{0}:{1}][{2}]MarkertSendNewOrder 傳送中2", w.APTrderID, w.APOrderID, trader.StrategyName));
+                        w.SOrder.WashOrderFlag = true;
                         id = TradingCenter.PlaceOrder(trader, ref w.SOrder, out tmpOrder, out rejectMsg);
-                        ((FENBEREL.BaseImplFENBEREL)TradingCenter).changAPOrderID(w.MCOrderID, id, oldAPOrderID);
-                        w.APOrderID = id;
+                        if (string.IsNullOrEmpty(rejectMsg))
+                        {
+                            ((FENBEREL.BaseImplFENBEREL)TradingCenter).changAPOrderID(w.MCOrderID, id, oldAPOrderID);
+                            w.APOrderID = id;
+                            w.StateChange(WashOrderStatus.NewOrderSending);
+                        }
+                        else
+                        {
+                            Thread th = new Thread(() =>
+                            {
+                                this.Invoke(new MethodInvoker(() =>
+                                {
+                                    ((FENBEREL.BaseImplFENBEREL)TradingCenter).OnOrderState(trader, w.BrokerSymbolName, w.Acccount, oldAPOrderID, MTPA_OrdrsStatus.eMTPA_OS_Rejected, 0, 0, 0, "", rejectMsg);
+                                }));
+                            });
+                            th.Start();
+                        }
                         TradingCenter.WriteLogMsg(MessageLevel.mlWarning, String.Format("[{0}:{1}][{2}] OldAPOrderID=[{2}]", w.APTrderID, id, oldAPOrderID));
                     }
                     else

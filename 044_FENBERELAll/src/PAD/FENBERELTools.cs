@@ -204,7 +204,7 @@ namespace FENBEREL
             {
                 int year = (bs.DeliveryYYYYMM1 / 100) % 100;
                 int month = bs.DeliveryYYYYMM1 % 100;
-                return string.Format("{0}{1}{2:D2}", bs.SymbolID, Enum.GetName(typeof(RFSymbolMonth), month).ToString(), year);
+                return string.Format("{0}{1}{2:D2}", bs.SymbolID, Enum.GetName(typeof(RFSymbolMonth), month), year);
                 
             }
             else if (exchange == "TAIFEX")

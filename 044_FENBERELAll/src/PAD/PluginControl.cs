@@ -86,7 +86,7 @@ namespace FENBEREL
             }
             catch
             {
-                Invoke(new FnSyncConnect(SyncDisconnect), null);
+                Invoke(new FnSyncConnect(SyncDisconnect), new object[] { null });
             }
         }
     }

@@ -43,7 +43,9 @@ namespace FENBEREL
         private void stateMessage(GuideState state, string msg)
         {
             this.GuideState_ = state;
-            mInvoker_.BeginInvoke(guideMessage_, new object[] { state, msg });
+            ConnectionGuideMessage handler = guideMessage_;
+            if (handler != null)
+                mInvoker_.BeginInvoke(handler, new object[] { state, msg });
         }
 
         protected override void onConnectionState(SvcGuide.ConnectSession session, MdcCSApi.ConnectionState state, string description)
@@ -71,7 +73,9 @@ namespace FENBEREL
 
         protected override void onQuotationChange(MdcCSApi.Mdcs_Quotation Quotation, MdcCSApi.QuotationState State)
         {
-            mInvoker_.BeginInvoke(onChange_, new object[] { Quotation });
+            ArkOnChange handler = onChange_;
+            if (handler != null)
+                mInvoker_.BeginInvoke(handler, new object[] { Quotation });
 
         }
        

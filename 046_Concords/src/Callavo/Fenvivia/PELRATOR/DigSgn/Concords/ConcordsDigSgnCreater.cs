@@ -64,7 +64,7 @@ namespace Almedor.PELRATOR.DigSgn.Concords
                 if (outSymbol.HasLeg2)
                 {
                     clearText += string.Format(",{0},{1},{2},{3}"
-                    , outSymbol.DeliveryYYYYMM2, outSymbol.StrikePrice2 * 10, outSymbol.Kind1 == Fenvivia.BrokerSymbolKind.Call ? "1" : outSymbol.Kind1 == Fenvivia.BrokerSymbolKind.Put ? "2" : "0", string.IsNullOrEmpty(border.StrBSCode2) ? "0" : border.StrBSCode2 == "B" ? "1" : "2");
+                    , outSymbol.DeliveryYYYYMM2, outSymbol.StrikePrice2 * 10, outSymbol.Kind2 == Fenvivia.BrokerSymbolKind.Call ? "1" : outSymbol.Kind2 == Fenvivia.BrokerSymbolKind.Put ? "2" : "0", string.IsNullOrEmpty(border.StrBSCode2) ? "0" : border.StrBSCode2 == "B" ? "1" : "2");
                 }
                 else
                 {

@@ -236,7 +236,7 @@ namespace MessageCenterNet
 
                         foreach (var l in d_ps)
                         {
-                            var d_a = l.Split(new char[] { '|' });
+                            var d_a = l.Split(new char[] { '|' }, 2);
                             if (d_a.Length == 2)
                             {
                                 switch (d_a[0].ToLowerInvariant())
@@ -279,7 +279,7 @@ namespace MessageCenterNet
                                         break;
                                 }
                             }                            
-                            else
+                            else if (!string.IsNullOrWhiteSpace(l))
                             {
                                 b_pr = true;
                                 break;

@@ -1996,7 +1996,16 @@ namespace LMAX.DataFeed
                 }
 
                 foreach (var _ in _disposing)
-                    _.Dispose();
+                {
+                    try
+                    {
+                        _.Dispose();
+                    }
+                    catch (Exception _ex)
+                    {
+                        Trace.TraceError("Disposing transaction {0} error: {1}", _.RequestID, _ex.ToString());
+                    }
+                }
 
                 Utils.CallGC();
             }

@@ -76,6 +76,8 @@ namespace LMAX.DataFeed
                         Trace.TraceError(e.ToString());
                         LogText(e.Message);
                         ex = e;
+                        if (!retry)
+                            break;
                     }                    
                 }
                 if (ex != null) throw ex;

@@ -330,6 +330,18 @@ namespace BittrexServerProxy
             }
             return sb.ToString();
         }
+
+        private static int HashOf(PricePoint[] data)
+        {
+            if (data == null) return 0;
+            unchecked
+            {
+                int hash = data.Length;
+                foreach (var pricePoint in data)
+                    hash = (hash*397) ^ pricePoint.GetHashCode();
+                return hash;
+            }
+        }
         
         /// <summary>
         /// Равны ли 
@@ -385,9 +397,9 @@ namespace BittrexServerProxy
         {
             unchecked
             {
-                int hashCode = Symbol.GetHashCode();
-                hashCode = (hashCode*397) ^ Asks.GetHashCode();
-                hashCode = (hashCode*397) ^ Bids.GetHashCode();
+                int hashCode = Symbol != null ? Symbol.GetHashCode() : 0;
+                hashCode = (hashCode*397) ^ HashOf(Asks);
+                hashCode = (hashCode*397) ^ HashOf(Bids);
                 hashCode = (hashCode*397) ^ LastTrade.GetHashCode();
                 hashCode = (hashCode*397) ^ TimeStamp.GetHashCode();
                 return hashCode;

@@ -511,6 +511,11 @@ namespace UserDataBackup.Models
                                 TypeCategory.Folder,
                                 item.IsSelected,
                                 true);
+                        settingsCategory.AddSettings(
+                            new Settings_Folder(
+                                name: settingsCategory.Name,
+                                pathFiles: item.Path,
+                                isCalcWeight: true));
                         FilesPaths.Add(settingsCategory);
                     }
                 }
@@ -763,13 +768,22 @@ namespace UserDataBackup.Models
             catSettings.Dispose();
             FilesPaths.Remove(catSettings);
         }
+
+        private static bool IsNestedPath(string parentPath, string childPath)
+        {
+            string parent = parentPath.TrimEnd('\\') + "\\";
+            return childPath.StartsWith(parent, StringComparison.Ordinal);
+        }
         
         public void SaveTask()
         {
             if (!IsSaved)
             {
                 CreateFileSettings();
-                ViewModel.TaskService.SaveTask(this);
+                if (CompareOnFileSettings())
+                {
+                    ViewModel.TaskService.SaveTask(this);
+                }
             }
             OnPropertyChanged(() => IsSaved);
         }
@@ -967,15 +981,13 @@ namespace UserDataBackup.Models
                                 init = false;
                             }
                             else if (FilesPaths.Any(s =>
-                                ((s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles.Contains(path)
-                                && (s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles.Substring(path.Length - 1).Split('\\').Length > 1)))
+                                IsNestedPath(path, (s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles)))
                             {
                                 var sb = new System.Text.StringBuilder();
                                 sb.AppendLine("The selected directory is already being used:\r");
 
                                 foreach (var item in FilesPaths.Where(s =>
-                                ((s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles.Contains(path)
-                                && (s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles.Substring(path.Length - 1).Split('\\').Length > 1)))
+                                IsNestedPath(path, (s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles)))
                                 {
                                     sb.AppendLine(string.Format("\t - {0}\r",
                                         item.Name != (item.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles
@@ -991,12 +1003,10 @@ namespace UserDataBackup.Models
                                 {
                                     // replace
                                     while (FilesPaths.Any(s =>
-                                        ((s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles.Contains(path)
-                                        && (s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles.Substring(path.Length - 1).Split('\\').Length > 1)))
+                                        IsNestedPath(path, (s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles)))
                                     {
                                         var toRemove = FilesPaths.Where(s =>
-                                            ((s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles.Contains(path)
-                                            && (s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles.Substring(path.Length - 1).Split('\\').Length > 1))
+                                            IsNestedPath(path, (s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles))
                                             .First();
                                         DeleteUserPath(toRemove);
                                     }
@@ -1008,13 +1018,12 @@ namespace UserDataBackup.Models
                                 }
                             }
                             else if (FilesPaths.Any(s =>
-                                (path.Contains((s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles)
-                                && path.Substring((s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles.Length - 1).Split('\\').Length > 1)))
+                                IsNestedPath((s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles, path)))
                             {
                                 string msg = "The selected directory is contained in: {0} ";
                                 System.Windows.Forms.MessageBox.Show(string.Format(msg,
                                     FilesPaths
-                                        .Where(s => path.Contains((s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles))
+                                        .Where(s => IsNestedPath((s.LSettings.First() as OBRITIA.Settings.Settings_Folder).PathFiles, path))
                                         .First().Name),
                                     "Warning!", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
                                 // incorrect

@@ -142,6 +142,9 @@ namespace UserDataBackup.ViewModels
 
         public override void Dispose()
         {
+            if (TasksScheduler == null)
+                return;
+
             foreach (var t in TasksScheduler)
                 if (t.isPropertyChanged)
                 {

@@ -47,6 +47,12 @@ namespace PaperTrading.Plugin
         private double lastAsk = double.NaN;
         [NonSerialized]
         private double lastBid = double.NaN;
+        [NonSerialized]
+        private string lastTradeSymbol;
+        [NonSerialized]
+        private string lastAskSymbol;
+        [NonSerialized]
+        private string lastBidSymbol;
 
         public TradingPlugin()
         {
@@ -122,7 +128,7 @@ namespace PaperTrading.Plugin
                     if (account.FreeMargin <= 0 && account.FreezeCapital > 0)
                     {
                         if (StopAccounts.Contains(account.ID) && m_broker.Orders.ContainMarketOrder(account.ID))
-                            break;
+                            continue;
                         StopAccounts.Add(account.ID);
                         ProcessStopOut(account);
                     }
@@ -374,25 +380,28 @@ namespace PaperTrading.Plugin
 
         void SymbolDataProvider_OnTrade(string symbol, double value)
         {
-            if (lastTrade.Equals(value))
+            if (lastTrade.Equals(value) && symbol == lastTradeSymbol)
                 return;
             lastTrade = value;
+            lastTradeSymbol = symbol;
             m_adviser.OnRealTime(symbol, MTPA_RTPriceType.rtLast, value);
         }
 
         void SymbolDataProvider_OnBid(string symbol, double value)
         {
-            if (lastBid.Equals(value))
+            if (lastBid.Equals(value) && symbol == lastBidSymbol)
                 return;
             lastBid = value;
+            lastBidSymbol = symbol;
             m_adviser.OnRealTime(symbol, MTPA_RTPriceType.rtBid, value);
         }
 
         void SymbolDataProvider_OnAsk(string symbol, double value)
         {
-            if (lastAsk.Equals(value))
+            if (lastAsk.Equals(value) && symbol == lastAskSymbol)
                 return;
             lastAsk = value;
+            lastAskSymbol = symbol;
             m_adviser.OnRealTime(symbol, MTPA_RTPriceType.rtAsk, value);
         }
 

@@ -450,7 +450,7 @@ namespace SAXO_API
 				strInternalName = "\"AssetType\": \"" + strAssetType + "\"," +
 				"\"Uic\": " + strUic;
 				if ("FxForwards" == strAssetType)
-					strInternalName += "\",\"ForwardDate\": " + strForwardDate;
+					strInternalName += ",\"ForwardDate\": \"" + strForwardDate + "\"";
 				Ret = 1;
 			}
 			else

@@ -128,7 +128,7 @@ namespace ASCIIExportSchedulerDialogs
         {
             using (var stream = File.OpenRead(fileName))
             {
-                var tasks = new BinaryFormatter().Deserialize(stream) as List<ExportTask>;
+                var tasks = new BinaryFormatter { Binder = new TasksBinder() }.Deserialize(stream) as List<ExportTask>;
                 if (tasks == null)
                     throw new SerializationException("not a list of ASCII export tasks");
                 return tasks;
@@ -140,6 +140,39 @@ namespace ASCIIExportSchedulerDialogs
             Directory.CreateDirectory(Path.GetDirectoryName(TasksFile));
             using (var stream = File.Create(TasksFile))
                 new BinaryFormatter().Serialize(stream, tasks);
+        }
+
+        /// <summary>Resolves only the types a task list is made of: the tasks' own assemblies, simple values, arrays and lists of them.</summary>
+        private sealed class TasksBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !IsAllowed(type))
+                    throw new SerializationException(string.Format("The type '{0}' is not expected in a tasks file", typeName));
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsGenericType)
+                {
+                    Type definition = type.GetGenericTypeDefinition();
+                    if (definition != typeof(List<>) && definition != typeof(Nullable<>) && !IsOwn(definition))
+                        return false;
+                    return type.GetGenericArguments().All(IsAllowed);
+                }
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(DateTime)
+                    || type == typeof(TimeSpan) || type == typeof(decimal) || type == typeof(Guid) || IsOwn(type);
+            }
+
+            private static bool IsOwn(Type type)
+            {
+                return type.Assembly == typeof(ExportTask).Assembly
+                    || type.Assembly == typeof(TaskSchedulerLib.EnumTypes.TypeScheduler).Assembly;
+            }
         }
     }
 }

@@ -215,9 +215,21 @@ namespace Fenvivia
         public int LeavesQty { get; set; }
         public int TTime { get; set; }
         internal readonly List<Action<BrokerOrder>> Pending = new List<Action<BrokerOrder>>();
+        internal BrokerOrder Mapped_;
 
-        public void SetResult(BrokerResultCode code, string msg, BrokerResultType type) { Pending.Add(o => o.SetResult(code, msg, type)); }
-        public void SetOrderMatch(int qty, double price, MatchRptType type) { Pending.Add(o => o.SetOrderMatch(qty, price, type)); }
+        public void SetResult(BrokerResultCode code, string msg, BrokerResultType type) { AddPending(o => o.SetResult(code, msg, type)); }
+        public void SetOrderMatch(int qty, double price, MatchRptType type) { AddPending(o => o.SetOrderMatch(qty, price, type)); }
+
+        private void AddPending(Action<BrokerOrder> a)
+        {
+            BrokerOrder o;
+            lock (Pending)
+            {
+                o = Mapped_;
+                if (o == null) { Pending.Add(a); return; }
+            }
+            a(o);
+        }
     }
 
     /// <summary>Orders by a key (request key).</summary>
@@ -275,7 +287,12 @@ namespace Fenvivia
             }
             if (u.OrderNo != null) { order.OrderNo = u.OrderNo; order.AmendOrderKey = u.AmendOrderKey; }
             if (u.CanceledQuantity > 0) order.SetTotalCanceledQuantity(order.CanceledQuantity + u.CanceledQuantity);
-            foreach (var a in u.Pending) a(order);
+            lock (u.Pending)
+            {
+                foreach (var a in u.Pending) a(order);
+                u.Pending.Clear();
+                u.Mapped_ = order;
+            }
         }
 
         /// <summary>The working order of a request key; when there is none while orders are still being sent, an unmapped

@@ -43,7 +43,7 @@ namespace Fenvivia
 
         public BrokerSymbol(string symbolID, int deliveryYYYYMM, BrokerSymbolKind kind, double strikePrice, int deliveryYYYYMM2)
             : this(string.Format(CultureInfo.InvariantCulture, "{0}.{1}{2}", symbolID, deliveryYYYYMM,
-                kind == BrokerSymbolKind.Call ? "C" + strikePrice : kind == BrokerSymbolKind.Put ? "P" + strikePrice : "")
+                kind == BrokerSymbolKind.Call ? "C" + strikePrice.ToString(CultureInfo.InvariantCulture) : kind == BrokerSymbolKind.Put ? "P" + strikePrice.ToString(CultureInfo.InvariantCulture) : "")
                 + (deliveryYYYYMM2 > 0 ? "/" + symbolID + "." + deliveryYYYYMM2 : ""))
         {
         }

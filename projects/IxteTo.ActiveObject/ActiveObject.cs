@@ -85,7 +85,12 @@ namespace IxteTo.ActiveObject
 				return true;
 			}
 			var item = new SyncItem(_func);
-			post(item.Run, item);
+			lock (m_sync)
+			{
+				if (!m_active)
+					throw new InvalidOperationException("Active object is not started");
+				post(item.Run, item);
+			}
 			if (!item.Done.WaitOne(_timeout_ms))
 				return false;
 			item.Done.Close();

@@ -45,7 +45,7 @@ namespace IxteTo.DataFeeds
                 if (t < start) t += 7 * 1440;
                 if (start <= t && t <= end)
                 {
-                    _end = _time.Date.AddMinutes(end - day * 1440);
+                    _end = _time.Date.AddMinutes(end - (t - minute));
                     return true;
                 }
             }

@@ -428,7 +428,7 @@ namespace MonteCarloEngine
         private void save_excel(string fileName)
         {
             List<object[]> table = GetTable();
-            int columns = table.Max(r => r.Length);
+            int columns = table.Select(r => r.Length).DefaultIfEmpty(0).Max();
             var cells = new object[table.Count, columns];
             for (int r = 0; r < table.Count; r++)
                 for (int c = 0; c < table[r].Length; c++)
@@ -439,7 +439,8 @@ namespace MonteCarloEngine
                 excel.DisplayAlerts = false;
                 dynamic book = excel.Workbooks.Add();
                 dynamic sheet = book.Worksheets[1];
-                sheet.Range(sheet.Cells[1, 1], sheet.Cells[table.Count, columns]).Value2 = cells;
+                if (table.Count > 0)
+                    sheet.Range(sheet.Cells[1, 1], sheet.Cells[table.Count, columns]).Value2 = cells;
                 book.SaveAs(fileName, string.Equals(Path.GetExtension(fileName), ".xls", StringComparison.OrdinalIgnoreCase) ? -4143 : 51);
                 book.Close(false);
             }

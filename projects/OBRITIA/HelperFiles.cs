@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows;
 
 namespace OBRITIA
@@ -99,10 +100,17 @@ namespace OBRITIA
             weightCompress = ToWeight(packed, typeWeight);
         }
 
+        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool GetDiskFreeSpaceEx(string lpDirectoryName, out ulong lpFreeBytesAvailable, out ulong lpTotalNumberOfBytes, out ulong lpTotalNumberOfFreeBytes);
+
         /// <summary>Free megabytes on the drive of the file.</summary>
         public static double GetAvailableSpace(string fileName)
         {
             string root = Path.GetPathRoot(Path.GetFullPath(fileName));
+            ulong free, total, totalFree;
+            if (root.StartsWith(@"\\") && GetDiskFreeSpaceEx(root.TrimEnd('\\') + "\\", out free, out total, out totalFree))
+                return free / 1024d / 1024d;
             return new DriveInfo(root).AvailableFreeSpace / 1024d / 1024d;
         }
 

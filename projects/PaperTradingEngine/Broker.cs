@@ -57,13 +57,17 @@ namespace PaperTrading.Engine
         {
             lock (m_sync)
             {
-                if (dataID != m_dataID)
+                bool opened = dataID != m_dataID;
+                if (opened)
                     Open(dataID);
-                if (bNative || m_feed != null)
+                if (m_feed == null ? bNative : !opened)
                     return;
-                m_feed = new DataServerClient(m_provider.DataFeed, OnQuote, OnFeedLost);
-                foreach (string symbol in m_feedSymbols)
-                    m_feed.Subscribe(symbol);
+                if (m_feed == null)
+                {
+                    m_feed = new DataServerClient(m_provider.DataFeed, OnQuote, OnFeedLost);
+                    foreach (string symbol in m_feedSymbols)
+                        m_feed.Subscribe(symbol);
+                }
                 foreach (Position position in m_positions.Items)
                     SubscribeFeed(position.Symbol.Info.SymbolName);
                 foreach (Order order in m_orders.Items.Where(o => !o.IsFinalState))
@@ -186,7 +190,8 @@ namespace PaperTrading.Engine
                         m_active.Add(order.OrderID);
                         TryFill(order);
                     }
-                }, null, delay, Timeout.Infinite);
+                }, null, Timeout.Infinite, Timeout.Infinite);
+                timer.Change(delay, Timeout.Infinite);
                 return order.OrderID;
             }
         }

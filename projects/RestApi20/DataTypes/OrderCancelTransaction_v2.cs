@@ -10,7 +10,7 @@ namespace RestApi20.DataTypes
         public long orderID { get; set; }
         public string clientOrderID { get; set; }
 
-        public override int GetIntID() { if (clientOrderID != null) { return int.Parse(clientOrderID); } if (orderID > 0) { return (int)orderID; } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientOrderID != null && int.TryParse(clientOrderID, out intId)) { return intId; } if (orderID > 0) { return (int)orderID; } return INVALID_ORDER_ID; }
         public override bool IsBuy() { return false; }
         public override double Price() { return EMPTY_PRICE; }
         public override double AvgPrice() { return EMPTY_PRICE; }

@@ -28,7 +28,7 @@ namespace RestApi20.DataTypes
     {
         public static string Contract(string symbol, string assetType, long uic, DateTime forwardDate)
         {
-            return symbol + "," + assetType + "," + uic + ("FxForwards" == assetType ? "," + forwardDate.ToString("yyyy-MM-dd") : "");
+            return symbol + "," + assetType + "," + uic + (string.Equals("FxForwards", assetType, StringComparison.OrdinalIgnoreCase) ? "," + forwardDate.ToString("yyyy-MM-dd") : "");
         }
     }
 

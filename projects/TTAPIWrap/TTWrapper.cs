@@ -84,6 +84,11 @@ namespace TTAPIWrap
                     return EConnectionStates.Registered;
                 }
 
+                if (m_api != null)
+                {
+                    Disconnect();
+                    m_dispatcher.Shutdown();
+                }
                 connection_state(EConnectionStates.Connecting);
                 m_dispatcher = Dispatcher.AttachWorkerDispatcher();
                 var ready = new ManualResetEvent(false);
@@ -358,14 +363,19 @@ namespace TTAPIWrap
 
         PriceFeed feed_for(string name, string exchange, string hash)
         {
+            PriceFeed feed;
             lock (m_lock)
             {
-                PriceFeed feed;
                 if (m_feeds.TryGetValue(hash, out feed))
                     return feed;
-                Instrument instrument = get_instrument(name, exchange, hash);
-                if (instrument == null)
-                    throw new ArgumentException("Unknown instrument " + hash);
+            }
+            Instrument instrument = get_instrument(name, exchange, hash);
+            if (instrument == null)
+                throw new ArgumentException("Unknown instrument " + hash);
+            lock (m_lock)
+            {
+                if (m_feeds.TryGetValue(hash, out feed))
+                    return feed;
                 feed = new PriceFeed { Hash = hash, Subscription = new PriceSubscription(instrument, m_dispatcher) };
                 feed.Subscription.Settings = new PriceSubscriptionSettings(PriceSubscriptionType.MarketDepth);
                 PriceFeed f = feed;

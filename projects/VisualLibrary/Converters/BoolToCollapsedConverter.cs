@@ -11,7 +11,7 @@ namespace VisualLibrary.Converters
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
 			bool visible = value is bool && (bool)value;
-			if (parameter is bool && (bool)parameter)
+			if ((parameter is bool && (bool)parameter) || (parameter is string && string.Equals(((string)parameter).Trim(), "true", StringComparison.OrdinalIgnoreCase)))
 				visible = !visible;
 			return visible ? Visibility.Visible : Visibility.Collapsed;
 		}

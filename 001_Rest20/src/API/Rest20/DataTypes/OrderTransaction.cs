@@ -107,7 +107,7 @@ namespace RestApi20.DataTypes
         public ClientExtensions_v2 tradeClientExtensions { get; set; }
         public string rejectReason { get; set; }
 
-        public override int GetIntID() { if (clientExtensions != null) { return int.Parse(clientExtensions.id); } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientExtensions != null && int.TryParse(clientExtensions.id, out intId)) { return intId; } return INVALID_ORDER_ID; }
         public override double Price() { return EMPTY_PRICE; }  // n/a
         public override double AvgPrice() { return EMPTY_PRICE; }     // n/a, only used for fill order
         public override int FilledQty() { int filled = 0; return filled; }
@@ -128,7 +128,7 @@ namespace RestApi20.DataTypes
         public long replacesOrderID { get; set; }
         public long cancellingTransactionID { get; set; }
 
-        public override int GetIntID() { if (clientExtensions != null) { return int.Parse(clientExtensions.id); } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientExtensions != null && int.TryParse(clientExtensions.id, out intId)) { return intId; } return INVALID_ORDER_ID; }
         public override double Price() { return price; }
         public override double AvgPrice() { return EMPTY_PRICE; }     // n/a, only used for fill order
         public override int FilledQty() { int filled = 0; return filled; }
@@ -149,7 +149,7 @@ namespace RestApi20.DataTypes
         public long intendedReplacesOrderID { get; set; }
         public string rejectReason { get; set; }
 
-        public override int GetIntID() { if (clientExtensions != null) { return int.Parse(clientExtensions.id); } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientExtensions != null && int.TryParse(clientExtensions.id, out intId)) { return intId; } return INVALID_ORDER_ID; }
         public override double Price() { return price; }
         public override double AvgPrice() { return EMPTY_PRICE; }     // n/a, only used for fill order
         public override int FilledQty() { int filled = 0; return filled; }
@@ -171,7 +171,7 @@ namespace RestApi20.DataTypes
         public long replacesOrderID { get; set; }
         public long cancellingTransactionID { get; set; }
 
-        public override int GetIntID() { if (clientExtensions != null) { return int.Parse(clientExtensions.id); } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientExtensions != null && int.TryParse(clientExtensions.id, out intId)) { return intId; } return INVALID_ORDER_ID; }
         public override double Price() { return price; }
         public override double AvgPrice() { return EMPTY_PRICE; }     // n/a, only used for fill order
         public override int FilledQty() { int filled = 0; return filled; }
@@ -193,7 +193,7 @@ namespace RestApi20.DataTypes
         public long intendedReplacesOrderID { get; set; }
         public string rejectReason { get; set; }
 
-        public override int GetIntID() { if (clientExtensions != null) { return int.Parse(clientExtensions.id); } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientExtensions != null && int.TryParse(clientExtensions.id, out intId)) { return intId; } return INVALID_ORDER_ID; }
         public override double Price() { return price; }
         public override double AvgPrice() { return EMPTY_PRICE; }     // n/a, only used for fill order
         public override int FilledQty() { int filled = 0; return filled; }

@@ -214,7 +214,7 @@ namespace RestApi20.DataTypes
         public List<TradeReduce_v2> tradesClosed { get; set; }
         public TradeReduce_v2 tradeReduced { get; set; }
 
-        public override int GetIntID() { if (clientOrderID != null) {return int.Parse(clientOrderID);} if (orderID > 0) { return (int) orderID; } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientOrderID != null && int.TryParse(clientOrderID, out intId)) {return intId;} if (orderID > 0) { return (int) orderID; } return INVALID_ORDER_ID; }
         public override bool IsBuy() { return units > 0; }
         public override int Qty() { int qty = Math.Abs(units); return qty; }
         public override double Price() { return price; }

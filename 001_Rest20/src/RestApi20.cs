@@ -1663,9 +1663,14 @@ namespace RestApi20
 				if (respText != null)
 				{
 					var serializer = new JavaScriptSerializer();
-					RequestError_v2 requestError = serializer.Deserialize<RequestError_v2>(respText);
-					if (requestError != null && requestError.errorMessage != null)
-						ret = requestError.errorMessage;
+					try
+					{
+						RequestError_v2 requestError = serializer.Deserialize<RequestError_v2>(respText);
+						if (requestError != null && requestError.errorMessage != null)
+							ret = requestError.errorMessage;
+					}
+					catch (Exception)
+					{ }
 				}
 			}
 			return ret;

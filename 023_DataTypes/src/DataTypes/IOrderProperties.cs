@@ -112,7 +112,7 @@ namespace RestApi20.DataTypes
 
         public string TIF()
         {
-            return Duration.DurationType;
+            return (null == Duration) ? null : Duration.DurationType;
         }
 
         public DateTime GTDTime()

@@ -168,6 +168,26 @@ namespace PRILEDEX.Tests
         }
 
         [Fact]
+        public void Subscribe_AfterDisconnectAndConnect_SendsQuotesAgain()
+        {
+            var events = new List<object>();
+            PRILEDEXClass api = Connect("api.gainfutures.com", "secret", events, s_logDir);
+            var quotes = new TORLAFENDataInfo { m_Contract = "ESH7", m_SubscrType = TORLAFENSubscrType.SubscrType_Status };
+            for (int round = 0; round < 2; round++)
+            {
+                WaitFor<string[]>(n => true, events);
+                Invoke(() => api.IsContractReady("ESH7"));
+                WaitFor<Tuple<string, bool>>(s => s.Item1 == "ESH7" && s.Item2, events);
+                Assert.Equal(1, Invoke(() => api.Subscribe(quotes)));
+                WaitFor<OECRTDataArr>(d => Row(d, "ESH7") >= 0, events);
+                Invoke(() => api.Disconnect());
+                lock (events) events.Clear();
+                if (round == 0) Invoke(() => api.Connect());
+            }
+            Invoke(() => api.UnInitialize());
+        }
+
+        [Fact]
         public void RequestHistory_SendsMinuteBarsAndTicks_ButNoBidMinutes()
         {
             Ready("ESH7");

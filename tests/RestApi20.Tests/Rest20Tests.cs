@@ -147,6 +147,7 @@ namespace RestApi20.Tests
         {
             Assert.NotNull(Server);
             var fill = Rest20.PostMarketOrder<MarketOrderModifyRequestResponse_v2>(ACC, MarketOrder("EUR_USD", 1, "41"));
+            Rest20.PostMarketOrder<MarketOrderModifyRequestResponse_v2>(ACC, MarketOrder("EUR_USD", 1, "web-42"));   // an id another client set
             var api = new Rest20();
             AccountResponse_v2 details = null;
             PositionsResponse_v2 positions = null;
@@ -163,6 +164,7 @@ namespace RestApi20.Tests
             Assert.NotNull(Wait(() => transactions));
             Assert.Contains(positions.positions, p => p.instrument == "EUR_USD");
             Assert.Contains(transactions.transactions, t => t.market_order_trans != null && t.market_order_trans.GetIntID() == 41);
+            Assert.Contains(transactions.transactions, t => t.order_fill_trans != null && t.order_fill_trans.clientOrderID == "web-42" && t.GetIntID() == t.order_fill_trans.orderID);
             Assert.Equal(ACC, details.account.id);
         }
     }

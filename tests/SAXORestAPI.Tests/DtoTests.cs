@@ -41,6 +41,8 @@ namespace SAXORestAPI.Tests
             Assert.True(Rest20.ParseSymbolName(instr.GetContractFullName(), ref asset, ref uic, ref fwd));
             Assert.Equal(instr.AssetType, asset);
             Assert.Equal(1.0, instr.GetPriceToContractFactor());
+            var forward = new Instrument_v1 { Symbol = "EURUSD", AssetType = "FxForwards", Uic = 21, FxForwardMaxForwardDate = new DateTime(2025, 1, 17) };
+            Assert.Equal("EURUSD,FXFORWARDS,21,2025-01-17", forward.GetContractFullName());
 
             var ser = new System.Web.Script.Serialization.JavaScriptSerializer();
             var order = new StopLimitEx_v2<ExpiredOrderDuration> { OrderDuration = new ExpiredOrderDuration("GoodTillDate", new DateTime(2025, 1, 17, 16, 30, 0)) };

@@ -866,6 +866,7 @@ namespace DataFeed
                                 double price;
                                 uint volume;
                                 STick2[] sticks = null;
+                                int sticksLen = 0;
                                 SBar2[] bars = null;
                                 int barsLen = 0;
                                 SBarEx2[] barsEx = null;
@@ -924,7 +925,8 @@ namespace DataFeed
                                                 );
                                                 if (s_sticks != null)
                                                 {
-                                                    s_sticks.CopyTo(sticks, i);
+                                                    s_sticks.CopyTo(sticks, sticksLen);
+                                                    sticksLen += s_sticks.Length;
                                                 }
                                                 break;
                                             }
@@ -982,6 +984,7 @@ namespace DataFeed
                                     // ======================================================================================================
                                     case Resolution.eR_TICK:
                                         {
+                                            Array.Resize<STick2>(ref sticks, sticksLen);
                                             if (Log.IsLog(LogFlag.PublicWork))
                                             {
                                                 Log.Write(LogFlag.PublicWork,

@@ -938,6 +938,7 @@ namespace DataFeed
                                                         , BarStatus.eBS_BAR_OPEN
                                                             | BarStatus.eBS_BAR_CLOSE
                                                             | BarStatus.eBS_HISTORICAL_DATA);
+                                                    if (s_bars == null) break;
 
                                                     if (barsLen != 0)
                                                     {
@@ -961,6 +962,7 @@ namespace DataFeed
                                                     , BarStatus.eBS_BAR_OPEN
                                                         | BarStatus.eBS_BAR_CLOSE
                                                         | BarStatus.eBS_HISTORICAL_DATA);
+                                                if (s_barsEx == null) break;
 
                                                 if (barsExLen != 0)
                                                 {

@@ -1689,7 +1689,7 @@ namespace DataFeed
                 }
                 catch (Exception ex)
                 {
-                    Log.Write(LogFlag.PublicWork, string.Format("TranChart Subscribe Fail Id = {0:X}, Symbol = {1}({2}), msg = {3}", Id, this.sub_proxy_.Symbol.McName, this.sub_proxy_.Symbol.MdcName, ex.Message));
+                    Log.Write(LogFlag.PublicWork, string.Format("TranChart Subscribe Fail Id = {0:X}, Symbol = {1}({2}), msg = {3}", Id, this.Symbol.Name, newind.MdcName, ex.Message));
                 }
 
             }

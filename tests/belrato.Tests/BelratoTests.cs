@@ -89,6 +89,8 @@ namespace belrato.Tests
             Assert.True(nq.m_Bid < nq.m_Last && nq.m_Last < nq.m_Ask && nq.m_Low <= nq.m_Last && nq.m_Last <= nq.m_High);
             WaitFor("price", e => ((BCRTData[])e[1]).Any(d => d.m_Symbol == "ESZ6"));
             m_feed.Disconnect();
+            lock (m_events)
+                Assert.All(m_events.Where(e => (string)e[0] == "price"), e => Assert.DoesNotContain((BCRTData[])e[1], d => d.m_Symbol == null));
         }
 
         [Fact]

@@ -963,6 +963,7 @@ namespace FENBEREL.Concord
                 UnMapDeal decunmapdeal;
                 if (UnmapedFutDealOrder_.TryGetValue(requestKey, out decunmapdeal))
                 {
+                    UnmapedFutDealOrder_.Remove(requestKey);
                     OnOrdMatImp(market, decunmapdeal.MSB);
                 }
 
@@ -973,6 +974,7 @@ namespace FENBEREL.Concord
                 UnMapDeal decunmapdeal;
                 if (UnmapedRFDealOrder_.TryGetValue(requestKey, out decunmapdeal))
                 {
+                    UnmapedRFDealOrder_.Remove(requestKey);
                     OnOrdMatImp(market, decunmapdeal.MSB);
                 }
             }

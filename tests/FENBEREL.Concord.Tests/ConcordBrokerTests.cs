@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Almedor.PELRATOR.DigSgn.Concords;
 using Concord.API.Future.Client;
 using Fenvivia;
@@ -144,6 +145,45 @@ namespace FENBEREL.Concord.Tests
             Assert.True(Sim.Wait(() => unknown.ResultCode != 0));
             Assert.Equal(BrokerResultCode.IssuerReject, unknown.ResultCode);
             Assert.Contains("商品代號錯誤", unknown.LastMessage);
+        }
+
+        /// <summary>An order report of the domestic futures API (tag, value, tag, value, ...) in the order the test gives.</summary>
+        static void Report(ConcordsConnection conn, params string[] tagValues)
+        {
+            var msg = new MessageBuilder();
+            for (int i = 0; i < tagValues.Length; i += 2)
+                msg[tagValues[i]] = tagValues[i + 1];
+            typeof(ConcordsConnection).GetMethod("OnFOrderReport", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(conn, new object[] { "000", msg.ToString() });
+        }
+
+        static ConcordsOrder Sending(ConcordsConnection conn, AccRec acc, string workId)
+        {
+            var order = (ConcordsOrder)NewOrder(acc, "TXF." + Sim.Month, OrderPType.Limit, 18500, 2);
+            order.ParseResult("id=" + workId + "|0|121", BrokerResultType.Requested);
+            var sending = (BrokerApiSendingOrders<string, ConcordsOrder>)typeof(ConcordsConnection).GetField("SendingOrders_", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(conn);
+            sending.AddBrokerOrder(workId, order);
+            return order;
+        }
+
+        [Fact]
+        public void FillsReportedBeforeTheOrderResultCountOnce()
+        {
+            ConcordsConnection conn = Sim.Connect("A123456789");
+            AccRec acc = conn.AccRecs.Single();
+            string today = DateTime.Today.ToString("yyyyMMdd");
+
+            // filled while the order is being sent: kept by the unmapped order until the result maps it
+            ConcordsOrder whileSending = Sending(conn, acc, "W1");
+            Report(conn, "35", "8", "150", "F", "103", "00", "41", "F00001", "37", "A1", "17", "D1", "32", "1", "31", "18500", "60", today + "-090000");
+            Report(conn, "35", "8", "150", "I", "20103", "W1", "11", "F00001", "20102", "");
+            Assert.Equal(1, whileSending.FilledQuantity);
+
+            // filled before the order was sent: kept by the connection, replayed by the result, not by later reports
+            Report(conn, "35", "8", "150", "F", "103", "00", "41", "F00002", "37", "A2", "17", "D2", "32", "1", "31", "18500", "60", today + "-090001");
+            ConcordsOrder beforeSending = Sending(conn, acc, "W2");
+            Report(conn, "35", "8", "150", "I", "20103", "W2", "11", "F00002", "20102", "");
+            Report(conn, "35", "8", "150", "0", "11", "F00002", "37", "A2", "60", today);
+            Assert.Equal(1, beforeSending.FilledQuantity);
         }
 
         [Fact]

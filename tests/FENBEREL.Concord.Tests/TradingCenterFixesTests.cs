@@ -62,6 +62,11 @@ namespace FENBEREL.Concord.Tests
             int before = Sim.HostOut.ToString().Length;
             Sim.Connect("A123456789", "");
             Assert.Contains("Connection csDisconnected \"帳號認證失敗\"", Sim.HostOut.ToString().Substring(before));
+
+            ConcordsConnection conn = Sim.Connect("A123456789");
+            before = Sim.HostOut.ToString().Length;
+            typeof(ConcordsConnection).GetMethod("OnFGeneralReport", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(conn, new object[] { "998", "登入錯誤" });
+            Assert.Contains("Connection csDisconnected \"登入錯誤\"", Sim.HostOut.ToString().Substring(before));
         }
 
         [Fact]

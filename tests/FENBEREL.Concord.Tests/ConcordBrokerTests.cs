@@ -87,6 +87,7 @@ namespace FENBEREL.Concord.Tests
             Assert.Equal(CreateBrokerOrderResult.InvalidAccMarket, r);
             AccRec both = Sim.Connect("A123456789").AccRecs.Single();
             Assert.IsType<ConcordsOrderRf>(creaters.CreateBrokerOrder(null, both, new BrokerSymbol("CN.202406.SGX"), OrderPType.Limit, 1, 1, OrderEType.New, out r));
+            Assert.IsType<ConcordsOrderRf>(creaters.CreateBrokerOrder(null, both, new BrokerSymbol("NK.202406.SGX"), OrderPType.Limit, 1, 1, OrderEType.New, out r)); // not in the commodity list
             Assert.Null(creaters.CreateBrokerOrder(null, twOnly, new BrokerSymbol("CN.202406.SGX/CN.202409.SGX"), OrderPType.Limit, 1, 1, OrderEType.New, out r));
             Assert.Equal(CreateBrokerOrderResult.NotSupportComplexSymbol, r);
 

@@ -60,6 +60,8 @@ namespace FENBEREL.Concord.Tests
             Assert.NotNull(dsc.SignNewBrokerOrder(order, order.Symb_, OrderPType.Limit, 'D', ' ', 0));
             Assert.Equal("0,1," + Roc(order.TimeCreated) + ",F029,1234567,TXF,202403,0,0,1,0,0,0,0,2,17500,0,4,0", dsc.ClearText);
             Assert.Equal("A123456789", dsc.IDNO);
+            dsc.SignNewBrokerOrder(order, new BrokerSymbol("TXO.202403C17000/TXO.202403P17000"), OrderPType.Limit, 'D', ' ', 0);
+            Assert.Contains(",202403,170000,2,0,2,", dsc.ClearText); // the second leg's expiry, strike, put, side and the quantity
             Assert.NotNull(dsc.CertNo);
 
             order.AmendOrderKey = "K1"; order.OrderNo = "A0001";

@@ -284,29 +284,32 @@ namespace IxteTo.ReqInfos
         /// <param name="bStarted">ready requests or not ready</param>
         public SBarRequestData[] GetRTReqs(bool bStarted, bool bStart)
         {
-            int[] array = new int[m_RTTrans.Keys.Count];
-            m_RTTrans.Keys.CopyTo(array, 0);
-            Hashtable table = new Hashtable();
-
-            foreach (int key in array)
+            lock (syncRequests)
             {
-                SBarRequestData data = this.GetRTReq(key);
+                int[] array = new int[m_RTTrans.Keys.Count];
+                m_RTTrans.Keys.CopyTo(array, 0);
+                Hashtable table = new Hashtable();
 
-                if (data.m_started == bStarted)
+                foreach (int key in array)
                 {
-                    table[key] = data;
-                    if (!bStarted && bStart)
+                    SBarRequestData data = this.GetRTReq(key);
+
+                    if (data.m_started == bStarted)
                     {
-                        data.m_started = true;
-                        m_RTTrans[key] = data;
+                        table[key] = data;
+                        if (!bStarted && bStart)
+                        {
+                            data.m_started = true;
+                            m_RTTrans[key] = data;
+                        }
                     }
                 }
+
+                SBarRequestData[] dataArray = new SBarRequestData[table.Values.Count];
+                table.Values.CopyTo(dataArray, 0);
+
+                return dataArray;
             }
-
-            SBarRequestData[] dataArray = new SBarRequestData[table.Values.Count];
-            table.Values.CopyTo(dataArray, 0);
-
-            return dataArray;
         }
 
         public SStatusRequestData[] GetStatusReqs()
@@ -319,10 +322,13 @@ namespace IxteTo.ReqInfos
 
         public SSymbolRequest[] GetSymbolReqs()
         {
-            SSymbolRequest[] dataArray = new SSymbolRequest[m_SymbolsRequest.Values.Count];
-            m_SymbolsRequest.Values.CopyTo(dataArray, 0);
+            lock (syncRequests)
+            {
+                SSymbolRequest[] dataArray = new SSymbolRequest[m_SymbolsRequest.Values.Count];
+                m_SymbolsRequest.Values.CopyTo(dataArray, 0);
 
-            return dataArray;
+                return dataArray;
+            }
         }
 
         public void SetRTReqs(int Id, bool isStarted)

@@ -31,7 +31,7 @@ namespace BitfinexServer.Model
 
             if (Open == 0) { Open = Price; }
             if (High < Price) { High = Price; }
-            if (Low > Price) { Low = Price; }
+            if (Low == 0 || Low > Price) { Low = Price; }
 
             Size = trade.Size;
             TimeMilliseconds = trade.TimeMilliseconds;

@@ -256,8 +256,11 @@ namespace BitfinexServer
                 if (m_ConnectionTimer != null)
                 {
                     m_ConnectionTimer.Elapsed -= OnTimedEvent;
+                    m_ConnectionTimer.Stop();
+                    m_ConnectionTimer.Dispose();
                     m_ConnectionTimer = null;
                 }
+                Close();
             }
 
             public IConnector Connection

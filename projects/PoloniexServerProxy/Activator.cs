@@ -21,7 +21,7 @@ namespace PoloniexServerProxy
       <channels>
         <channel ref=""tcp"" name=""PoloniexServerProxy.{1}"" port=""0"" bindTo=""127.0.0.1"" machineName=""127.0.0.1"">
           <clientProviders><formatter ref=""binary"" /></clientProviders>
-          <serverProviders><formatter ref=""binary"" typeFilterLevel=""Full"" /></serverProviders>
+          <serverProviders><formatter ref=""binary"" typeFilterLevel=""Low"" /></serverProviders>
         </channel>
       </channels>
     </application>

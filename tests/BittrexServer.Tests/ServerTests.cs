@@ -50,6 +50,44 @@ public class ServerTests
             Assert.Equal(ticks.Where(t => t.TimeStamp == bar.TimeStamp).Sum(t => t.Data.PPoint.Volume), bar.TotalVolume, 6);
     }
 
+    /// <summary>Makes the first candle request of a market fail, as a dropped connection would (the client logs each request before it is sent).</summary>
+    sealed class FirstCandleRequestFails : System.Diagnostics.TraceListener
+    {
+        readonly string m_market;
+        int m_failed;
+        public FirstCandleRequestFails(string market) { m_market = market; }
+        public override void TraceEvent(System.Diagnostics.TraceEventCache eventCache, string source, System.Diagnostics.TraceEventType eventType, int id, string format, params object[] args)
+        {
+            if (format.StartsWith("Bittrex.Net: GetCandles") && m_market.Equals(args[0]) && Interlocked.Exchange(ref m_failed, 1) == 0)
+                throw new WebException("The underlying connection was closed");
+        }
+        public override void Write(string message) { }
+        public override void WriteLine(string message) { }
+    }
+
+    [Fact]
+    public void MinuteBarsArriveOnceWhenAFailedCandleRequestIsRetried()
+    {
+        var market = new BittrexServerCore().DefaultServer.MarketData;
+        DateTime to = DateTime.UtcNow.AddMinutes(-2), from = to.AddMinutes(-5);
+        var failure = new FirstCandleRequestFails("BTC-LTC");
+        System.Diagnostics.Trace.Listeners.Add(failure);
+        try
+        {
+            byte[] data = null;
+            var done = new ManualResetEvent(false);
+            market.LoadData(new HDataRequest("BTC-LTC", FieldType.Trade, Resolution.Minute, from, to, 3), (d, id) => { data = d; done.Set(); });
+            Assert.True(done.WaitOne(20000), "history answered after the retry");
+            var bars = Packer.ProtoUnPack<HBar>(data);
+            Assert.NotEmpty(bars);
+            Assert.Equal(bars.Length, bars.Select(b => b.TimeStamp).Distinct().Count());
+        }
+        finally
+        {
+            System.Diagnostics.Trace.Listeners.Remove(failure);
+        }
+    }
+
     [Fact]
     public void OutOfRangeVolumeIsCutAndReportedOncePerResolution()
     {

@@ -68,6 +68,21 @@ public class ServerTests
         Assert.True(trade.Data.PPoint.Volume >= 1, "volume is scaled by the volume factor (10000)");
     }
 
+    [Fact]
+    public void StatusLineDailyLowFollowsTheTradesBeforeAnyCorrection()
+    {
+        var symbol = new SymbolHelper("BTC_LOWTEST", 3, false);
+        var lines = new System.Collections.Concurrent.ConcurrentQueue<StatusLine>();
+        TOnStatusLine onLine = data => { foreach (var l in Packer.ProtoUnPack<StatusLine>(data)) lines.Enqueue(l); };
+        symbol.AddRef(new SymbolRequest("BTC_LOWTEST"), onLine);
+        symbol.UpdateTrade(new Trade { Price = 0.05, Size = 1 });
+        symbol.UpdateTrade(new Trade { Price = 0.04, Size = 1 });
+        symbol.UpdateTrade(new Trade { Price = 0.06, Size = 1 });
+        var last = lines.Last();
+        Assert.Equal(0.06, last.DailyHigh);
+        Assert.Equal(0.04, last.DailyLow);
+    }
+
     static HBar[] LoadBars(IPoloniexServer server, Resolution resolution, DateTime from, DateTime to, int id)
     {
         byte[] result = null;

@@ -59,6 +59,12 @@ namespace LMAXCommon.Tests
             Assert.Equal(1.305, bars[0].Close);
             Assert.False(Utils.MakeFromStringBar(",,,,,,,,,,", null, rq, out bars));
             Assert.Throws<ApplicationException>(() => Utils.MakeFromStringBar("1,2", null, rq, out bars));
+
+            // a Saturday 00:00 to Monday 17:00 session: a Sunday daily bar ends on Monday
+            var daily = new HDataRequest(instr, FieldType.Bid, IxteTo.DataFeeds.Resolution.eR_DAY, DateTime.MinValue, DateTime.MaxValue,
+                IxteTo.DataFeeds.SessionsParser.Parse("6 0 1 1020", null), 1, false);
+            Assert.True(Utils.MakeFromStringBar("1357430400000,1.3,1.31,1.29,1.305,0,0,0,0,0,0", null, daily, out bars));
+            Assert.Equal(new DateTime(2013, 1, 7, 17, 0, 0), bars[0].TimeStamp);
         }
 
         [Fact]

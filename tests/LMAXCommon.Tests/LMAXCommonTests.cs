@@ -105,6 +105,11 @@ namespace LMAXCommon.Tests
             Assert.Equal(10, d.Count);
             Assert.Equal(99, d[4]);
             Assert.Equal(9, d.Last());
+            d.Add(10);
+            d.Add(11);
+            d.Add(12); // opens a new chunk
+            d.RemoveAt(d.Count - 1);
+            Assert.Equal(11, d.Last());
         }
     }
 }

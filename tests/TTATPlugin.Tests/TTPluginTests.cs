@@ -93,6 +93,8 @@ namespace TTATPlugin.Tests
                 host.WaitFor("position 1000 " + account + " 2");
 
                 Assert.Equal(-1, plugin.PlaceOrder(1, symbol, "", new AdditionalParams { Account = "NOACCOUNT" }, order));
+                var oco = new MTPA_SOrder3 { Action = MTPA_OrdrActn.oaBuy, Category = MTPA_OrdrCtgry.ocOCO, Type = MTPA_OrdrType.otRegular, Quantity = 1, LimitPrice = 5000 };
+                Assert.Equal(-1, plugin.PlaceOrder(1, symbol, "", new AdditionalParams { Account = account }, oco));
             }
             finally
             {

@@ -731,7 +731,7 @@ namespace TTATPlugin
 			{
 				if (order.Category == MTPA_OrdrCtgry.ocOther || order.Category == MTPA_OrdrCtgry.ocOCO)
 				{
-					m_adviser.OnMessage(MTPA_MessageType.mtWarning, MTPA_ErrorCodes.ecUnknownError, string.Format("Unsupported order category: {0}", ((MTPA_OrdrCtgry)order.Category).ToString()));
+					m_adviser.OnMessage(MTPA_MessageType.mtWarning, MTPA_ErrorCodes.ecUnknownError, string.Format("Unsupported order category: {0}", order.Category.ToString()));
 					return -1;
 				}
 				int id = m_client.PlaceOrder(m_CID, brokerSymbolName, account, getAPIorder(order, simulated));

@@ -258,9 +258,9 @@ namespace BeldeRia.TPO.ViewModel.SettingsVM
             {
                 PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(BaseStyleVM_PropertyChanged);
             }
+            if (!ReferenceEquals(_settingsRepository, _mpSettings)) COMUtils.ReleaseComRef(_settingsRepository);
             COMUtils.ReleaseComRef(_mpSettings);
             _mpSettings = null;
-            COMUtils.ReleaseComRef(_settingsRepository);
             _settingsRepository = null;
         }
 

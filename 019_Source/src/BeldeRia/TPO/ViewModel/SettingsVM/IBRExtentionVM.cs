@@ -317,10 +317,10 @@ namespace BeldeRia.TPO.ViewModel.SettingsVM
             {
                 PropertyChanged -= IBRExtentionVM_PropertyChanged;
             }
+            if (!ReferenceEquals(_settingsRepository, _iIBRExtSettings)) COMUtils.ReleaseComRef(_settingsRepository);
             COMUtils.ReleaseComRef(_iIBRExtSettings);
             _iIBRExtSettings = null;
 
-            COMUtils.ReleaseComRef(_settingsRepository);
             _settingsRepository = null;
         }
     }

@@ -345,10 +345,10 @@ namespace BeldeRia.TPO.ViewModel.SettingsVM
             IBRExt3.Dispose();
             IBRExt4.Dispose();
 
+            if (!ReferenceEquals(_settingsRepository, _IBRSettings)) COMUtils.ReleaseComRef(_settingsRepository);
             COMUtils.ReleaseComRef(_IBRSettings);
             _IBRSettings = null;
 
-            COMUtils.ReleaseComRef(_settingsRepository);
             _settingsRepository = null;
         }
     }

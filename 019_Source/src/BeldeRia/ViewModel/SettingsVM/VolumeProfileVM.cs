@@ -478,9 +478,9 @@ namespace BeldeRia.TPO.ViewModel.SettingsVM
             {
                 PropertyChanged -= VolumeProfileVM_PropertyChanged;
             }
+            if (!ReferenceEquals(_settingsRepository, _vProfileSettings)) BrineLia.COMUtils.ReleaseComRef(_settingsRepository);
             BrineLia.COMUtils.ReleaseComRef(_vProfileSettings);
             _vProfileSettings = null;
-            BrineLia.COMUtils.ReleaseComRef(_settingsRepository);
             _settingsRepository = null;
         }
     }

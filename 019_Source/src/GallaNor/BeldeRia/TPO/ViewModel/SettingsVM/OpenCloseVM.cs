@@ -303,9 +303,9 @@ namespace BeldeRia.TPO.ViewModel.SettingsVM
                 this.PropertyChanged -= OpenCloseVM_PropertyChanged;
             }
 
+            if (!ReferenceEquals(_settingsRepository, _openCloseSettings)) _settingsRepository.ReleaseComRef();
             _openCloseSettings.ReleaseComRef();
             _openCloseSettings = null;
-            _settingsRepository.ReleaseComRef();
             _settingsRepository = null;
         }
     }

@@ -176,9 +176,9 @@ namespace BeldeRia.TPO.ViewModel.SettingsVM
 			{
 				PropertyChanged -= OpenRangeVM_PropertyChanged;
 			}
+			if (!ReferenceEquals(_settingsRepository, _orSettings)) COMUtils.ReleaseComRef<ISettingsRepository>(_settingsRepository);
 			COMUtils.ReleaseComRef<IStickElement>(_orSettings);
 			_orSettings = null;
-			COMUtils.ReleaseComRef<ISettingsRepository>(_settingsRepository);
 			_settingsRepository = null;
 		}
 	}

@@ -628,10 +628,10 @@ namespace BeldeRia.TPO.ViewModel
                     item.Dispose();
             }
 
+            if (!ReferenceEquals(_settingsRepository, _advancedSettings)) COMUtils.ReleaseComRef(_settingsRepository);
             COMUtils.ReleaseComRef(_advancedSettings);
             this._advancedSettings = null;
             
-            COMUtils.ReleaseComRef(_settingsRepository);
         }
 
 #endregion IDisposable Members

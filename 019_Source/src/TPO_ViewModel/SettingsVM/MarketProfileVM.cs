@@ -906,10 +906,10 @@ namespace BeldeRia.TPO.ViewModel.SettingsVM
                 PropertyChanged -= MarketProfileVM_PropertyChanged;
 
             
+            if (!ReferenceEquals(_settingsRepository, _mpSettings)) COMUtils.ReleaseComRef(_settingsRepository);
             COMUtils.ReleaseComRef(_mpSettings);
             _mpSettings = null;
 
-            COMUtils.ReleaseComRef(_settingsRepository);
             _settingsRepository = null;
         }
 

@@ -127,7 +127,7 @@ namespace PowerLanguage
                 }
                 else
                 {
-                    m_values[i].Initialize();
+                    Array.Clear(m_values[i], 0, m_values[i].Length);
                 }
             }
         }

@@ -19,7 +19,7 @@ namespace VisualLibrary.Converters
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
 			bool visible = value is Visibility && (Visibility)value == Visibility.Visible;
-			return parameter is bool && (bool)parameter ? !visible : visible;
+			return (parameter is bool && (bool)parameter) || (parameter is string && string.Equals(((string)parameter).Trim(), "true", StringComparison.OrdinalIgnoreCase)) ? !visible : visible;
 		}
 	}
 }

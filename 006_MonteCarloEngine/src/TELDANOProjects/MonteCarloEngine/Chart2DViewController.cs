@@ -37,8 +37,7 @@ namespace BrineLia.SyraRia
             bool bRetval = icba.Length > 0;
             foreach (InputCommandBinding icb in icba)
             {
-                bool bTemp = this.HandleCommand(icb.Command, view, args);
-                if (!bTemp)
+                if (!this.HandleCommand(icb.Command, view, args))
                 {
                     bRetval = false;
                 }

@@ -23,6 +23,11 @@ public class InputsAndVariablesTests
         [Input] public List<int> Values { get; set; }
     }
 
+    class SessionStudy
+    {
+        [Input] public DateTime Start { get; set; }
+    }
+
     [Fact]
     public void Scan_EditsAndAppliesInputs()
     {
@@ -55,6 +60,16 @@ public class InputsAndVariablesTests
         var length = InputsScaner.Scan(new Study()).First(p => p.Name == "Length");
         Assert.ThrowsAny<FormatException>(() => length.Verify("abc"));
         Assert.Throws<WrongInputFormatException>(() => InputsScaner.Scan(typeof(BadStudy)));
+    }
+
+    [Fact]
+    public void Scan_AppliesCompactAfternoonTimes()
+    {
+        var study = new SessionStudy();
+        var start = InputsScaner.Scan(study).Single();
+        start.Value = "1530";
+        start.Apply();
+        Assert.Equal(new TimeSpan(15, 30, 0), study.Start.TimeOfDay);
     }
 
     /// <summary>The study engine's side: keeps the variables and one indexer per data stream.</summary>
@@ -100,5 +115,16 @@ public class InputsAndVariablesTests
         Assert.Equal(12, series[1]);
         Assert.Equal(10, series[2]);
         Assert.Throws<BarsBackException>(() => series[4]);
+    }
+
+    [Fact]
+    public void Variables_ArraysStartAgainFromZeroOnRecalculation()
+    {
+        var engine = new Engine();
+        var arr = new ArraySimple<int>(engine, 2);
+        engine.Start();
+        arr[0][1] = 3;
+        engine.Start();                       // the study is recalculated
+        Assert.Equal(0, arr[0][1]);
     }
 }

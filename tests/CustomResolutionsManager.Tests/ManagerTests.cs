@@ -153,6 +153,20 @@ namespace CustomResolutionsManager.Tests
         }
 
         [Fact]
+        public void CompiledProjectIsFoundByTheGuidItWasCompiledWith()
+        {
+            var manager = new Manager();
+            string source = Path.Combine(m_work, "plugin.cs");
+            File.WriteAllText(source, "// written in the editor");
+            string projectPath, error;
+            Assert.Equal(RegistrationResult.Reg_OK, manager.RegisterProject(ref source, "Draft", "Tests", "draft", Guid.NewGuid().ToString(), out projectPath));
+            Assert.Equal(RegistrationResult.Reg_OK, manager.ReplaceProject(projectPath, PluginDll, out error));
+
+            manager.Unregister(Find(manager, "Sample").PluginGuid);
+            Assert.Null(Find(manager, "Sample"));
+        }
+
+        [Fact]
         public void ManagerDialogListsPluginsAndServesTheEditor()
         {
             // Mono's WCF has no sessions over net.pipe: the service's setting puts it on loopback TCP

@@ -151,6 +151,7 @@ namespace OBRITIA.Settings
                 }
                 catch (Exception ex)
                 {
+                    Log.Instance.Write(String.Format("({0}) '{1}'", TypeSettings, ex.Message), TypeLogMessage.Error);
                     Trace.TraceError("({0}) {1}", TypeSettings, ex.Message);
                     allowContinue = false;
                 }

@@ -393,6 +393,7 @@ namespace TaskSchedulerLib.ViewElements {
                         if (_item != null)
                             _item.PropertyChanged += shedulerControl.MonthSelect_PropertyChanged;
                     }
+                    shedulerControl.MonthSelect_PropertyChanged(shedulerControl, null);
                 }
             }
         }
@@ -447,6 +448,7 @@ namespace TaskSchedulerLib.ViewElements {
                         if (_item != null)
                             _item.PropertyChanged += shedulerControl.DaysNumSelect_PropertyChanged;
                     }
+                    shedulerControl.DaysNumSelect_PropertyChanged(shedulerControl, null);
                 }
             }
         }
@@ -499,6 +501,7 @@ namespace TaskSchedulerLib.ViewElements {
                         if (_item != null)
                             _item.PropertyChanged += shedulerControl.DaysOnWeekSelect_PropertyChanged;
                     }
+                    shedulerControl.DaysOnWeekSelect_PropertyChanged(shedulerControl, null);
                 }
             }
         }

@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
 using ORWizard.ViewModel;
+using ORWizard.Robustness.Enums;
+using ORWizard.Robustness.Model;
 using ORWizard.Robustness.ViewModel;
 using Xunit;
 
@@ -25,11 +27,19 @@ namespace ORWizard.Tests
             var criterion = first.AllUserCriterions.First();
             criterion.IsSelected = true;
             criterion.Operand.SelectedParam.Value = 1234;
+            // and a criterion the user made, not among the defaults
+            first.RobustnessNewCriterionCommand.Execute(null);
+            var made = first.AllUserCriterions.Last();
+            var profitFactor = RobustnessBaseCriterion.GetCriterion(ERobustnessCriterion.ProfitFactor);
+            made.Criterion = profitFactor.ECriterion;
+            made.Operand = profitFactor.Operands.First();
+            made.Operand.SelectedParam = made.Operand.Params.First();
             first.Dispose();
             var second = new RobustnessManager(true, false, false);
             var loaded = second.AllUserCriterions.Single(c => c.Description == criterion.Description);
             Assert.True(loaded.IsSelected);
             Assert.Equal(1234, loaded.Operand.SelectedParam.Value);
+            Assert.Contains(second.AllUserCriterions, c => c.Description == made.Description);
 
             // a named set in the robustness folder: listed, renamed (saved under the new name), deleted
             File.Copy(UserFile, Path.Combine(Dir, "Set A.json"));

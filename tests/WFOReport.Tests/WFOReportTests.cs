@@ -16,7 +16,7 @@ namespace WFOReport.Tests
     // The core's side: walk-forward results of 4 runs (the last one the forecast), 2 performance columns, 1 input.
     static class Results
     {
-        public static object Make(string robustness = "", double oosFactor = 1)
+        public static object Make(string robustness = "", double oosFactor = 1, bool forecastHasOOS = true)
         {
             var d = new DateTime(2020, 1, 1);
             var runs = new[]
@@ -24,7 +24,7 @@ namespace WFOReport.Tests
                 Run(d, 9000, 3000 * oosFactor, -500, -400, 10, false),
                 Run(d.AddDays(20), 6000, -1000 * oosFactor, -700, -900, 12, false),
                 Run(d.AddDays(40), 12000, 4000 * oosFactor, -300, -200, 14, false),
-                Run(d.AddDays(60), 8000, double.NaN, 0, 0, 16, true),
+                Run(d.AddDays(60), 8000, double.NaN, 0, 0, 16, true, forecastHasOOS),
             };
             return CoreObject.Create("OptimizeManager.interop.IWFOResultsHelper", new Dictionary<string, Func<object[], object>>
             {
@@ -40,12 +40,12 @@ namespace WFOReport.Tests
             });
         }
 
-        static object Run(DateTime start, double isProfit, double oosProfit, double isDD, double oosDD, int length, bool forecast)
+        static object Run(DateTime start, double isProfit, double oosProfit, double isDD, double oosDD, int length, bool forecast, bool hasOOS = true)
         {
             return CoreObject.Create("ORVProxyInterface.Interop.IWFORunResult", new Dictionary<string, Func<object[], object>>
             {
                 { "IS_DateInterval", a => { a[0] = start; a[1] = start.AddDays(60); return null; } },
-                { "OOS_DateInterval", a => { a[0] = start.AddDays(60); a[1] = start.AddDays(80); return null; } },
+                { "OOS_DateInterval", a => { a[0] = hasOOS ? (object)start.AddDays(60) : null; a[1] = hasOOS ? (object)start.AddDays(80) : null; return null; } },
                 { "get_IS_StrategyPerf", a => (uint)a[0] == 0 ? isProfit : isDD },
                 { "get_OOS_StrategyPerf", a => (uint)a[0] == 0 ? oosProfit : oosDD },
                 { "get_Input", a => length },
@@ -80,6 +80,10 @@ namespace WFOReport.Tests
             // IS and OOS cells get their own colours in the grid
             ICustomDataGridView grid = vm;
             Assert.NotEqual(grid.GetBackColor("In-Sample Net Profit"), grid.GetBackColor("Out-of-Sample Net Profit"));
+
+            // a forecast run with no out-of-sample interval keeps its values in their own columns
+            var noOOS = Report(Results.Make(forecastHasOOS: false), null, false);
+            Assert.Equal(8000d, noOOS.WFOItems.Single(c => c.Name == "In-Sample Net Profit").ValuesForecast.Single());
         }
 
         [Fact]

@@ -67,6 +67,13 @@ namespace TaskSchedulerLib.Tests
             service.RemoveTask("T");
             Assert.Empty(service.GetTasks());
             Assert.Null(service.GetFolderService(false));
+
+            // removing all of the module's tasks at once
+            service.SaveTask(Weekly("T1"));
+            service.SaveTask(Weekly("T2"));
+            service.RemoveAll();
+            Assert.Empty(service.GetTasks());
+            Assert.Null(service.GetFolderService(false));
         }
 
         [Fact]

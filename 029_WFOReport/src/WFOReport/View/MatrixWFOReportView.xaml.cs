@@ -320,7 +320,7 @@ namespace WFOReport.View
                         bool waitSuccess = true;
                         try
                         {
-                            while ((bool)Dispatcher.Invoke(new Func<bool>(() => DGSumary.Items == null || DGSumary.Items.Count != vm.ViewTableReports.Rows.Count || DGSumary.Columns.Count != vm.ViewTableReports.Columns.Count)))
+                            while (Dispatcher.Invoke(new Func<bool>(() => DGSumary.Items == null || DGSumary.Items.Count != vm.ViewTableReports.Rows.Count || DGSumary.Columns.Count != vm.ViewTableReports.Columns.Count)))
                             {
                                 Thread.Sleep(100);
                                 expTime -= 100;

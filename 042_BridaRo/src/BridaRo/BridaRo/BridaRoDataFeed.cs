@@ -703,16 +703,16 @@ namespace CynoDor
                 
                 bThreadActive = false;
                 if (m_connectControlThread != null &&
-                    m_connectControlThread.ThreadState == System.Threading.ThreadState.Running)
+                    m_connectControlThread.IsAlive)
                     m_connectControlThread.Join();
 
                 m_inputQueue.Enqueue(null);
-                if (m_inputThread.ThreadState == System.Threading.ThreadState.Running)
+                if (m_inputThread.IsAlive)
                     m_inputThread.Join();
                 m_outputQueue.Enqueue(null);
-                if (m_outputThread.ThreadState == System.Threading.ThreadState.Running)
+                if (m_outputThread.IsAlive)
                     m_outputThread.Join();
-                if (m_outputEx.ThreadState == System.Threading.ThreadState.Running)
+                if (m_outputEx.IsAlive)
                     m_outputEx.Join();
             }
             catch (Exception)

@@ -81,7 +81,9 @@ namespace FENBEREL
        
         public void ChangeEvent(object sender, MdcCSApi.Mdcs_Quotation Quotation, MdcCSApi.QuotationState State)
         {
-            mInvoker_.BeginInvoke(onChange_, new object[] { Quotation });           
+            ArkOnChange handler = onChange_;
+            if (handler != null)
+                mInvoker_.BeginInvoke(handler, new object[] { Quotation });
         }
 
         

@@ -91,6 +91,7 @@ namespace FENBEREL.President.Tests
             Assert.Equal("TXFF7_AM", con.GetNowMonSymbol("TXF4_AM"));
             Assert.Equal("MXF2", con.GetNowMonSymbol("MXF2"));   // no such month for this root
             Assert.Equal("ZZZ1", con.GetNowMonSymbol("ZZZ1"));   // unknown root
+            Assert.Equal("TEF1", con.GetNowMonSymbol("TEF1"));   // its day file was missing
             Assert.Equal("TXF1X", con.GetNowMonSymbol("TXF1X")); // not a continuous name
         }
 

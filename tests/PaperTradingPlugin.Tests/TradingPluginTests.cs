@@ -60,6 +60,20 @@ public class TradingPluginTests : IDisposable
     }
 
     [Fact]
+    public void TwoSymbolsAtTheSamePriceBothGetRealTimePrices()
+    {
+        const string other = "GBPUSD|MTPA_ForexSpot|FX|MTPA_SymbolUSD|1|0.01";
+        m_server.AddInstrument("GBPUSD", 1.0, 0.01); // the same price path as EURUSD
+        var host = new CoreHost();
+        TradingPlugin plugin = Connect(host);
+        plugin.SubscribeToRT(Symbol);
+        plugin.SubscribeToRT(other);
+        host.WaitFor("RealTime " + Symbol + " " + (int)MTPA_RTPriceType.rtBid);
+        host.WaitFor("RealTime " + other + " " + (int)MTPA_RTPriceType.rtBid);
+        plugin.Disconnect();
+    }
+
+    [Fact]
     public void PendingOrdersFillWhenThePriceReachesThemAndCancel()
     {
         var host = new CoreHost();

@@ -35,6 +35,7 @@ public class ModelTests
     [InlineData(MTPA_OrdrActn.MTPA_OrdrActnBuy, MTPA_OrdrCtgry.MTPA_OrdrCtgryStop, 1, 1.1)]
     [InlineData(MTPA_OrdrActn.MTPA_OrdrActnSell, MTPA_OrdrCtgry.MTPA_OrdrCtgryStop, -1, 1.1)]
     [InlineData(MTPA_OrdrActn.MTPA_OrdrActnBuy, MTPA_OrdrCtgry.MTPA_OrdrCtgryLimit, -1, 1.2)]
+    [InlineData(MTPA_OrdrActn.MTPA_OrdrActnSell, MTPA_OrdrCtgry.MTPA_OrdrCtgrySimulatedLimit, 1, 1.2)]
     [InlineData(MTPA_OrdrActn.MTPA_OrdrActnSell, MTPA_OrdrCtgry.MTPA_OrdrCtgryStopLimit, 1, 1.2)]
     public void OrderTriggersInItsDirectionAtItsPrice(MTPA_OrdrActn action, MTPA_OrdrCtgry category, int direction, double price)
     {

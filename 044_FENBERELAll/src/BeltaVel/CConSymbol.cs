@@ -105,7 +105,7 @@ namespace Fenvivia
                 return strSymbol;
             }
 
-            string strSymbolName = strSym + vItem[int.Parse(strConIndex)] + strSymEnd;
+            string strSymbolName = strSym + strCode + strSymEnd;
             return strSymbolName;
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the platform's launcher with a broker's login opener (IBelnoNo, e.g. BelnoNo.President64.12): it creates
 // the opener by CLSID and asks it for the login (ShowLoginDialog). Here, after a while, the dialog's fields are printed,
-// the user name and password typed and its login label clicked (or, without them, its exit label), as a user would.
+// the user name and password typed and its login label clicked (or, without them, its exit label), as a user would;
+// a refused login leaves the dialog open for another try, and the user then clicks exit.
 // Needs a display (Xvfb).
 using System;
 using System.Linq;
@@ -22,10 +23,21 @@ namespace PlatformHost
             object opener = Program.CreateComObject(args[0]);
             Console.WriteLine("Created " + opener.GetType().FullName);
             var timer = new Timer { Interval = 1000 };
+            bool loginClicked = false;
             timer.Tick += (s, e) =>
             {
                 Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
                 if (form == null) return;
+                if (loginClicked)
+                {
+                    // the login was refused and the dialog stays open for another try: the user leaves it with exit
+                    Control exit = FeedProperties.All(form).FirstOrDefault(c => c.Name == "labelExit");
+                    if (exit == null) return;
+                    timer.Stop();
+                    Console.WriteLine("Login refused, click " + exit.Name);
+                    typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(exit, new object[] { EventArgs.Empty });
+                    return;
+                }
                 timer.Stop();
                 Console.WriteLine("Dialog \"" + form.Text + "\" " + form.Size + ", icon " + (form.Icon == null ? "none" : form.Icon.Size.ToString()));
                 foreach (Control c in FeedProperties.All(form).Where(c => c.Visible && (c is Label || c is TextBoxBase || c is ButtonBase)))
@@ -39,6 +51,11 @@ namespace PlatformHost
                 Control label = FeedProperties.All(form).First(c => c.Name == (login ? "labelLogin" : "labelExit"));
                 Console.WriteLine("Click " + label.Name);
                 typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(label, new object[] { EventArgs.Empty });
+                if (login)
+                {
+                    loginClicked = true;
+                    timer.Start();
+                }
             };
             timer.Start();
             var result = new object[] { null, null };

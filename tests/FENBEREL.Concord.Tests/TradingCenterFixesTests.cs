@@ -10,7 +10,7 @@ using Xunit;
 
 namespace FENBEREL.Concord.Tests
 {
-    /// <summary>The jobs of issue 23 behind the licence check: the core's calls through the plug-in's MTPA interfaces, the
+    /// <summary>The jobs behind the licence check: the core's calls through the plug-in's MTPA interfaces, the
     /// Concord broker behind the ucClient stand-in, and what the core's host is told.</summary>
     public class TradingCenterFixesTests
     {

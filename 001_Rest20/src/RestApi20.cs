@@ -752,7 +752,7 @@ namespace RestApi20
 					List<Transaction_v2> transactions = new List<Transaction_v2>();
 					foreach (var token in tokens)
 					{
-						var trans = new Transaction_v2();
+						Transaction_v2 trans = null;
 						try
 						{
 							trans = serializer.Deserialize<Transaction_v2>(token);
@@ -780,7 +780,8 @@ namespace RestApi20
 								{
 									
 								}
-								myRequestState.hbit_callback.Invoke(hbeat);
+								if (hbeat != null)
+									myRequestState.hbit_callback.Invoke(hbeat);
 								hbeat = null;
 							}
 							else
@@ -1662,9 +1663,14 @@ namespace RestApi20
 				if (respText != null)
 				{
 					var serializer = new JavaScriptSerializer();
-					RequestError_v2 requestError = serializer.Deserialize<RequestError_v2>(respText);
-					if (requestError != null && requestError.errorMessage != null)
-						ret = requestError.errorMessage;
+					try
+					{
+						RequestError_v2 requestError = serializer.Deserialize<RequestError_v2>(respText);
+						if (requestError != null && requestError.errorMessage != null)
+							ret = requestError.errorMessage;
+					}
+					catch (Exception)
+					{ }
 				}
 			}
 			return ret;
@@ -1710,7 +1716,12 @@ namespace RestApi20
 			{
 				if (ex.Response != null)
 				{
-					SendWebError(ex, requestString, method);
+					try
+					{
+						SendWebError(ex, requestString, method);
+					}
+					catch (Exception)
+					{ }
 				}
 			}
 			catch (Exception ex)

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace FENBEREL.Concord.Tests
 {
-    /// <summary>The jobs of issue 23 behind the licence check: the core's calls through the plug-in's MTPA interfaces, the
+    /// <summary>The jobs behind the licence check: the core's calls through the plug-in's MTPA interfaces, the
     /// Concord broker behind the ucClient stand-in, and what the core's host is told.</summary>
     public class TradingCenterFixesTests
     {
@@ -62,6 +62,11 @@ namespace FENBEREL.Concord.Tests
             int before = Sim.HostOut.ToString().Length;
             Sim.Connect("A123456789", "");
             Assert.Contains("Connection csDisconnected \"帳號認證失敗\"", Sim.HostOut.ToString().Substring(before));
+
+            ConcordsConnection conn = Sim.Connect("A123456789");
+            before = Sim.HostOut.ToString().Length;
+            typeof(ConcordsConnection).GetMethod("OnFGeneralReport", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(conn, new object[] { "998", "登入錯誤" });
+            Assert.Contains("Connection csDisconnected \"登入錯誤\"", Sim.HostOut.ToString().Substring(before));
         }
 
         [Fact]

@@ -34,11 +34,10 @@ namespace BrineLia.SyraRia
         {
             InputCommandBinding[] icba = GetCommands(gesture);
 
-            bool bRetval = true;
+            bool bRetval = icba.Length > 0;
             foreach (InputCommandBinding icb in icba)
             {
-                bool bTemp = this.HandleCommand(icb.Command, view, args);
-                if (!bTemp)
+                if (!this.HandleCommand(icb.Command, view, args))
                 {
                     bRetval = false;
                 }

@@ -340,6 +340,7 @@ namespace TaskSchedulerLib.ViewElements {
                         if(_item != null)
                             _item.PropertyChanged += shedulerControl.DaysSelect_PropertyChanged;
                     }
+                    shedulerControl.DaysSelect_PropertyChanged(shedulerControl, null);
                 }
             }
         }
@@ -392,6 +393,7 @@ namespace TaskSchedulerLib.ViewElements {
                         if (_item != null)
                             _item.PropertyChanged += shedulerControl.MonthSelect_PropertyChanged;
                     }
+                    shedulerControl.MonthSelect_PropertyChanged(shedulerControl, null);
                 }
             }
         }
@@ -446,6 +448,7 @@ namespace TaskSchedulerLib.ViewElements {
                         if (_item != null)
                             _item.PropertyChanged += shedulerControl.DaysNumSelect_PropertyChanged;
                     }
+                    shedulerControl.DaysNumSelect_PropertyChanged(shedulerControl, null);
                 }
             }
         }
@@ -498,6 +501,7 @@ namespace TaskSchedulerLib.ViewElements {
                         if (_item != null)
                             _item.PropertyChanged += shedulerControl.DaysOnWeekSelect_PropertyChanged;
                     }
+                    shedulerControl.DaysOnWeekSelect_PropertyChanged(shedulerControl, null);
                 }
             }
         }
@@ -664,7 +668,7 @@ namespace TaskSchedulerLib.ViewElements {
                 }
             else
                 flagPossibly = false;
-            IsValidate = flagPossibly;
+            IsValidate = flagPossibly && !Validation.GetHasError(SPath);
         }
 
         #region ActionCommande

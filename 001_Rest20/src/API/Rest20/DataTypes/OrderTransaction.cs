@@ -81,7 +81,7 @@ namespace RestApi20.DataTypes
         public TrailingStopLossDetails_v2 trailingStopLossOnFill { get; set; }
         public ClientExtensions_v2 tradeClientExtensions { get; set; }
 
-        public override int GetIntID() { if (clientExtensions != null) { return int.Parse(clientExtensions.id); } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientExtensions != null && int.TryParse(clientExtensions.id, out intId)) { return intId; } return INVALID_ORDER_ID; }
         public override double Price() { return EMPTY_PRICE; }
         public override double AvgPrice() { return EMPTY_PRICE; }     // n/a, only used for fill order
         public override int FilledQty() { int filled = 0; if(tradeClose != null) { if (QTY_ALL == tradeClose.units) { filled = Qty(); }else{ filled += Math.Abs(int.Parse(tradeClose.units)); }}
@@ -107,7 +107,7 @@ namespace RestApi20.DataTypes
         public ClientExtensions_v2 tradeClientExtensions { get; set; }
         public string rejectReason { get; set; }
 
-        public override int GetIntID() { if (clientExtensions != null) { return int.Parse(clientExtensions.id); } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientExtensions != null && int.TryParse(clientExtensions.id, out intId)) { return intId; } return INVALID_ORDER_ID; }
         public override double Price() { return EMPTY_PRICE; }  // n/a
         public override double AvgPrice() { return EMPTY_PRICE; }     // n/a, only used for fill order
         public override int FilledQty() { int filled = 0; return filled; }
@@ -128,7 +128,7 @@ namespace RestApi20.DataTypes
         public long replacesOrderID { get; set; }
         public long cancellingTransactionID { get; set; }
 
-        public override int GetIntID() { if (clientExtensions != null) { return int.Parse(clientExtensions.id); } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientExtensions != null && int.TryParse(clientExtensions.id, out intId)) { return intId; } return INVALID_ORDER_ID; }
         public override double Price() { return price; }
         public override double AvgPrice() { return EMPTY_PRICE; }     // n/a, only used for fill order
         public override int FilledQty() { int filled = 0; return filled; }
@@ -149,7 +149,7 @@ namespace RestApi20.DataTypes
         public long intendedReplacesOrderID { get; set; }
         public string rejectReason { get; set; }
 
-        public override int GetIntID() { if (clientExtensions != null) { return int.Parse(clientExtensions.id); } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientExtensions != null && int.TryParse(clientExtensions.id, out intId)) { return intId; } return INVALID_ORDER_ID; }
         public override double Price() { return price; }
         public override double AvgPrice() { return EMPTY_PRICE; }     // n/a, only used for fill order
         public override int FilledQty() { int filled = 0; return filled; }
@@ -171,7 +171,7 @@ namespace RestApi20.DataTypes
         public long replacesOrderID { get; set; }
         public long cancellingTransactionID { get; set; }
 
-        public override int GetIntID() { if (clientExtensions != null) { return int.Parse(clientExtensions.id); } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientExtensions != null && int.TryParse(clientExtensions.id, out intId)) { return intId; } return INVALID_ORDER_ID; }
         public override double Price() { return price; }
         public override double AvgPrice() { return EMPTY_PRICE; }     // n/a, only used for fill order
         public override int FilledQty() { int filled = 0; return filled; }
@@ -193,7 +193,7 @@ namespace RestApi20.DataTypes
         public long intendedReplacesOrderID { get; set; }
         public string rejectReason { get; set; }
 
-        public override int GetIntID() { if (clientExtensions != null) { return int.Parse(clientExtensions.id); } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientExtensions != null && int.TryParse(clientExtensions.id, out intId)) { return intId; } return INVALID_ORDER_ID; }
         public override double Price() { return price; }
         public override double AvgPrice() { return EMPTY_PRICE; }     // n/a, only used for fill order
         public override int FilledQty() { int filled = 0; return filled; }
@@ -214,7 +214,7 @@ namespace RestApi20.DataTypes
         public List<TradeReduce_v2> tradesClosed { get; set; }
         public TradeReduce_v2 tradeReduced { get; set; }
 
-        public override int GetIntID() { if (clientOrderID != null) {return int.Parse(clientOrderID);} if (orderID > 0) { return (int) orderID; } return INVALID_ORDER_ID; }
+        public override int GetIntID() { int intId; if (clientOrderID != null && int.TryParse(clientOrderID, out intId)) {return intId;} if (orderID > 0) { return (int) orderID; } return INVALID_ORDER_ID; }
         public override bool IsBuy() { return units > 0; }
         public override int Qty() { int qty = Math.Abs(units); return qty; }
         public override double Price() { return price; }

@@ -222,7 +222,7 @@ namespace OandaV20Server
                 else if (p.Length == 4)
                     lock (m_lock) Answer(ctx, 200, new { account = Account(), lastTransactionID = m_lastId });
                 else if (p[4] == "instruments")
-                    Answer(ctx, 200, new { instruments = m_mid.Keys.Select(i => new { name = i, type = "CURRENCY", displayName = i.Replace('_', '/'), pipLocation = i.EndsWith("JPY") ? -2 : -4, displayPrecision = i.EndsWith("JPY") ? 3 : 5 }), lastTransactionID = m_lastId });
+                    lock (m_lock) Answer(ctx, 200, new { instruments = m_mid.Keys.Select(i => new { name = i, type = "CURRENCY", displayName = i.Replace('_', '/'), pipLocation = i.EndsWith("JPY") ? -2 : -4, displayPrecision = i.EndsWith("JPY") ? 3 : 5 }), lastTransactionID = m_lastId });
                 else if (p[4] == "pendingOrders")
                     lock (m_lock) Answer(ctx, 200, new { orders = m_orders.Select(Order).ToList(), lastTransactionID = m_lastId });
                 else if (p[4] == "openPositions" || p[4] == "positions")

@@ -60,6 +60,7 @@ namespace TTDataFeedImpl {
                                 this.m_sink.Update(rt.Id);
                                 this.m_sink.Status(rt.Id, (int)RequestStatus.Ok, new_day, new_millisec, (uint)ConnectionStatus.Connected);
 
+                                lock (m_rt_requests)
                                 if (m_rt_requests.ContainsKey(rt.HashString())) {
                                     m_rt_requests[rt.HashString()].Add(rt);
                                 } else {
@@ -80,6 +81,7 @@ namespace TTDataFeedImpl {
                                 this.m_client.DOMUnsubscribe(this.m_CID, rt.Id);
                             } else {
                                 m_logger.LogText(string.Format("Stop real time data for {0}-{1}-{2} (id={3})", rt.Symbol, rt.Exchange, rt.Description, rt.Id));
+                                lock (m_rt_requests)
                                 if (m_rt_requests.ContainsKey(rt.HashString())) {
                                     if (m_rt_requests[rt.HashString()].Count == 1) {
                                         this.m_client.DataUnsubscribe(this.m_CID, symbol);
@@ -129,7 +131,9 @@ namespace TTDataFeedImpl {
 					if (data.GetType() == typeof(TTServiceRef.SLData)) {
                         TTServiceRef.SLData sl = data as TTServiceRef.SLData;
 
-                        var requests = m_rt_requests[sl.SymbolHash].Where(req => req.bStatusLine).ToList();
+                        List<RealTimeRequest> requests;
+                        lock (m_rt_requests)
+                            requests = m_rt_requests[sl.SymbolHash].Where(req => req.bStatusLine).ToList();
                         if (requests != null) {
                             foreach (RealTimeRequest req in requests) {
                                 Int32 day, millisec;
@@ -259,7 +263,9 @@ namespace TTDataFeedImpl {
                     foreach (var pair in data) {
                         if (m_rt_requests.ContainsKey(pair.Key)) {
                             foreach (var ticksByField in pair.Value) {
-                                var requests = m_rt_requests[pair.Key].Where(req => req.Field == ticksByField.Key || req.bStatusLine).ToList();
+                                List<RealTimeRequest> requests;
+                                lock (m_rt_requests)
+                                    requests = m_rt_requests[pair.Key].Where(req => req.Field == ticksByField.Key || req.bStatusLine).ToList();
                                 if (requests != null) {
                                     foreach (RealTimeRequest rt in requests) {
                                         if (rt.bStatusLine) {

@@ -414,6 +414,7 @@ namespace TTDataFeedImpl {
             try {
                 RealTimeRequest rt_request = null;
 
+                lock (m_rt_requests)
                 foreach (KeyValuePair<string, List<RealTimeRequest>> pair in m_rt_requests) {
                     foreach (RealTimeRequest r in pair.Value) {
                         if (r.Id == id) {

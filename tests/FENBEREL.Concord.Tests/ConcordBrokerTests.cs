@@ -150,6 +150,23 @@ namespace FENBEREL.Concord.Tests
             Assert.Contains("商品代號錯誤", unknown.LastMessage);
         }
 
+        [Fact]
+        public void FuturesOrdersSendTheOffsetFlagOfTheirEntryOrExit()
+        {
+            ConcordsConnection conn = Sim.Connect("A123456789");
+            conn.LogDetailFlag = LogDetailFlags.LogOrderSend; // the sent request is written to the log
+            AccRec acc = conn.AccRecs.Single();
+            string result;
+            CreateBrokerOrderResult r;
+            foreach (var sent in new[] { Tuple.Create(OrderEType.New, " "), Tuple.Create(OrderEType.Cover, "1"), Tuple.Create(OrderEType.Auto, "2") })
+            {
+                var order = (ConcordsOrder)ConcordsOrderCreaters.Creaters.CreateBrokerOrder(null, acc, new BrokerSymbol("TXF." + Sim.Month), OrderPType.Limit, 100, 1, sent.Item1, out r);
+                Assert.True(conn.SendNewOrder(order, out result));
+                string request = System.IO.File.ReadAllLines(Sim.Center.LogFileName).Last(l => l.Contains("20103=" + order.WorkID + MessageBuilder.Separator));
+                Assert.Contains(MessageBuilder.Separator + "77=" + sent.Item2 + MessageBuilder.Separator, request);
+            }
+        }
+
         /// <summary>An order report of the domestic futures API (tag, value, tag, value, ...) in the order the test gives.</summary>
         static void Report(ConcordsConnection conn, params string[] tagValues)
         {

@@ -85,13 +85,13 @@ namespace FENBEREL.Concord
 			switch (etype)
 			{
 				case OrderEType.New:
-					OffSet_ = "2";
-					break;
-				case OrderEType.Cover:
 					OffSet_ = " ";
 					break;
-				case OrderEType.Auto:
+				case OrderEType.Cover:
 					OffSet_ = "1";
+					break;
+				case OrderEType.Auto:
+					OffSet_ = "2";
 					break;
 				default:
 					OffSet_ = " ";

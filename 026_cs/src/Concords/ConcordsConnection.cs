@@ -1370,7 +1370,7 @@ namespace FENBEREL.Concord
                                 case "2":	//完全成交
                                 case "4":	//已取消
                                 case "9":	//本餘額失效(因IOC or FOK)
-                                    ParseOrdReportQty(broderOrder, rLastQty, cOrdStaus, nOrdType);
+                                    ParseOrdReportQty(broderOrder, dirs[30], dirs[24], dirs[28]); //cumQty avgPri lvesQty, as in the foreign record
                                     break;
                             }
                         }

@@ -87,6 +87,38 @@ namespace WFOReport.Tests
         }
 
         [Fact]
+        public void StrategyInfoLeavesOutAnInputWhoseValuesDoNotParseInTheCurrentCulture()
+        {
+            // the core's inputs of a report made on a machine with '.' decimals: Length 10...20 step 2, Ratio 0.5...1.5 step 0.25
+            var inputs = CoreObject.Create("OptimizeManager.interop.IOptimazableInputContainer", new Dictionary<string, Func<object[], object>>
+            {
+                { "get_InputCount", a => 2u },
+                { "get_IsSupportOptimization", a => 1 },
+                { "get_IsInputOptimizable", a => 1 },
+                { "get_InputValueType", a => (uint)a[0] == 0 ? 1 : 2 },
+                { "get_InputName", a => (uint)a[0] == 0 ? "Length" : "Ratio" },
+                { "GetInputValues", a => { bool length = (uint)a[0] == 0; a[1] = length ? "10" : "0.5"; a[2] = length ? "20" : "1.5"; a[3] = length ? "2" : "0.25"; return null; } },
+                { "get_LocalCurrentValue", a => (uint)a[0] == 0 ? "10" : "0.5" },
+            });
+            var signals = CoreObject.Create("OptimizeManager.interop.IOptimizableSignalContainer", new Dictionary<string, Func<object[], object>>
+            {
+                { "get_SignalCount", a => 1 },
+                { "get_SignalName", a => "MovAvg Cross LE" },
+                { "get_SignalInputs", a => inputs },
+            });
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR"); // ',' decimals
+            try
+            {
+                Assert.Equal("MovAvg Cross LE Length (10...20, 2)", typeof(WFOReportVM).GetMethod("GetStrategyInfo").Invoke(null, new[] { signals }));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void SavedReportFileGivesTheChartContext()
         {
             string file = Path.Combine(Path.GetTempPath(), "wfo-test.MCReport");

@@ -1966,7 +1966,7 @@ namespace WFOReport.ViewModel
                                     }
                                     else
                                     {
-                                        throw new Exception("Not parse inputs");
+                                        continue;
                                     }
                                 }
                             }

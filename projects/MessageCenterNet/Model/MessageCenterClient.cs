@@ -56,15 +56,16 @@ namespace MessageCenterNet.Model
         }
 
         /// <summary>
-        /// Привязка для адреса сервиса (одна и та же у сервиса и клиентов)
+        /// Привязка для адреса сервиса (одна и та же у сервиса и клиентов): защита транспорта с учётной записью Windows,
+        /// сервис принимает сообщения только своего пользователя (Mono защиту не передаёт)
         /// </summary>
         public static Binding GetServiceBinding(Uri address)
         {
             Binding binding;
             if (address.Scheme == Uri.UriSchemeNetTcp)
-                binding = new NetTcpBinding(SecurityMode.None);
+                binding = new NetTcpBinding(SecurityMode.Transport);
             else
-                binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
+                binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport);
 
             // сессия с обратной связью живёт, пока пользователь не закроет сообщение
             binding.ReceiveTimeout = TimeSpan.MaxValue;

@@ -1,7 +1,9 @@
 using MessageCenterNet.Enum;
 using MessageCenterNet.Interface;
 using System;
+using System.Security.Principal;
 using System.ServiceModel;
+using System.ServiceModel.Security;
 
 namespace MessageCenterNet.Model
 {
@@ -25,6 +27,11 @@ namespace MessageCenterNet.Model
         /// </summary>
         public void SendMessage(MessageType type, string title, string description, string processPath, string processArguments)
         {
+            // сообщение (и процесс для запуска) - только от пользователя центра
+            var caller = ServiceSecurityContext.Current;
+            if (caller != null && caller.WindowsIdentity.User != WindowsIdentity.GetCurrent().User)
+                throw new SecurityAccessDeniedException();
+
             Messages.Instance.Add(new Message
             {
                 CreateMessage = DateTime.Now,

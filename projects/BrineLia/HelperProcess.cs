@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Security.Principal;
 
 namespace BrineLia
 {
@@ -16,7 +18,48 @@ namespace BrineLia
         [DllImport("user32.dll")]
         private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetShellWindow();
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out int processId);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool OpenProcessToken(IntPtr processHandle, uint desiredAccess, out IntPtr tokenHandle);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool DuplicateTokenEx(IntPtr existingToken, uint desiredAccess, IntPtr tokenAttributes, int impersonationLevel, int tokenType, out IntPtr newToken);
+
+        [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+        private static extern bool CreateProcessWithTokenW(IntPtr token, int logonFlags, string applicationName, string commandLine, int creationFlags,
+                                                           IntPtr environment, string currentDirectory, ref STARTUPINFO startupInfo, out PROCESS_INFORMATION processInformation);
+
+        [DllImport("kernel32.dll")]
+        private static extern int ResumeThread(IntPtr thread);
+
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr handle);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct STARTUPINFO
+        {
+            public int cb;
+            public string lpReserved, lpDesktop, lpTitle;
+            public int dwX, dwY, dwXSize, dwYSize, dwXCountChars, dwYCountChars, dwFillAttribute, dwFlags;
+            public short wShowWindow, cbReserved2;
+            public IntPtr lpReserved2, hStdInput, hStdOutput, hStdError;
+        }
+
+        private struct PROCESS_INFORMATION
+        {
+            public IntPtr hProcess, hThread;
+            public int dwProcessId, dwThreadId;
+        }
+
         private const int SW_RESTORE = 9;
+        private const uint TOKEN_DUPLICATE = 0x0002;
+        private const uint TOKEN_PRIMARY = 0x018B; // query, assign primary, duplicate, adjust default and session id
+        private const int SecurityImpersonation = 2, TokenPrimary = 1, CREATE_SUSPENDED = 0x4;
 
         /// <summary>Starts the program with the "runas" verb (UAC asks for administrator rights); null and the reason if it did not start.</summary>
         public static Process CreateElevatedProcessRunAs(string fileName, string arguments, out string error)
@@ -24,10 +67,45 @@ namespace BrineLia
             return Start(new ProcessStartInfo(fileName, arguments) { UseShellExecute = true, Verb = "runas" }, out error);
         }
 
-        /// <summary>Starts the program with the rights of the user (no elevation); null and the reason if it did not start.</summary>
+        /// <summary>Starts the program with the rights of the user (no elevation): from an administrator (elevated) process with the token of the user's shell; null and the reason if it did not start.</summary>
         public static Process CreateUnElevatedProcess(string fileName, string arguments, out string error)
         {
-            return Start(new ProcessStartInfo(fileName, arguments) { UseShellExecute = false }, out error);
+            if (!new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator))
+                return Start(new ProcessStartInfo(fileName, arguments) { UseShellExecute = false }, out error);
+
+            error = string.Empty;
+            IntPtr shellToken = IntPtr.Zero, token = IntPtr.Zero;
+            try
+            {
+                int shellId;
+                if (GetWindowThreadProcessId(GetShellWindow(), out shellId) == 0)
+                    throw new Win32Exception();
+                using (Process shell = Process.GetProcessById(shellId))
+                    if (!OpenProcessToken(shell.Handle, TOKEN_DUPLICATE, out shellToken) || !DuplicateTokenEx(shellToken, TOKEN_PRIMARY, IntPtr.Zero, SecurityImpersonation, TokenPrimary, out token))
+                        throw new Win32Exception();
+
+                var startup = new STARTUPINFO { cb = Marshal.SizeOf(typeof(STARTUPINFO)) };
+                PROCESS_INFORMATION info;
+                if (!CreateProcessWithTokenW(token, 0, null, string.Format("\"{0}\" {1}", fileName, arguments), CREATE_SUSPENDED, IntPtr.Zero, null, ref startup, out info))
+                    throw new Win32Exception();
+                Process process = Process.GetProcessById(info.dwProcessId);
+                ResumeThread(info.hThread);
+                CloseHandle(info.hThread);
+                CloseHandle(info.hProcess);
+                return process;
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                return null;
+            }
+            finally
+            {
+                if (shellToken != IntPtr.Zero)
+                    CloseHandle(shellToken);
+                if (token != IntPtr.Zero)
+                    CloseHandle(token);
+            }
         }
 
         private static Process Start(ProcessStartInfo info, out string error)

@@ -99,4 +99,47 @@ public class ChartTests
             pool.Free(again);
         }
     }
+
+    /// <summary>A tool bar whose last Free lets another study's thread ask the pool for the chart's tool bar, if the pool is not busy.</summary>
+    class RacedToolBar : ChartToolBar
+    {
+        readonly CustomToolBarsPool m_pool;
+        public CustomToolBar GotWhileDisposing;
+        public RacedToolBar(IntPtr chart, CustomToolBarsPool pool) : base(chart) { m_pool = pool; }
+        protected override bool Dispose()
+        {
+            var study = new System.Threading.Thread(() =>
+            {
+                if (!System.Threading.Monitor.TryEnter(m_pool)) return;
+                System.Threading.Monitor.Exit(m_pool);
+                GotWhileDisposing = m_pool.Get(ChartHwnd);
+            });
+            study.Start();
+            study.Join();
+            return base.Dispose();
+        }
+    }
+
+    class RacedPool : CustomToolBarsPool
+    {
+        protected override CustomToolBar create_tb(IntPtr h) { return new RacedToolBar(h, this); }
+    }
+
+    [Fact]
+    public void ToolBar_GetWhileTheLastFreeDisposesItGivesNoDisposedToolBar()
+    {
+        using (var chart = new Form())
+        {
+            IntPtr hwnd = chart.Handle;
+            var pool = new RacedPool();
+            var tb = (RacedToolBar)pool.Get(hwnd);
+            pool.Free(tb);
+            Assert.True(tb.Disposed);
+            Assert.True(tb.GotWhileDisposing == null || !tb.GotWhileDisposing.Disposed);
+            var again = pool.Get(hwnd);
+            Assert.NotSame(tb, again);
+            Assert.False(again.Disposed);
+            pool.Free(again);
+        }
+    }
 }

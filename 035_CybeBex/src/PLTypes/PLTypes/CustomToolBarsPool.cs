@@ -56,9 +56,9 @@ namespace PowerLanguage
 
         public void Free(CustomToolBar _tb)
         {
-            if (_tb.Release())
+            lock (this)
             {
-                lock (this)
+                if (_tb.Release())
                 {
                     m_tool_bars_per_chart.Remove(_tb.ChartHwnd);
                 }

@@ -70,10 +70,18 @@ namespace LMAXCommon.Tests
         [Fact]
         public void LoginSettingsAreStoredPerContext()
         {
-            var p = new LoginParams("https://web-order.london-demo.lmax.com", "tester", "pw", ProductType.CFD_DEMO) { CacheDownloadedFiles = true };
+            var p = new LoginParams("https://web-order.london-demo.lmax.com", "tester", "secret-password", ProductType.CFD_DEMO) { CacheDownloadedFiles = true };
             ParamsStorage.Save(p, "Tests");
             Assert.Equal(p, ParamsStorage.Load("Tests"));
             Assert.Same(LoginParams.Default, ParamsStorage.Load("NoSuchContext"));
+
+            // the password is not stored readable; settings stored readable before still load
+            string path = ProductPathInfo.ProductPathInfo.RegisterPath + @"\LMAX\Tests";
+            using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(path))
+                Assert.DoesNotContain("secret-password", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)key.GetValue("LoginSettings"))));
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(path))
+                key.SetValue("LoginSettings", p.AsString());
+            Assert.Equal(p, ParamsStorage.Load("Tests"));
             Assert.False(LoginParams.Default.IsFull);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Security.Cryptography;
 using ATExplorerInterface;
 using Com.Lmax.Api;
 using Microsoft.Win32;
@@ -184,7 +185,10 @@ namespace LMAX.Common
                         object val = key.GetValue(c_registry_key);
                         if (!string.IsNullOrEmpty(val.ToString()))
                         {
-                            return val.ToString().FromString<LoginParams>();
+                            byte[] data = Convert.FromBase64String(val.ToString());
+                            try { data = ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser); }
+                            catch (CryptographicException) { } // stored unprotected by an earlier version
+                            return Convert.ToBase64String(data).FromString<LoginParams>();
                         }
                     }
                 }
@@ -212,7 +216,7 @@ namespace LMAX.Common
                 {
                     if (key != null)
                     {
-                        key.SetValue(c_registry_key, _val.AsString());
+                        key.SetValue(c_registry_key, Convert.ToBase64String(ProtectedData.Protect(Convert.FromBase64String(_val.AsString()), null, DataProtectionScope.CurrentUser)));
                     }
                 }
             }

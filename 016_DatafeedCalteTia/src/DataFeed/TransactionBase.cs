@@ -343,13 +343,13 @@ namespace DataFeed
                     }
                 }
             }
-            if(throwQcName && null == symb)
-                throw new Exception(string.Format("[C002]無法轉換 {0} 商品代碼，請嘗試重新載入商品清單", ConSymbol));
-            
             if (orgSymbol != this.Symbol.Name)
             {
                 this.Symbol.Name = orgSymbol; // Change back symbol after use.  
             }
+            if(throwQcName && null == symb)
+                throw new Exception(string.Format("[C002]無法轉換 {0} 商品代碼，請嘗試重新載入商品清單", ConSymbol));
+            
             if (null == symb)
                 return null;
             symb.MdcCondition = mCondition;

@@ -370,6 +370,12 @@ namespace Fenvivia
                             wt.StateChange(WashOrderStatus.CancelSending);
                             TradingCenter.WriteLogMsg(MessageLevel.mlWarning, String.Format("[{0}:{1}][{2}]MarketCancelOrder 傳送中1", wt.APTrderID, wt.APOrderID, trader.StrategyName));
                             BrokerCancelState RS = TradingCenter.CancelOrder(trader, wt.APOrderID);
+                            if (RS == BrokerCancelState.Rejected)
+                            {
+                                TradingCenter.WriteLogMsg(MessageLevel.mlWarning, String.Format("[{0}:{1}][{2}] 刪單被拒，洗價不送單，從洗價機移除", wt.APTrderID, wt.APOrderID, trader.StrategyName));
+                                lock (FinishCanceledOrders) { FinishCanceledOrders.Add(wt.MCOrderID); }
+                                return;
+                            }
                             TradingCenter.WriteLogMsg(MessageLevel.mlWarning, String.Format("[{0}:{1}][{2}]MarketSendNewOrder 傳送中1", wt.APTrderID, wt.APOrderID, trader.StrategyName));
                             wt.SOrder.WashOrderFlag = true;
                             id = TradingCenter.PlaceOrder(trader, ref wt.SOrder, out tmpOrder, out rejectMsg);
@@ -422,6 +428,12 @@ namespace Fenvivia
                         w.StateChange(WashOrderStatus.CancelSending);
                         TradingCenter.WriteLogMsg(MessageLevel.mlWarning, String.Format("[{0}:{1}][{2}]MarkertCancelOrder 傳送中2", w.APTrderID, w.APOrderID, trader.StrategyName));
                         BrokerCancelState RS = TradingCenter.CancelOrder(trader, w.APOrderID);
+                        if (RS == BrokerCancelState.Rejected)
+                        {
+                            TradingCenter.WriteLogMsg(MessageLevel.mlWarning, String.Format("[{0}:{1}][{2}] 刪單被拒，洗價不送單，從洗價機移除", w.APTrderID, w.APOrderID, trader.StrategyName));
+                            lock (FinishCanceledOrders) { FinishCanceledOrders.Add(w.MCOrderID); }
+                            return;
+                        }
                         TradingCenter.WriteLogMsg(MessageLevel.mlWarning, String.Format("[{0}:{1}][{2}]MarkertSendNewOrder 傳送中2", w.APTrderID, w.APOrderID, trader.StrategyName));
                         w.SOrder.WashOrderFlag = true;
                         id = TradingCenter.PlaceOrder(trader, ref w.SOrder, out tmpOrder, out rejectMsg);

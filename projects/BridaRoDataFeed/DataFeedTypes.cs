@@ -312,7 +312,7 @@ namespace CynoDor
         {
             try
             {
-                m_logger = (BridaRoDataFeedInterop.ILogWriter)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0f3ea0d9-cbe2-42b9-9e8d-367615fb0434")));
+                m_logger = (BridaRoDataFeedInterop.ILogWriter)IxteTo.ComActivator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0f3ea0d9-cbe2-42b9-9e8d-367615fb0434")));
                 m_logger.Initialize("TSSupplier", name);
             }
             catch

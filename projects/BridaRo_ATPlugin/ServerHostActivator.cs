@@ -18,7 +18,8 @@ namespace IxteTo
             object host;
             try
             {
-                host = Activator.CreateInstance(Type.GetTypeFromCLSID(clsid, true));
+                host = Type.GetType("Mono.Runtime") == null // Mono's COM activation of a class that is not registered ends the process
+                    ? Activator.CreateInstance(Type.GetTypeFromCLSID(clsid, true)) : Activator.CreateInstance(FindClass(clsid));
             }
             catch (Exception)
             {

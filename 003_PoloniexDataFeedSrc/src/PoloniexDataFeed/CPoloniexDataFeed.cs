@@ -520,7 +520,7 @@ namespace PoloniexDataFeed
 
 			try
 			{
-				ret = (ILogWriter) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("A68C5A63-39BA-443D-99EA-1B181E342CAC")));
+				ret = (ILogWriter) IxteTo.ComActivator.CreateInstance(Type.GetTypeFromCLSID(new Guid("A68C5A63-39BA-443D-99EA-1B181E342CAC")));
 				ret.Initialize("TSSupplier", _name);
 			}
 			catch

@@ -13,7 +13,7 @@ namespace TTDataFeedImpl
 		{
 			try
 			{
-				m_logger = (ILogWriter)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0f3ea0d9-cbe2-42b9-9e8d-367615fb0434")));
+				m_logger = (ILogWriter)IxteTo.ComActivator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0f3ea0d9-cbe2-42b9-9e8d-367615fb0434")));
 				m_logger.Initialize("TSSupplier", _name);
 			}
 			catch

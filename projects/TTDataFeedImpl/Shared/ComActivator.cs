@@ -1,9 +1,11 @@
 // IxteTo.ComActivator: creates a COM class from its CLSID type as Activator.CreateInstance does; where the runtime has
 // no COM registration (Mono), it creates the .NET class registered under that CLSID from the assemblies loaded or lying
-// beside this one (the platform's install folder), as an in-process CoCreateInstance of a .NET COM server would.
+// beside this one (the platform's install folder), as an in-process CoCreateInstance of a .NET COM server would, and
+// answers "class not registered" as CoCreateInstance does where there is none (Mono's own COM activation of a class
+// that is not registered ends the process).
 // The object is handed out as COM would: cast to an interface, it answers for the interface of the same IID that the
 // class implements, whichever assembly declares it (each client compiles its own copy of the interface, e.g. ITTProxy).
-// Compiled by TTDataFeedImpl and TTATPlugin.
+// Compiled by TTDataFeedImpl, TTATPlugin, PoloniexDataFeed and BridaRoDataFeed.
 using System;
 using System.IO;
 using System.Linq;
@@ -43,7 +45,9 @@ namespace IxteTo
                         break;
                 }
             }
-            return type != null ? new ComObject(Activator.CreateInstance(type)).GetTransparentProxy() : Activator.CreateInstance(comType);
+            if (type == null)
+                throw new COMException("Class not registered: " + clsid, unchecked((int)0x80040154));
+            return new ComObject(Activator.CreateInstance(type)).GetTransparentProxy();
         }
 
         /// <summary>QueryInterface by IID over a .NET object: calls go to the member of the same name of its interface with that IID.</summary>

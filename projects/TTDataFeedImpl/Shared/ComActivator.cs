@@ -7,6 +7,7 @@
 // class implements, whichever assembly declares it (each client compiles its own copy of the interface, e.g. ITTProxy).
 // Compiled by TTDataFeedImpl, TTATPlugin, PoloniexDataFeed and BridaRoDataFeed.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -19,12 +20,27 @@ namespace IxteTo
 {
     internal static class ComActivator
     {
+        /// <summary>The class found for each CLSID asked for, null where there is none: the search is made once a CLSID.</summary>
+        static readonly Dictionary<Guid, Type> s_classes = new Dictionary<Guid, Type>();
+
         public static object CreateInstance(Type comType)
         {
             if (Type.GetType("Mono.Runtime") == null)
                 return Activator.CreateInstance(comType);
 
             Guid clsid = comType.GUID;
+            Type type;
+            lock (s_classes)
+                if (!s_classes.TryGetValue(clsid, out type))
+                    s_classes.Add(clsid, type = FindClass(clsid));
+            if (type == null)
+                throw new COMException("Class not registered: " + clsid, unchecked((int)0x80040154));
+            return new ComObject(Activator.CreateInstance(type)).GetTransparentProxy();
+        }
+
+        /// <summary>The .NET class registered under a CLSID, from the assemblies loaded or lying beside this one; null if none.</summary>
+        static Type FindClass(Guid clsid)
+        {
             Func<Assembly, Type> find = assembly =>
             {
                 Type[] types;
@@ -45,9 +61,7 @@ namespace IxteTo
                         break;
                 }
             }
-            if (type == null)
-                throw new COMException("Class not registered: " + clsid, unchecked((int)0x80040154));
-            return new ComObject(Activator.CreateInstance(type)).GetTransparentProxy();
+            return type;
         }
 
         /// <summary>QueryInterface by IID over a .NET object: calls go to the member of the same name of its interface with that IID.</summary>
